@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Ink;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+
+namespace ERDDiagram
+{
+    /// <summary>
+    /// Diagram node that carries its attribute lists. Items and RemovedItems are kept as separate
+    /// lists.
+    /// </summary>
+    public class MyNode : BRINENOR.Shapes.Common.NodeBase, INotifyPropertyChanged
+    {
+        public MyNode()
+            : base()
+        {
+            // Makes the node use the template styled for MyNode.
+            this.DefaultStyleKey = typeof(MyNode);
+            // Behaviors and the adorner let the node be selected, moved and scaled on the canvas.
+            BRINENOR.Utils.Windows.Interactivity.Interactions.GetBehaviors(this).Add(new BRINENOR.Shapes.Common.Interactivity.ShapeSelectionBehavior());
+            BRINENOR.Utils.Windows.Interactivity.Interactions.GetBehaviors(this).Add(new BRINENOR.Shapes.Common.Interactivity.ShapeBaseMovementBehavior());
+
+            BRINENOR.Utils.Windows.Interactivity.Interactions.GetBehaviors(this).Add(new BRINENOR.Shapes.Common.Interactivity.ShapeSelectionBehavior());
+
+            BRINENOR.Utils.Windows.Interactivity.Interactions.GetAdorners(this).Add(new BRINENOR.Shapes.Common.Interactivity.NodeBaseScalingAdorner());
+        }
+
+        public bool IsCustomEntity { get; set; }
+
+        public bool IsManagedEntity { get; set; }
+        /// <summary>
+        /// The default background is opaque yellow.
+        /// </summary>
+        private Brush _CustomBackground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 12));
+        /// <summary>
+        /// These setters raise no PropertyChanged, so a binding only sees a replaced value when it
+        /// reads the property again. Null is accepted.
+        /// </summary>
+        public Brush CustomBackground
+        {
+            get
+            {
+                return _CustomBackground;
+            }
+            set
+            {
+                if (_CustomBackground != value)
+                {
+                    var oldValue = _CustomBackground;
+                    _CustomBackground = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Both lists start empty and stay non-null unless a caller assigns null.
+        /// </summary>
+        private IList<ERDDiagram.ViewModel.AttributeClass> _Items = new List<ERDDiagram.ViewModel.AttributeClass>();
+        public IList<ERDDiagram.ViewModel.AttributeClass> Items
+        {
+            get
+            {
+                return _Items;
+            }
+            set
+            {
+                if (_Items != value)
+                {
+                    var oldValue = _Items;
+                    _Items = value;
+                }
+            }
+        }
+
+        //Adding code for Removing attributes
+        private IList<ERDDiagram.ViewModel.AttributeClass> _RemovedItemsItems = new List<ERDDiagram.ViewModel.AttributeClass>();
+        /// <summary>
+        /// Holds the attributes taken off the node, apart from Items.
+        /// </summary>
+        public IList<ERDDiagram.ViewModel.AttributeClass> RemovedItems
+        {
+            get
+            {
+                return _RemovedItemsItems;
+            }
+            set
+            {
+                if (_RemovedItemsItems != value)
+                {
+                    var oldValue = _RemovedItemsItems;
+                    _RemovedItemsItems = value;
+                }
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+}
