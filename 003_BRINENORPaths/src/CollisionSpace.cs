@@ -370,20 +370,20 @@ namespace BRINENOR.Paths
 		/// <param name="graphDimension">The graph dimension, normlaly two times the capacity plus two.</param>
 		private void CreateGraphEdges(int graphDimension)
 		{
-			// The last row and column get their links from their upper and left neighbours, so
-			// every grid neighbour pair is linked exactly once.
-			for (int nodesX = 0; nodesX < graphDimension - 1; nodesX++)
+			// The last row and column link only along themselves, so every grid neighbour pair is
+			// linked exactly once.
+			for (int nodesX = 0; nodesX < graphDimension; nodesX++)
 			{
-				for (int nodesY = 0; nodesY < graphDimension - 1; nodesY++)
+				for (int nodesY = 0; nodesY < graphDimension; nodesY++)
 				{
 					var node1 = _nodesArray[nodesY, nodesX];
-					var node2 = _nodesArray[nodesY, nodesX + 1];
-					var node3 = _nodesArray[nodesY + 1, nodesX];
 
 					// connect bottom
-					GraphEdge.ConnectNodes(node1, node3);
+					if (nodesY + 1 < graphDimension)
+						GraphEdge.ConnectNodes(node1, _nodesArray[nodesY + 1, nodesX]);
 					// connect right
-					GraphEdge.ConnectNodes(node1, node2);
+					if (nodesX + 1 < graphDimension)
+						GraphEdge.ConnectNodes(node1, _nodesArray[nodesY, nodesX + 1]);
 				}
 			}
 		}
@@ -415,15 +415,20 @@ namespace BRINENOR.Paths
 			PreparePathFinding(objects, source, sink, outerSource, outerSink);
 
 			IList<Point> result = null;
-			IList<GraphNode> foundPath = _pathfinder.FindShortestPath(_graph, _sourceNode, _sinkNode);
-			if (foundPath != null)
+			try
 			{
-				result = foundPath.OfType<CollisionNode>().Select(x => x.Position).ToList();
+				IList<GraphNode> foundPath = _pathfinder.FindShortestPath(_graph, _sourceNode, _sinkNode);
+				if (foundPath != null)
+				{
+					result = foundPath.OfType<CollisionNode>().Select(x => x.Position).ToList();
+				}
 			}
-
-			// Detaches the source and sink so the next call can reconnect them; without it stale
-			// edges would pile up on grid nodes.
-			FinishPathFinding();
+			finally
+			{
+				// Detaches the source and sink so the next call can reconnect them, also after a
+				// timeout; without it stale edges would pile up on grid nodes.
+				FinishPathFinding();
+			}
 
 			return result;
 		}

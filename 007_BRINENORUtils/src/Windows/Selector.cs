@@ -6,7 +6,6 @@ using System.Diagnostics.Contracts;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BRINENOR.Utils.DataModel;
 
 
 namespace BRINENOR.Utils.Windows

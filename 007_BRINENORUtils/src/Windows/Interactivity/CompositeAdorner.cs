@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Interactivity;
 using System.Windows.Controls;
 using BRINENOR.Utils.Windows.Interactivity;
-using System.Windows.Media.Effects;
 using System.Windows;
 using System.Diagnostics.Contracts;
 
