@@ -1,0 +1,39 @@
+using System;
+using System.Windows;
+using BRINENOR.Utils.Mathematics;
+using Xunit;
+
+namespace Libraries.Tests
+{
+    public class UtilsTests
+    {
+        [Fact]
+        public void Intersects_gives_the_crossing_point_and_null_for_parallel_or_apart_lines()
+        {
+            var crossing = new Line(new Point(0, 0), new Point(2, 2)).Intersects(new Line(new Point(0, 2), new Point(2, 0)));
+            Assert.Equal(new Vector2(1, 1), crossing);
+
+            Assert.Null(new Line(new Point(0, 0), new Point(2, 0)).Intersects(new Line(new Point(0, 1), new Point(2, 1))));
+            Assert.Null(new Line(new Point(0, 0), new Point(1, 1)).Intersects(new Line(new Point(3, 0), new Point(0, 3.5))));
+        }
+
+        [Fact]
+        public void RotatedRect_corners_turn_about_the_center_and_meet_lines()
+        {
+            var rect = new RotatedRect(new Vector2(10, 10), new Size(4, 2), Math.PI / 2);
+
+            Assert.True(DoubleUtil.AreClose(new Vector2(11, 8), rect.TopLeft, 1e-9), rect.TopLeft.X + "," + rect.TopLeft.Y);
+            Assert.True(rect.IsIntersecting(new Line(new Point(10, 0), new Point(10, 20))));
+            Assert.False(rect.IsIntersecting(new Line(new Point(12, 0), new Point(12, 20))));
+        }
+
+        [Fact]
+        public void RoundToMultipleOf_rounds_down_on_both_sides_of_zero()
+        {
+            Assert.Equal(20, DoubleUtil.RoundToMultipleOf(27, 10));
+            Assert.Equal(-30, DoubleUtil.RoundToMultipleOf(-27, 10));
+            Assert.Equal(-20, DoubleUtil.RoundToMultipleOf(-20, 10));
+            Assert.Throws<ArgumentException>(() => DoubleUtil.RoundToMultipleOf(5, 0));
+        }
+    }
+}
