@@ -271,8 +271,24 @@ namespace System.Windows.Controls
         }
     }
 
+    /// <summary>The items of an items control; while it shows an ItemsSource, they mirror it and cannot be changed.</summary>
     public class ItemCollection : ObservableCollection<object>
     {
+        private bool _syncing;
+        internal bool IsReadOnly { get; set; }
+
+        internal void Sync(IEnumerable source)
+        {
+            _syncing = true;
+            try { Clear(); if (source != null) foreach (object item in source) Add(item); }
+            finally { _syncing = false; }
+        }
+
+        private void Check() { if (IsReadOnly && !_syncing) throw new InvalidOperationException("Operation not supported while ItemsSource is in use."); }
+        protected override void InsertItem(int index, object item) { Check(); base.InsertItem(index, item); }
+        protected override void RemoveItem(int index) { Check(); base.RemoveItem(index); }
+        protected override void SetItem(int index, object item) { Check(); base.SetItem(index, item); }
+        protected override void ClearItems() { Check(); base.ClearItems(); }
     }
 
     public class ItemsPanelTemplate : FrameworkTemplate
@@ -318,7 +334,7 @@ namespace System.Windows.Controls
         public ItemContainerGenerator ItemContainerGenerator { get { return _generator; } }
 
         /// <summary>The items shown: the source's when one is set.</summary>
-        internal IList ItemList { get { return ItemsSource == null ? (IList)_items : ItemsSource.Cast<object>().ToList(); } }
+        internal IList ItemList { get { return _items; } }
 
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -326,10 +342,12 @@ namespace System.Windows.Controls
             if (control._observedSource != null) control._observedSource.CollectionChanged -= control.OnSourceCollectionChanged;
             control._observedSource = e.NewValue as INotifyCollectionChanged;
             if (control._observedSource != null) control._observedSource.CollectionChanged += control.OnSourceCollectionChanged;
+            control._items.IsReadOnly = e.NewValue != null;
+            control._items.Sync((IEnumerable)e.NewValue);
             control.ItemsChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
-        private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) { ItemsChanged(e); }
+        private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) { _items.Sync(ItemsSource); ItemsChanged(e); }
 
         private void ItemsChanged(NotifyCollectionChangedEventArgs e)
         {
