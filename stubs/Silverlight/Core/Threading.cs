@@ -37,6 +37,7 @@ namespace System.Windows.Threading
         {
             _threadId = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
+            DispatcherTimer.QueueDueTicks(this);
             while (true)
             {
                 DispatcherOperation next;
