@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.Contracts;
 using BRINENOR.Shapes.Common.Connections;
-using BRINENOR.Shapes.Common.Connections.Implementation;
 using BRINENOR.Utils.Mathematics;
 
 namespace BRINENOR.Shapes.Common

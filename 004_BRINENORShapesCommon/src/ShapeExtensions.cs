@@ -326,22 +326,22 @@ namespace BRINENOR.Shapes.Common
 
                     switch (transformation)
                     {
-                        case SimpleTransformation.RotateAntiClockwise90:
+                        case SimpleTransformation.RotateLeft:
                             // Rounding to a multiple of 90 snaps any free angle to the grid.
                             // Example: a rotation of 30 minus 90 gives -60, which rounds to a
                             // multiple of 90.
                             node.Rotation = DoubleUtil.RoundToMultipleOf(node.Rotation - 90, 90);
                             break;
-                        case SimpleTransformation.RotateClockwise90:
+                        case SimpleTransformation.RotateRight:
                             node.Rotation = DoubleUtil.RoundToMultipleOf(node.Rotation + 90, 90);
                             break;
-                        case SimpleTransformation.FlipHorizonatlly:
+                        case SimpleTransformation.FlipX:
                             // Nodes that cannot flip are skipped silently, but a transaction is
                             // still opened and committed for them.
                             if(node.CanFlip)
                                 node.IsFlippedAtXAxis = !node.IsFlippedAtXAxis;
                             break;
-                        case SimpleTransformation.FlipVertically:
+                        case SimpleTransformation.FlipY:
                             if (node.CanFlip)
                                 node.IsFlippedAtYAxis = !node.IsFlippedAtYAxis;
                             break;

@@ -5,7 +5,6 @@ using System.Windows;
 using BRINENOR.Paths;
 using BRINENOR.Shapes.Common.IO;
 using BRINENOR.Shapes.Common.IO.Xml;
-using BRINENOR.Shapes.Common.Interfaces;
 using BRINENOR.Utils;
 using BRINENOR.Utils.Windows;
 

@@ -3,7 +3,6 @@ using System.Diagnostics.Contracts;
 using BRINENOR.Paths;
 using BRINENOR.Shapes.Common.IO;
 using BRINENOR.Shapes.Common.IO.Xml;
-using BRINENOR.Shapes.Common.Interfaces;
 using BRINENOR.Utils;
 using BRINENOR.Utils.Windows;
 

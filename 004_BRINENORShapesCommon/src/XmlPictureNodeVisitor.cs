@@ -4,7 +4,6 @@ using System.Windows;
 using BRINENOR.Paths;
 using BRINENOR.Shapes.Common.IO;
 using BRINENOR.Shapes.Common.IO.Xml;
-using BRINENOR.Shapes.Common.Interfaces;
 
 namespace BRINENOR.Shapes.Common
 {

@@ -72,6 +72,31 @@ namespace BRINENOR.Shapes.Common
             _isFlippedAtYAxis = node.IsFlippedAtYAxis;
         }
 
+        /// <summary>
+        /// A snapshot of the node with the given flips in place of its own.
+        /// </summary>
+        public Transformation(INode node, double width, double height, bool isFlippedAtXAxis, bool isFlippedAtYAxis) : this(node, width, height)
+        {
+            _isFlippedAtXAxis = isFlippedAtXAxis;
+            _isFlippedAtYAxis = isFlippedAtYAxis;
+        }
+
+        /// <summary>
+        /// A snapshot of the node with the given rotation in place of its own.
+        /// </summary>
+        public Transformation(INode node, double width, double height, double rotation) : this(node, width, height)
+        {
+            _rotation = rotation;
+        }
+
+        /// <summary>
+        /// A snapshot of the node with the given position in place of its own.
+        /// </summary>
+        public Transformation(INode node, double width, double height, Point position) : this(node, width, height)
+        {
+            _position = position;
+        }
+
         #endregion
 
         #region Equality overrides

@@ -35,7 +35,7 @@ namespace BRINENOR.Shapes.Common.Connections
     /// </summary>
     public static readonly DependencyProperty DirectionProperty =
       DependencyProperty.Register(
-      "Direction", typeof(ConnectorDirection), typeof(Connector), new PropertyMetadata(ConnectorDirection.Auto));
+      "Direction", typeof(ConnectorDirection), typeof(Connector), new PropertyMetadata(ConnectorDirection.Undirected));
 
     /// <summary>
     /// Gets or sets the side from which connections leave this connector; the default is Auto.

@@ -22,9 +22,9 @@ namespace BRINENOR.Shapes.Common.Connections
       // The path is just the two end positions, so it never has more than two points.
       pointList.Add(job.Source.Position);
       pointList.Add(job.Sink.Position);
-      // PathDataType.None marks the path as not orthogonal, so AdjustPath in the orthogonal
+      // PathDataType.Direct marks the path as not orthogonal, so AdjustPath in the orthogonal
       // calculator will not try to reuse it.
-      return new PathData(PathDataType.None, pointList);
+      return new PathData(PathDataType.Direct, pointList);
     }
   }
 }

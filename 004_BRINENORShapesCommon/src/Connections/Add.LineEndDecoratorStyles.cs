@@ -48,11 +48,23 @@ namespace BRINENOR.Shapes.Common.Connections
     }
 
     /// <summary>
+    /// Gets a style for cross line ends.
+    /// </summary>
+    public static Style Cross
+    {
+      get
+      {
+        ResourceDictionary resources = LoadResources();
+        return resources["Cross"] as Style;
+      }
+    }
+
+    /// <summary>
     /// Loads resources from a XAML file if necessary and then returns the result of that action.
     /// </summary>
     private static ResourceDictionary LoadResources()
     {
-      // The dictionary is loaded once and shared by all three style getters; later calls reuse it.
+      // The dictionary is loaded once and shared by all four style getters; later calls reuse it.
       if (_resourceDictionary == null)
       {
         Assembly assembly = typeof(LineEndDecoratorStyles).Assembly;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Windows;
-using BRINENOR.Layout.Interfaces;
 using BRINENOR.Paths;
 using BRINENOR.Utils.Mathematics;
 

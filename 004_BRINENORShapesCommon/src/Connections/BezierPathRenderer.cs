@@ -28,7 +28,7 @@ namespace BRINENOR.Shapes.Common.Connections
 			Contract.Requires<ArgumentNullException>(connection != null, "Connection cannot be null.");
 			Contract.Requires<ArgumentNullException>(path != null, "Path cannot be null.");
 
-			if (path.PathType != PathDataType.DirectPath)
+			if (path.PathType != PathDataType.Direct)
 			{
 				throw new InvalidOperationException("Visual information can only be calculated for direct path.");
 			}

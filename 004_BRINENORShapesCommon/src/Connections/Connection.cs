@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using BRINENOR.Layout;
-using BRINENOR.Shapes.Common.Interfaces;
 using BRINENOR.Utils;
 using BRINENOR.Utils.Mathematics;
 using BRINENOR.Utils.Windows;
@@ -329,6 +328,11 @@ namespace BRINENOR.Shapes.Common.Connections
                         SourceDecoratorStyle = LineEndDecoratorStyles.Rhombus;
                         break;
                     }
+                case LineEndDecoratorType.Cross:
+                    {
+                        SourceDecoratorStyle = LineEndDecoratorStyles.Cross;
+                        break;
+                    }
             }
 
             ConnectionState state = new ConnectionState(this);
@@ -504,6 +508,11 @@ namespace BRINENOR.Shapes.Common.Connections
                         SinkDecoratorStyle = LineEndDecoratorStyles.Rhombus;
                         break;
                     }
+                case LineEndDecoratorType.Cross:
+                    {
+                        SinkDecoratorStyle = LineEndDecoratorStyles.Cross;
+                        break;
+                    }
             }
 
             ConnectionState state = new ConnectionState(this);
@@ -573,7 +582,7 @@ namespace BRINENOR.Shapes.Common.Connections
                 {
                     // The first read creates an empty path. OnPathChanged then sees a null old
                     // value, so it raises neither PathChanged nor StateChanged for this default.
-                    path = new PathData(PathDataType.PathFigureCollection);
+                    path = new PathData(PathDataType.Free);
                     SetValue(PathProperty, path);
                 }
 

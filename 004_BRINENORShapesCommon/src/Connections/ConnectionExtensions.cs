@@ -5,8 +5,6 @@ using System.Diagnostics.Contracts;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using BRINENOR.Paths;
-using BRINENOR.Paths.Serialization;
 using BRINENOR.Shapes.Common.Connections;
 using BRINENOR.Utils;
 using BRINENOR.Utils.Mathematics;
@@ -89,9 +87,9 @@ namespace BRINENOR.Shapes.Common.Connections
 			{
 				if (connection != null)
 				{
-					// Only geometry-typed paths are invalidated here, and null entries in the
+					// Only orthogonal paths are invalidated here, and null entries in the
 					// diagram are skipped.
-					if (connection.Path.PathType == PathDataType.Geometry)
+					if (connection.Path.PathType == PathDataType.Orthogonal)
 					{
 						if (CollisionHelper.IsIntersecting(((IShape)connection).Bounds, bounds))
 						{
@@ -111,7 +109,7 @@ namespace BRINENOR.Shapes.Common.Connections
 			// A path with fewer than two points has no segments, so its length is 0.
 			for (int i = 0; i < path.Points.Count - 1; ++i)
 			{
-				length += path.Points[i].Length(path.Points[i + 1]);
+				length += MathExtensions.Length(path.Points[i], path.Points[i + 1]);
 			}
 
 			return length;
@@ -133,7 +131,7 @@ namespace BRINENOR.Shapes.Common.Connections
 				var p1 = points[i];
 				var p2 = points[i + 1];
 
-				var length = p1.Length(p2);
+				var length = MathExtensions.Length(p1, p2);
 				// Only a segment that strictly overshoots the remaining distance holds the
 				// midpoint, and zero-length segments are skipped so the division below never
 				// divides by zero. If the midpoint falls exactly on a vertex, the remaining
@@ -304,7 +302,7 @@ namespace BRINENOR.Shapes.Common.Connections
 
 #region Methods: Helper
 
-		public static ShapeSide GetOrientation(Point connectorPosition, Rect nodeBounds)
+		public static ShapeSide GetOrientation(this Point connectorPosition, Rect nodeBounds)
 		{
 			var orientation = ShapeSide.Undefined;
 			var nodeCenter = new Point(nodeBounds.X + nodeBounds.Width * 0.5, nodeBounds.Y + nodeBounds.Height * 0.5);

@@ -407,9 +407,9 @@ namespace BRINENOR.Shapes.Common.Connections
           foreach (var connector in list.OfType<IConnector>())
           {
             if ((connector != null)
-              && (connector.Direction == ConnectorDirection.InOut
-                || ((connector.Direction == ConnectorDirection.In) && (this.Connection.Sink == this))
-                || ((connector.Direction == ConnectorDirection.Out) && (this.Connection.Source == this))))
+              && (connector.Direction == ConnectorDirection.Undirected
+                || ((connector.Direction == ConnectorDirection.Input) && (this.Connection.Sink == this))
+                || ((connector.Direction == ConnectorDirection.Output) && (this.Connection.Source == this))))
             {
               var connectedNode = connector.Node;
               if ((connectedNode == null) || (connectedNode.Connectors == null))

@@ -46,7 +46,11 @@ namespace BRINENOR.Shapes.Common.Connections
 		/// <summary>
 		/// Rhombus decorator.
 		/// </summary>
-		Rhombus
+		Rhombus,
+		/// <summary>
+		/// Cross decorator.
+		/// </summary>
+		Cross
 	}
 
 	/// <summary>

@@ -298,7 +298,7 @@ namespace BRINENOR.Utils.Windows
         /// <summary>
         /// Creates a path geometry for a single segment.
         /// </summary>
-        public static PathGeometry CreatePathGeometryForSingleSegment(Point startPosition, PathSegment segment)
+        public static PathGeometry CreatePathGeometryForSingleSegment(this Point startPosition, PathSegment segment)
         {
             return new PathGeometry
             {
