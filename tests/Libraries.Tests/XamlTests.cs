@@ -95,5 +95,34 @@ namespace Libraries.Tests
             box.Padding = new Thickness(5);
             Assert.Equal(new Thickness(5), frame.Padding);
         }
+            [Fact]
+        public void GoToState_finds_the_states_that_the_template_root_declares()
+        {
+            var style = (Style)XamlReader.Load(
+                @"<Style xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation"" xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"" TargetType=""ContentControl"">
+                    <Setter Property=""Template"">
+                      <Setter.Value>
+                        <ControlTemplate TargetType=""ContentControl"">
+                          <Grid>
+                            <VisualStateManager.VisualStateGroups>
+                              <VisualStateGroup x:Name=""CommonStates"">
+                                <VisualStateGroup.Transitions><VisualTransition GeneratedDuration=""0:0:0.2"" /></VisualStateGroup.Transitions>
+                                <VisualState x:Name=""Normal"" />
+                                <VisualState x:Name=""Connected""><Storyboard><DoubleAnimation To=""1"" /></Storyboard></VisualState>
+                              </VisualStateGroup>
+                            </VisualStateManager.VisualStateGroups>
+                          </Grid>
+                        </ControlTemplate>
+                      </Setter.Value>
+                    </Setter>
+                  </Style>");
+            var control = new ContentControl { Style = style };
+            control.ApplyTemplate();
+
+            Assert.True(VisualStateManager.GoToState(control, "Connected", true));
+            Assert.False(VisualStateManager.GoToState(control, "Pressed", true));
+            var group = (VisualStateGroup)VisualStateManager.GetVisualStateGroups((FrameworkElement)VisualTreeHelper.GetChild(control, 0))[0];
+            Assert.Equal("Connected", group.CurrentState.Name);
+        }
     }
 }
