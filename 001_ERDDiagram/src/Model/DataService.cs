@@ -1,15 +1,12 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.ServiceModel;
 using System.Collections.ObjectModel;
 using System.Linq;
 using ERDDiagram.ViewModel;
 using ERDDiagram.helpers;
 using ERDDiagram.CrmSdk;
-using ERDDiagram.DataModel;
 
 
 namespace ERDDiagram.Model
