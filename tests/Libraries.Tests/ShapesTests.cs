@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.ComponentModel.Composition.Hosting;
+using System.Windows.Printing;
+using BRINENOR.Layout;
 using BRINENOR.Shapes.Common;
+using BRINENOR.Shapes.Common.Meta;
 using BRINENOR.Shapes.Common.Clipboard;
 using BRINENOR.Shapes.Common.IO;
 using Xunit;
@@ -14,6 +18,29 @@ namespace Libraries.Tests
     public class ShapesTests
     {
         public sealed class Box : NodeBase { }
+
+        [ExportShapeCatalog(1, "Tests")]
+        public sealed class BoxCatalog : ShapeCatalogBase
+        {
+            public BoxCatalog() : base("Boxes") { }
+        }
+
+        /// <summary>Puts the graph's nodes in one row, 100 apart.</summary>
+        private sealed class RowLayout : ILayout
+        {
+            public LayoutResult Arrange(Graph graph)
+            {
+                for (int i = 0; i < graph.Nodes.Count; i++) { graph.Nodes[i].X = 100 * i; graph.Nodes[i].Y = 0; }
+                return new LayoutResult(graph);
+            }
+        }
+
+        private static Diagram NewDiagram(params IShape[] shapes)
+        {
+            var diagram = new Diagram();
+            foreach (var shape in shapes) diagram.AddShape(shape);
+            return diagram;
+        }
 
         private static Box NewBox(string text, double x, double y)
         {
@@ -40,6 +67,85 @@ namespace Libraries.Tests
             Assert.Equal(new Point(10, 20), ((Box)read.Shapes[0]).Position);
             Assert.Equal(new Point(100, 40), ((Box)read.Shapes[1]).Position);
             Assert.Equal(30, ((Box)read.Shapes[1]).Height);
+        }
+    
+
+        [Fact]
+        public void Clipboards_store_copies_that_paste_into_a_diagram()
+        {
+            foreach (IShapeClipboard clipboard in new IShapeClipboard[] { new CloningShapeClipboard(), new IsolatedStorageShapeClipboard() })
+            {
+                var box = NewBox("A", 10, 20);
+                var diagram = NewDiagram(box);
+                clipboard.Copy(new List<IShape> { box });
+                box.Position = new Point(70, 70);
+
+                var pasted = clipboard.GetStoredShapes();
+                foreach (var shape in pasted) diagram.AddShape(shape);
+
+                Assert.Equal(2, diagram.Nodes.Count);
+                Assert.NotSame(box, pasted[0]);
+                Assert.Equal(new Point(10, 20), ((INode)pasted[0]).Position);
+            }
+        }
+
+        [Fact]
+        public void Committed_state_is_undone_and_redone()
+        {
+            var box = NewBox("A", 10, 20);
+            var diagram = NewDiagram(box);
+            State state = null;
+            diagram.StateTracker.ChangesCommitted += (s, e) => state = e.State;
+
+            diagram.StateTracker.StartTransaction("Move");
+            box.Position = new Point(40, 50);
+            diagram.StateTracker.CommitTransaction();
+
+            state.ResetChanges();
+            Assert.Equal(new Point(10, 20), box.Position);
+            state.Apply();
+            Assert.Equal(new Point(40, 50), box.Position);
+        }
+
+        [Fact]
+        public void Shapes_are_grouped_and_ungrouped()
+        {
+            var a = NewBox("A", 10, 20);
+            var b = NewBox("B", 100, 40);
+            var diagram = NewDiagram(a, b);
+
+            var group = diagram.GroupShapes<CompositeNode>(new IShape[] { a, b });
+            Assert.Contains(group, diagram.Nodes);
+            Assert.Equal(new IShape[] { a, b }, group.Shapes);
+            Assert.False(a.IsSelectable);
+
+            var freed = diagram.UngroupShape(group).ToList();
+            Assert.Equal(new IShape[] { a, b }, freed);
+            Assert.DoesNotContain(group, diagram.Nodes);
+            Assert.True(a.IsSelectable && a.IsSelected && b.IsSelected);
+        }
+
+        [Fact]
+        public void Printer_prints_the_diagram_as_one_page()
+        {
+            var box = NewBox("A", 10, 20);
+            var diagram = NewDiagram(box);
+
+            DiagramPrinter.PrintDocument(diagram);
+
+            Assert.Contains(PrintDocument.Printed, p => p.Key == "BRINENOR Print Diagram" && p.Value == diagram);
+            Assert.True(box.IsConnectable);
+        }
+
+        [Fact]
+        public void Catalog_repository_imports_exported_catalogs()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(CompositionShapeCatalogRepository), typeof(BoxCatalog)));
+
+            var catalogs = container.GetExportedValue<IShapeCatalogRepository>().Catalogs;
+
+            Assert.Equal("Tests", Assert.Single(catalogs).Metadata.CategoryName);
+            Assert.Equal("Boxes", catalogs[0].Value.Name);
         }
     }
 }
