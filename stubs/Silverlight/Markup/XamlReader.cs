@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
 namespace System.Windows.Markup
@@ -12,6 +13,7 @@ namespace System.Windows.Markup
         /// <summary>Each assembly's themes/generic.xaml once read (null when it has none).</summary>
         private static readonly Dictionary<Assembly, ResourceDictionary> Themes = new Dictionary<Assembly, ResourceDictionary>();
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object Load(string xaml)
         {
             return new XamlBuilder(Assembly.GetCallingAssembly(), null, null, null).BuildRoot(XDocument.Parse(xaml).Root, null);

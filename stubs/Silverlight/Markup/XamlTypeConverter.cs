@@ -31,8 +31,8 @@ namespace System.Windows.Markup
         internal static object FromString(string text, Type type, Func<string, Type> resolveType)
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
-            text = text.Trim();
             if (type == typeof(string) || type == typeof(object)) return text;
+            text = text.Trim();
             if (type.IsEnum) return Enum.Parse(type, text, true);
             if (type == typeof(double))
             {
