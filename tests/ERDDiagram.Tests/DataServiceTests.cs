@@ -90,6 +90,7 @@ namespace ERDDiagram.Tests
         [Fact]
         public void EntityByMetadataId()
         {
+            Entity("systemuser");
             EntityClass project = Run(done => _data.GetEntityById(ProjectId, (e, x) => done()));
             Assert.Equal("new_project", project.LogicalName);
             Assert.Equal(6, project.Attributes.Count);

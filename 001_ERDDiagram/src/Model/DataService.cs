@@ -552,13 +552,14 @@ namespace ERDDiagram.Model
 
 
         /// <summary>
-        /// Does not reset _entity, so the response's fields, attributes and relationships are added
-        /// to whatever object _entity holds at that point.
+        /// Starts from a new placeholder, as GetEntity does, so the response is not added to the
+        /// entity of an earlier call.
         /// </summary>
         public EntityClass GetEntityById(Guid entityId, Action<EntityClass, Exception> callback)
         {
             try
             {
+                _entity = new EntityClass("", "", false, Guid.Empty);
                 Uri ServerUrl = new Uri(ClientScript.GetServerUrl());
                 _callback = callback;
                 ExecuteRetrieveEntityById(entityId, ServerUrl);
