@@ -90,7 +90,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
         private void AssociatedObject_PathChanged(object sender, ValueChangedEventArgs<IConnection, PathData> e) {
             // A path that stops being a polyline hides the adorner, which releases the handles
             // through OnCollapsed.
-            if (AssociatedObject.Path.PathType == PathDataType.Polyline) {
+            if (AssociatedObject.Path.PathType == PathDataType.Orthogonal) {
                 ChangeVisibility();
 
                 // A path change that came from outside rebuilds every handle; one caused by our
@@ -143,7 +143,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
                     PathDataSegmentCollectionOptimizer.Optimize(_segments);
                 }
 
-                var path = new PathData(PathDataType.Polyline, _segments.ToPoints());
+                var path = new PathData(PathDataType.Orthogonal, _segments.ToPoints());
                 AssociatedObject.Path = path;
                 AssociatedObject.Path.IsModified = true;
             }
@@ -179,7 +179,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
         private void CreateTransformers() {
             // A polyline with two points has a single segment with nothing to reshape, so at least
             // three points are required.
-            if (AssociatedObject.Path.PathType == PathDataType.Polyline && AssociatedObject.Path.Points.Count > 2 && _transformerGrid != null && _transformerGrid.Children != null) {
+            if (AssociatedObject.Path.PathType == PathDataType.Orthogonal && AssociatedObject.Path.Points.Count > 2 && _transformerGrid != null && _transformerGrid.Children != null) {
                 var segments = new PathDataSegmentCollection(AssociatedObject.Path.Points);
                 segments.CollectionChanged += this.segments_CollectionChanged;
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.Contracts;
 using System.Windows;
 using System.Windows.Controls;
-using BRINENOR.Utils.Collections.Generic;
 
 namespace BRINENOR.Shapes.Common.Interactivity {
 	/// <summary>

@@ -3,7 +3,6 @@ using System.Diagnostics.Contracts;
 using System.Windows;
 using BRINENOR.Shapes.Common.Connections;
 using BRINENOR.Shapes.Common.Interactivity.Utils;
-using BRINENOR.Shapes.Common.Mathematics;
 using BRINENOR.Utils.Mathematics;
 using BRINENOR.Utils.Windows;
 using System.Windows.Markup;
@@ -94,7 +93,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 				IConnector relatedConnector = sender as IConnector;
 				if (relatedConnector != null) {
 					// Check connection direction
-					if (relatedConnector.Direction == ConnectorDirection.Out || relatedConnector.Direction == ConnectorDirection.Any) {
+					if (relatedConnector.Direction == ConnectorDirection.Output || relatedConnector.Direction == ConnectorDirection.Undirected) {
 						// The first drag deltas only prepare the drag; once a connection exists,
 						// later deltas move its sink end.
 						if (this._connection != null && this._diagram != null) {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using BRINENOR.Shapes.Common.Interfaces;
 using BRINENOR.Shapes.Common.Connections;
 using BRINENOR.Shapes.Common.Interactivity.Utils;
 using BRINENOR.Utils;

@@ -3,7 +3,6 @@ namespace BRINENOR.Shapes.Common.Interactivity
     using System;
     using System.Windows.Input;
     using BRINENOR.Utils.Windows;
-    using BRINENOR.Shapes.Common.Interfaces;
 
     public class ShapeSelectionBehavior : ShapeBaseBehavior<ShapeBase>
     {

@@ -9,7 +9,6 @@ namespace BRINENOR.Shapes.Common.Interactivity
     using System.Windows.Input;
     using System.Windows.Media;
     using BRINENOR.Utils.Windows;
-    using BRINENOR.Shapes.Common.Interfaces;
 
     /// <summary>
     /// The template part is optional: without a TextBox the adorner still shows and hides, but

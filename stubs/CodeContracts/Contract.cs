@@ -21,6 +21,11 @@ namespace System.Diagnostics.Contracts
         }
 
         [Conditional("CONTRACTS_FULL")]
+        public static void Requires(bool condition, string userMessage)
+        {
+        }
+
+        [Conditional("CONTRACTS_FULL")]
         public static void Ensures(bool condition)
         {
         }

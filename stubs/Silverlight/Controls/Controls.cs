@@ -73,12 +73,13 @@ namespace System.Windows.Controls
         internal override bool ApplyTemplateCore()
         {
             if (_templateApplied) return false;
-            _templateApplied = true;
             if (Template == null && DefaultStyleKey is Type)
             {
                 Style theme = Markup.XamlReader.FindThemeStyle((Type)DefaultStyleKey);
                 if (theme != null) theme.Apply(this);
             }
+            // After the theme style, whose Template setter would otherwise ask for a second template.
+            _templateApplied = true;
             if (_templateRoot != null) { RemoveVisualChild(_templateRoot); _templateRoot = null; }
             ControlTemplate template = Template;
             if (template == null) return false;
