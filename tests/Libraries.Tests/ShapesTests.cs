@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.ComponentModel.Composition.Hosting;
 using System.Windows.Printing;
 using BRINENOR.Layout;
 using BRINENOR.Shapes.Common;
 using BRINENOR.Shapes.Common.Meta;
 using BRINENOR.Shapes.Common.Clipboard;
+using BRINENOR.Shapes.Common.Connections;
 using BRINENOR.Shapes.Common.IO;
 using Xunit;
 
@@ -126,6 +128,25 @@ namespace Libraries.Tests
         }
 
         [Fact]
+        public void Layout_manager_places_nodes_where_the_layout_puts_them()
+        {
+            var a = NewBox("A", 300, 300);
+            var b = NewBox("B", 10, 500);
+            var diagram = NewDiagram(a, b);
+            var popup = new Popup { Child = diagram, IsOpen = true };
+            try
+            {
+                diagram.Dispatcher.ProcessQueue();
+                var size = new DiagramLayoutManager(diagram, new RowLayout()) { PositionOffset = new Point(5, 5) }.ApplyLayout();
+
+                Assert.Equal(new Point(5, 5), a.Position);
+                Assert.Equal(new Point(105, 5), b.Position);
+                Assert.Equal(new Size(150, 30), size);
+            }
+            finally { popup.IsOpen = false; }
+        }
+
+        [Fact]
         public void Printer_prints_the_diagram_as_one_page()
         {
             var box = NewBox("A", 10, 20);
@@ -146,6 +167,52 @@ namespace Libraries.Tests
 
             Assert.Equal("Tests", Assert.Single(catalogs).Metadata.CategoryName);
             Assert.Equal("Boxes", catalogs[0].Value.Name);
+        }
+    
+
+        [Fact]
+        public void Orthogonal_route_runs_between_the_chosen_connectors_around_the_nodes_and_follows_a_moved_node()
+        {
+            var a = new PaintedNode { Position = new Point(100, 100), Width = 60, Height = 40 };
+            var b = new PaintedNode { Position = new Point(300, 120), Width = 60, Height = 40 };
+            var line = new Connection { PathCalculator = new OrthogonalPathCalculator(), SinkDecorator = LineEndDecoratorType.Cross };
+            line.Source.ConnectedNode = a;
+            line.Source.ConnectorIndex = 0;   // a's left connector
+            line.Sink.ConnectedNode = b;
+            line.Sink.ConnectorIndex = 2;     // b's right connector
+            var diagram = NewDiagram(a, b, line);
+            diagram.Width = 600;
+            diagram.Height = 400;
+            var popup = new Popup { Child = diagram, IsOpen = true };
+            try
+            {
+                diagram.Dispatcher.ProcessQueue();
+                AssertRoute(line, new Point(100, 120), new Point(360, 140), a, b);
+                Assert.Same(LineEndDecoratorStyles.Cross, line.SinkDecoratorStyle);
+
+                b.Position = new Point(300, 250);
+                diagram.Dispatcher.ProcessQueue();
+                AssertRoute(line, new Point(100, 120), new Point(360, 270), a, b);
+            }
+            finally { popup.IsOpen = false; }
+        }
+
+        private static void AssertRoute(Connection line, Point start, Point end, params INode[] nodes)
+        {
+            var points = line.Path.Points;
+            Assert.Equal(start, points[0]);
+            Assert.Equal(end, points[points.Count - 1]);
+            for (int i = 1; i < points.Count; i++)
+            {
+                Point p = points[i - 1], q = points[i];
+                Assert.True(p.X == q.X || p.Y == q.Y, "not orthogonal: " + string.Join(" ", points));
+                foreach (var node in nodes)
+                {
+                    bool crosses = Math.Max(p.X, q.X) > node.Position.X && Math.Min(p.X, q.X) < node.Position.X + node.Width
+                        && Math.Max(p.Y, q.Y) > node.Position.Y && Math.Min(p.Y, q.Y) < node.Position.Y + node.Height;
+                    Assert.False(crosses, "through a node: " + string.Join(" ", points));
+                }
+            }
         }
     }
 }

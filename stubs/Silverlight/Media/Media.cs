@@ -46,6 +46,8 @@ namespace System.Windows.Media
         public override string ToString() { return Color.ToString(); }
     }
 
+    public enum Stretch { None, Fill, Uniform, UniformToFill }
+
     public sealed class PointCollection : Collection<Point>
     {
         public PointCollection() { }
