@@ -84,5 +84,19 @@ namespace Libraries.Tests
             Pump(diagram);
             Assert.Equal(2, commits);
         }
+            [Fact]
+        public void Selected_node_is_resized_by_its_corner_thumb()
+        {
+            var box = NewBox(100, 100);
+            Interactions.GetAdorners(box).Add(new NodeBaseScalingAdorner());
+            var diagram = Show(box);
+            box.IsSelected = true;
+            Pump(diagram);
+
+            Drag(new Point(150, 130), new Point(170, 140));
+            Pump(diagram);
+            Assert.Equal(new Size(70, 40), new Size(box.Width, box.Height));
+            Assert.Equal(new Point(100, 100), box.Position);
+        }
     }
 }
