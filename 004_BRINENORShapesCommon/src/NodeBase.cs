@@ -348,9 +348,9 @@ namespace BRINENOR.Shapes.Common
             double scaleY = this.IsFlippedAtXAxis ? -1 : 1;
 
             _transform.ScaleY = scaleY;
-            // The event carries the previous X flip and the current one, so listeners can tell
-            // which way the node turned.
-            Transformation transformation = new Transformation(this, this.ActualWidth, this.ActualHeight, oldFlippedX, this.IsFlippedAtXAxis);
+            // The event carries the previous X flip and the current Y flip, matching the argument
+            // order used for the Y-axis change.
+            Transformation transformation = new Transformation(this, this.ActualWidth, this.ActualHeight, oldFlippedX, this.IsFlippedAtYAxis);
             this.OnTransformed(new ValueChangedEventArgs<INode, Transformation>(this, transformation));
         }
 

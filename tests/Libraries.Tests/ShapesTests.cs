@@ -214,5 +214,40 @@ namespace Libraries.Tests
                 }
             }
         }
+    
+        [Fact]
+        public void Undo_of_an_X_flip_leaves_the_Y_flip_alone()
+        {
+            var box = NewBox("A", 10, 20);
+            var diagram = NewDiagram(box);
+            State state = null;
+            diagram.StateTracker.ChangesCommitted += (s, e) => state = e.State;
+            diagram.StateTracker.StartTransaction("Flip");
+            box.IsFlippedAtXAxis = true;
+            diagram.StateTracker.CommitTransaction();
+            state.ResetChanges();
+            Assert.Equal("False False", box.IsFlippedAtXAxis + " " + box.IsFlippedAtYAxis);
+        }
+
+        [Fact]
+        public void Empty_shapes_document_reads_back()
+        {
+            var stream = new MemoryStream();
+            new ShapesDocument { Description = "none" }.WriteDiagram(stream);   // <Children> with no Item
+            stream.Position = 0;
+            var read = new ShapesDocument();
+            read.ReadDiagram(stream);
+            Assert.Equal("none", read.Description);
+        }
+
+        [ExportShapeCatalog]
+        public sealed class PlainCatalog : ShapeCatalogBase { public PlainCatalog() : base("Plain") { } }
+
+        [Fact]
+        public void Catalog_with_the_plain_export_attribute_is_imported()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(CompositionShapeCatalogRepository), typeof(PlainCatalog)));
+            Assert.Single(container.GetExportedValue<IShapeCatalogRepository>().Catalogs);
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace BRINENOR.Shapes.Common.Meta
         /// <summary>
         /// Initializes a new instance of the <see cref="ExportShapeCatalogAttribute"/> class.
         /// </summary>
-        public ExportShapeCatalogAttribute() { }
+        public ExportShapeCatalogAttribute() : base(typeof(ShapeCatalogBase)) { }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ExportShapeCatalogAttribute"/> class.

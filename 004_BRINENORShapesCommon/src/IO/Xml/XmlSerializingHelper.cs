@@ -66,7 +66,7 @@ namespace BRINENOR.Shapes.Common.IO.Xml
                     }
                 }
             }
-            writer.WriteEndElement(); // Children
+            writer.WriteFullEndElement(); // Children
         }
 
         /// <summary>
