@@ -363,9 +363,17 @@ namespace System.Windows.Controls
         protected virtual void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
             var presenter = element as ContentPresenter;
-            if (presenter != null && presenter != item) { presenter.ContentTemplate = ItemTemplate; presenter.Content = item; }
+            if (presenter != null && presenter != item) { presenter.ContentTemplate = ItemTemplate ?? MemberTemplate(); presenter.Content = item; }
         }
         protected virtual void ClearContainerForItemOverride(DependencyObject element, object item) { }
+
+        /// <summary>With a DisplayMemberPath, an item shows as the text of that member.</summary>
+        private DataTemplate MemberTemplate()
+        {
+            string path = DisplayMemberPath;
+            if (string.IsNullOrEmpty(path)) return null;
+            return new DataTemplate { Build = p => { var text = new TextBlock(); text.SetBinding(TextBlock.TextProperty, new Data.Binding(path)); return text; } };
+        }
 
         internal override bool ApplyTemplateCore()
         {

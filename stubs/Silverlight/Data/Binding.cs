@@ -73,11 +73,11 @@ namespace System.Windows.Data
         internal override void Attach(DependencyObject target, DependencyProperty property)
         {
             _target = target; _property = property;
-            var element = target as FrameworkElement;
+            var element = HostElement;
             if (_binding.Source == null && _binding.ElementName == null && _binding.RelativeSource == null && element != null)
             {
                 // The source is the DataContext, which may change later.
-                Watch(target, FrameworkElement.DataContextProperty);
+                Watch(element, FrameworkElement.DataContextProperty);
             }
             else if (_binding.ElementName != null && element != null)
             {
@@ -88,11 +88,24 @@ namespace System.Windows.Data
 
         private void OnTargetLoaded(object sender, RoutedEventArgs e) { Refresh(); }
 
+        /// <summary>The element whose DataContext and names the binding uses: the target, or the element a trigger action is attached to.</summary>
+        private FrameworkElement HostElement
+        {
+            get
+            {
+                var attached = _target as Interactivity.IAttachedObject;
+                return (_target as FrameworkElement) ?? (attached == null ? null : attached.AssociatedObject as FrameworkElement);
+            }
+        }
+
+        /// <summary>Starts again, for a target that has just been attached to an element.</summary>
+        internal void Rebind() { Detach(); Attach(_target, _property); }
+
         internal override void Detach()
         {
             foreach (var unhook in _unhook) unhook();
             _unhook.Clear();
-            var element = _target as FrameworkElement;
+            var element = HostElement;
             if (element != null) element.Loaded -= OnTargetLoaded;
             UnhookPath();
         }
@@ -111,7 +124,7 @@ namespace System.Windows.Data
         private object ResolveSource()
         {
             if (_binding.Source != null) return _binding.Source;
-            var element = _target as FrameworkElement;
+            var element = HostElement;
             if (_binding.ElementName != null) return element == null ? null : element.FindName(_binding.ElementName);
             if (_binding.RelativeSource != null)
             {
