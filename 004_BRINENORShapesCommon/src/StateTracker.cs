@@ -143,6 +143,7 @@ namespace BRINENOR.Shapes.Common
             _diagram.ShapeAppearanceChanged += diagram_ShapeAppearanceChanged;
             _diagram.ShapeReordered += diagram_ShapeReordered;
             _diagram.ShapeTextChanged += diagram_ShapeTextChanged;
+            _diagram.ShapeVisibilityChanged += diagram_ShapeVisibilityChanged;
             _diagram.ShapeAdded += diagram_ShapeAdded;
             _diagram.ShapeRemoved += diagram_ShapeRemoved;
             _diagram.Grouped += diagram_Grouped;
@@ -179,6 +180,16 @@ namespace BRINENOR.Shapes.Common
 
         void diagram_ShapeReordered(object sender, ValueChangedEventArgs<IShape, Int32> e) {
             OnDiagramShapeReordered(e);
+        }
+
+        void diagram_ShapeVisibilityChanged(object sender, ValueChangedEventArgs<IShape, Visibility> e) {
+            if (TransactionLevel > 0 && IsEnabled == true) {
+                var info = GetShapeInfo(e.Target);
+
+                if (info.Visibility.HasValue == false) {
+                    info.Visibility = e.OldValue;
+                }
+            }
         }
 
         void diagram_ShapeAdded(object sender, ShapeEventArgs e) {

@@ -249,5 +249,19 @@ namespace Libraries.Tests
             var container = new CompositionContainer(new TypeCatalog(typeof(CompositionShapeCatalogRepository), typeof(PlainCatalog)));
             Assert.Single(container.GetExportedValue<IShapeCatalogRepository>().Catalogs);
         }
+    
+        [Fact]
+        public void Hiding_a_shape_is_undone()
+        {
+            var box = NewBox("A", 10, 20);
+            var diagram = NewDiagram(box);
+            State state = null;
+            diagram.StateTracker.ChangesCommitted += (s, e) => state = e.State;
+            diagram.StateTracker.StartTransaction("Hide");
+            box.Visibility = Visibility.Collapsed;
+            diagram.StateTracker.CommitTransaction();
+            state.ResetChanges();
+            Assert.Equal(Visibility.Visible, box.Visibility);
+        }
     }
 }
