@@ -1,17 +1,13 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using MEFedMVVM.ViewModelLite;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using ERDDiagram.ViewModel;
 using MEFedMVVM.Common;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
 using GalaSoft.MvvmLight.Ioc;
 using System.Windows.Interactivity;
 using System.Windows.Browser;
