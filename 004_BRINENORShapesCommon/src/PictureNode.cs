@@ -300,17 +300,18 @@ namespace BRINENOR.Shapes.Common
 
             if (pictureClone != null)
             {
-                // The stream is copied only for a valid image, so the clone owns its own stream
-                // rather than sharing this one.
-                if (this.Source != null && this.IsValidImage)
+                // The clone owns its own copy of the stream. A loaded image is kept in
+                // OriginalStream (Source is cleared after loading); one not loaded yet is in Source.
+                // SourceKey goes first, because setting Source loads the image.
+                pictureClone.SourceKey = this.SourceKey;
+                Stream image = this.IsValidImage ? this.OriginalStream : this.Source;
+                if (image != null)
                 {
                     Stream copy = new MemoryStream();
-                    CopyStream(copy, this.Source);
+                    CopyStream(copy, image);
 
                     pictureClone.Source = copy;
                 }
-
-                pictureClone.SourceKey = this.SourceKey;
             }
 
             return clone;

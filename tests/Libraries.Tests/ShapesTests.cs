@@ -263,5 +263,29 @@ namespace Libraries.Tests
             state.ResetChanges();
             Assert.Equal(Visibility.Visible, box.Visibility);
         }
+
+        [Fact]
+        public void Pasted_picture_keeps_its_loaded_image()
+        {
+            // A PNG header: 4 x 3 pixels.
+            var png = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 4, 0, 0, 0, 3 };
+            var picture = new PictureNode { SourceKey = "pic", Width = 40, Height = 30 };
+            var diagram = NewDiagram(picture);
+            var popup = new Popup { Child = diagram, IsOpen = true };
+            try
+            {
+                diagram.Dispatcher.ProcessQueue();
+                picture.Source = new MemoryStream(png);
+                var clipboard = new CloningShapeClipboard();
+                clipboard.Copy(new List<IShape> { picture });
+                var pasted = (PictureNode)clipboard.GetStoredShapes()[0];
+                diagram.AddShape(pasted);
+                diagram.Dispatcher.ProcessQueue();
+                Assert.True(pasted.IsValidImage);
+                Assert.Equal(png, ((MemoryStream)pasted.OriginalStream).ToArray());
+            }
+            finally { popup.IsOpen = false; }
+        }
     }
 }
+
