@@ -65,6 +65,10 @@ namespace Libraries.Tests
 
             Assert.Equal("two boxes", read.Description);
             Assert.Equal(new Size(640, 480), read.ReadDiagramSize(new Size()));
+            var empty = new ShapesDocument();
+            Assert.Null(empty.ReadDiagramSize());
+            empty.WriteDiagramSize(new Size(1, 2));   // after a read that found no size
+            Assert.Equal(new Size(1, 2), empty.ReadDiagramSize());
             Assert.Equal(2, read.Shapes.Count);
             Assert.Equal(new Point(10, 20), ((Box)read.Shapes[0]).Position);
             Assert.Equal(new Point(100, 40), ((Box)read.Shapes[1]).Position);

@@ -21,8 +21,7 @@ namespace BRINENOR.Shapes.Common.IO
         #region Extension Methods
 
         /// <summary>
-        /// Properties.Add is used, so calling this twice on the same document adds the keys a
-        /// second time rather than overwriting them.
+        /// Calling this again on the same document, or after ReadDiagramSize, overwrites the keys.
         /// </summary>
         public static void WriteDiagramSize(
             this ShapesDocument document,
@@ -33,8 +32,8 @@ namespace BRINENOR.Shapes.Common.IO
 
             // Written with the current culture and read back with the current culture too; a file
             // saved under one decimal separator may not parse under another.
-            document.Properties.Add(DiagramWidthProperty, size.Width.ToString(CultureInfo.CurrentCulture));
-            document.Properties.Add(DiagramHeightProperty, size.Height.ToString(CultureInfo.CurrentCulture));
+            document.Properties[DiagramWidthProperty] = size.Width.ToString(CultureInfo.CurrentCulture);
+            document.Properties[DiagramHeightProperty] = size.Height.ToString(CultureInfo.CurrentCulture);
         }
 
         public static Size? ReadDiagramSize(
