@@ -26,6 +26,12 @@ namespace BRINENOR.Shapes.Common.Interactivity {
         public override void OnApplyTemplate() {
             BindXamlElements();
 
+            // The template arrives only once the adorner is visible, after OnVisible ran with no
+            // grid, so the handles of the first selection are created here.
+            if (Visibility == Visibility.Visible && _transformers.Count == 0) {
+                CreateTransformers();
+            }
+
             base.OnApplyTemplate();
         }
 

@@ -1,12 +1,10 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Interactivity;
-using System.Windows.Markup;
 using BRINENOR.Shapes.Common;
+using BRINENOR.Shapes.Common.Connections;
 using BRINENOR.Shapes.Common.Interactivity;
 using BRINENOR.Utils.Windows.Interactivity;
 using Xunit;
@@ -19,11 +17,20 @@ namespace Libraries.Tests
     {
         public sealed class Box : NodeBase { }
 
-        private readonly Popup _host = new Popup();
+        /// <summary>The page the diagrams are shown on: the application's root visual, which can be set once per run
+        /// (the line adorners hit-test from the root visual, which a popup is not under).</summary>
+        private static readonly Canvas Page = NewPage();
+
+        private static Canvas NewPage()
+        {
+            var page = new Canvas();
+            new Application().RootVisual = page;
+            return page;
+        }
 
         public void Dispose()
         {
-            _host.IsOpen = false;
+            Page.Children.Clear();
             InputManager.Modifiers = ModifierKeys.None;
         }
 
@@ -32,8 +39,7 @@ namespace Libraries.Tests
         {
             var diagram = new Diagram { Width = 800, Height = 600 };
             foreach (var shape in shapes) diagram.AddShape(shape);
-            _host.Child = diagram;
-            _host.IsOpen = true;
+            Page.Children.Add(diagram);
             Pump(diagram);
             return diagram;
         }
@@ -97,6 +103,63 @@ namespace Libraries.Tests
             Pump(diagram);
             Assert.Equal(new Size(70, 40), new Size(box.Width, box.Height));
             Assert.Equal(new Point(100, 100), box.Position);
+        }
+
+        /// <summary>A line from a's right connector to b's left connector, routed orthogonally, with the app's line behaviors and adorners.</summary>
+        private static Connection NewLine(INode a, INode b)
+        {
+            var line = new Connection { PathCalculator = new OrthogonalPathCalculator() };
+            line.Source.ConnectedNode = a;
+            line.Source.ConnectorIndex = 2;
+            line.Sink.ConnectedNode = b;
+            line.Sink.ConnectorIndex = 0;
+            Interaction.GetBehaviors(line).Add(new ShapeSelectionBehavior());
+            Interaction.GetBehaviors(line).Add(new ConnectionMovementBehavior());
+            Interactions.GetAdorners(line).Add(new ConnectionPointAdorner());
+            Interactions.GetAdorners(line).Add(new ConnectionSegmentAdorner());
+            return line;
+        }
+
+        [Fact]
+        public void Line_end_is_dragged_onto_another_connector_and_to_a_free_point()
+        {
+            var a = new PaintedNode { Position = new Point(100, 100), Width = 60, Height = 40 };
+            var b = new PaintedNode { Position = new Point(300, 100), Width = 60, Height = 40 };
+            var c = new PaintedNode { Position = new Point(300, 300), Width = 60, Height = 40 };
+            var line = NewLine(a, b);
+            var diagram = Show(a, b, c, line);
+            Drag(new Point(230, 120), new Point(230, 120));   // a click selects the line and shows its end handles
+            Pump(diagram);
+
+            Drag(new Point(300, 120), new Point(330, 300));   // the sink's handle onto c's top connector
+            Pump(diagram);
+            Assert.Same(c, line.Sink.ConnectedNode);
+            Assert.Equal(1, line.Sink.ConnectorIndex);
+            Assert.Equal("160,120 292,120 292,292 330,292 330,300", string.Join(" ", line.Path.Points));
+
+            Drag(new Point(330, 300), new Point(500, 200));   // and on to a free point
+            Pump(diagram);
+            Assert.Null(line.Sink.ConnectedNode);
+            Assert.Equal(-1, line.Sink.ConnectorIndex);
+            Assert.Equal("160,120 292,120 292,200 500,200", string.Join(" ", line.Path.Points));
+        }
+
+        [Fact]
+        public void Middle_segment_of_an_orthogonal_line_is_dragged_sideways()
+        {
+            var a = new PaintedNode { Position = new Point(100, 100), Width = 60, Height = 40 };
+            var b = new PaintedNode { Position = new Point(300, 200), Width = 60, Height = 40 };
+            var line = NewLine(a, b);
+            var diagram = Show(a, b, line);
+            Assert.Equal("160,120 292,120 292,220 300,220", string.Join(" ", line.Path.Points));
+
+            // The first click selects the line and shows its segment handles (a slip left them out until a second selection).
+            Drag(new Point(170, 120), new Point(170, 120));
+            Pump(diagram);
+            Drag(new Point(292, 170), new Point(317, 172));
+            Pump(diagram);
+            Assert.Equal(PathDataType.Orthogonal, line.Path.PathType);
+            Assert.Equal("160,120 317,120 317,220 300,220", string.Join(" ", line.Path.Points));
         }
     }
 }
