@@ -453,6 +453,8 @@ namespace Host
         {
             while (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
             _out.WriteLine("exception: " + ex.GetType().FullName + ": " + ex.Message);
+            string where = (ex.StackTrace ?? "").Split('\n').FirstOrDefault(l => l.Trim().StartsWith("at ")) ?? "";
+            if (where.Length > 0) _out.WriteLine("  " + where.Trim());
             bool handled = false;
             try
             {
