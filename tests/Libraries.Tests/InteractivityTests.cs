@@ -161,5 +161,48 @@ namespace Libraries.Tests
             Assert.Equal(PathDataType.Orthogonal, line.Path.PathType);
             Assert.Equal("160,120 317,120 317,220 300,220", string.Join(" ", line.Path.Points));
         }
+
+        [Fact]
+        public void Selected_node_is_rotated_by_its_round_handle()
+        {
+            var box = NewBox(100, 100);
+            Interactions.GetAdorners(box).Add(new NodeBaseRotationAdorner());
+            var diagram = Show(box);
+            box.IsSelected = true;
+            Pump(diagram);
+            int commits = 0;
+            diagram.StateTracker.ChangesCommitted += (s, e) => commits++;
+
+            // The handle sits 24 above the top edge's middle; dragged a quarter turn about the centre (125,115).
+            Drag(new Point(125, 81), new Point(159, 115));
+            Pump(diagram);
+            Assert.Equal(90, box.Rotation, 6);
+            Assert.Equal(1, commits);
+        }
+
+        [Fact]
+        public void Double_click_opens_the_text_editor_and_Enter_commits_the_typed_text()
+        {
+            var box = NewBox(100, 100);
+            Interaction.GetBehaviors(box).Add(new ShapeSelectionBehavior());
+            var editor = new TextEditorAdorner();
+            Interactions.GetAdorners(box).Add(editor);
+            var diagram = Show(box);
+            State state = null;
+            diagram.StateTracker.ChangesCommitted += (s, e) => state = e.State;
+
+            Drag(new Point(110, 110), new Point(110, 110));
+            Drag(new Point(111, 111), new Point(111, 111));
+            Pump(diagram);
+            Assert.Equal(Visibility.Visible, editor.Visibility);
+            ((TextBox)FocusManager.GetFocusedElement()).Text = "Customer";
+            Assert.Equal("Customer", box.Text);
+
+            InputManager.KeyDown(Key.Enter);
+            Pump(diagram);
+            Assert.Equal(Visibility.Collapsed, editor.Visibility);
+            state.ResetChanges();
+            Assert.Equal("A", box.Text);
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace System.Windows
 {
     public abstract class UIElement : DependencyObject
     {
-        public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), new PropertyMetadata(Visibility.Visible, OnLayoutPropertyChanged));
+        public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), new PropertyMetadata(Visibility.Visible, OnVisibilityChanged));
         public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
         public static readonly DependencyProperty RenderTransformProperty = DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), new PropertyMetadata(null));
         public static readonly DependencyProperty RenderTransformOriginProperty = DependencyProperty.Register("RenderTransformOrigin", typeof(Point), typeof(UIElement), new PropertyMetadata(new Point()));
@@ -20,6 +20,21 @@ namespace System.Windows
         protected static void OnLayoutPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((UIElement)d).InvalidateMeasure();
+        }
+
+        /// <summary>A collapsed element also gives up the focus that it or an element inside it held.</summary>
+        private static void OnVisibilityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            OnLayoutPropertyChanged(d, e);
+            var focused = FocusManager.Focused as UIElement;
+            if ((Visibility)e.NewValue != Visibility.Collapsed) return;
+            for (UIElement element = focused; element != null; element = element.VisualParent)
+            {
+                if (element != d) continue;
+                FocusManager.Focused = null;
+                focused.RaiseEvent(UIElementEvents.LostFocus, new RoutedEventArgs { OriginalSource = focused });
+                return;
+            }
         }
 
         public Visibility Visibility { get { return (Visibility)GetValue(VisibilityProperty); } set { SetValue(VisibilityProperty, value); } }

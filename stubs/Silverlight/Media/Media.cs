@@ -110,8 +110,17 @@ namespace System.Windows.Media
             var bounds = new MatrixTransform { Matrix = toRoot }.TransformBounds(new Rect(new Point(), element.RenderSize));
             Rect meet = bounds;
             meet.Intersect(rect);
-            if (!meet.IsEmpty && element.RenderSize.Width + element.RenderSize.Height > 0) hits.Add(element);
+            if (!meet.IsEmpty && element.RenderSize.Width + element.RenderSize.Height > 0 && ShowsSomething(element)) hits.Add(element);
             foreach (var child in Controls.Canvas.InZOrder(element.VisualChildren)) HitTest(child, rect, hits);
+        }
+
+        /// <summary>A leaf, or an element with a shown child that shows something: a host of collapsed elements only (a hidden adorner's container) is not hit.</summary>
+        private static bool ShowsSomething(UIElement element)
+        {
+            if (element.Visibility == Visibility.Collapsed) return false;
+            bool leaf = true;
+            foreach (var child in element.VisualChildren) { leaf = false; if (ShowsSomething(child)) return true; }
+            return leaf;
         }
     }
 }
