@@ -53,7 +53,8 @@ namespace Libraries.Tests
 
         private static Box NewBox(double x, double y)
         {
-            return new Box { Text = "A", Position = new Point(x, y), Width = 50, Height = 30 };
+            // A face to press on: as in Silverlight, only what draws is hit.
+            return new Box { Text = "A", Position = new Point(x, y), Width = 50, Height = 30, Content = new Border { Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White) } };
         }
 
         private static void Drag(Point from, Point to)

@@ -94,33 +94,80 @@ namespace System.Windows.Media
             return FindElementsInHostCoordinates(new Rect(intersectingPoint, intersectingPoint), subtree);
         }
 
-        /// <summary>The elements whose bounds meet a rectangle given in host (root) coordinates, topmost first.</summary>
+        /// <summary>The elements that draw within a rectangle given in host (root) coordinates, and their ancestors, topmost first.</summary>
         public static IEnumerable<UIElement> FindElementsInHostCoordinates(Rect intersectingRect, UIElement subtree)
         {
             var hits = new List<UIElement>();
             if (subtree != null) HitTest(subtree, intersectingRect, hits);
-            hits.Reverse();
             return hits;
         }
 
-        private static void HitTest(UIElement element, Rect rect, List<UIElement> hits)
+        /// <summary>Adds the hit elements of a subtree, topmost first, each before its parent; true if any was hit.</summary>
+        private static bool HitTest(UIElement element, Rect rect, List<UIElement> hits)
         {
-            if (element.Visibility == Visibility.Collapsed || !element.IsHitTestVisible) return;
-            Matrix toRoot = element.TransformToRoot;
-            var bounds = new MatrixTransform { Matrix = toRoot }.TransformBounds(new Rect(new Point(), element.RenderSize));
-            Rect meet = bounds;
-            meet.Intersect(rect);
-            if (!meet.IsEmpty && element.RenderSize.Width + element.RenderSize.Height > 0 && ShowsSomething(element)) hits.Add(element);
-            foreach (var child in Controls.Canvas.InZOrder(element.VisualChildren)) HitTest(child, rect, hits);
+            if (element.Visibility == Visibility.Collapsed || !element.IsHitTestVisible) return false;
+            bool hit = false;
+            var children = new List<UIElement>(Controls.Canvas.InZOrder(element.VisualChildren));
+            for (int i = children.Count - 1; i >= 0; i--) hit |= HitTest(children[i], rect, hits);
+            if (!hit)
+            {
+                Matrix toRoot = element.TransformToRoot;
+                Rect meet = new MatrixTransform { Matrix = toRoot }.TransformBounds(new Rect(new Point(), element.RenderSize));
+                meet.Intersect(rect);
+                hit = !meet.IsEmpty && element.RenderSize.Width + element.RenderSize.Height > 0 && DrawsAt(element, toRoot, rect);
+            }
+            if (hit) hits.Add(element);
+            return hit;
         }
 
-        /// <summary>A leaf, or an element with a shown child that shows something: a host of collapsed elements only (a hidden adorner's container) is not hit.</summary>
-        private static bool ShowsSomething(UIElement element)
+        /// <summary>
+        /// As in Silverlight, an element is hit only where it draws: a panel or border with a
+        /// background, text, a filled shape, or near a stroked shape's lines. Presenters, empty
+        /// panels and transparent-free holders let the press through to what lies under them.
+        /// </summary>
+        private static bool DrawsAt(UIElement element, Matrix toRoot, Rect rect)
         {
-            if (element.Visibility == Visibility.Collapsed) return false;
-            bool leaf = true;
-            foreach (var child in element.VisualChildren) { leaf = false; if (ShowsSomething(child)) return true; }
-            return leaf;
+            var panel = element as Controls.Panel;
+            if (panel != null) return panel.Background != null;
+            var border = element as Controls.Border;
+            if (border != null) return border.Background != null || border.BorderBrush != null;
+            var control = element as Controls.Control;
+            if (control != null) return element.VisualChildrenCount == 0;
+            var shape = element as Shapes.Shape;
+            if (shape != null)
+            {
+                if (shape.Fill != null) return true;
+                if (shape.Stroke == null) return false;
+                var path = shape as Shapes.Path;
+                var line = shape as Shapes.Line;
+                if (path == null && line == null) return true;
+                // Near the stroke: the press's centre, in the shape's own space, within half the
+                // stroke (and half the press's size) of a segment.
+                Point center = toRoot.Inverse().Transform(new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2));
+                double reach = Math.Max(shape.StrokeThickness / 2, 1) + Math.Max(rect.Width, rect.Height) / 2;
+                var points = line != null ? new[] { new Point(line.X1, line.Y1), new Point(line.X2, line.Y2) } : null;
+                if (points != null) return Distance(center, points[0], points[1]) <= reach;
+                var geometry = path.Data as PathGeometry;
+                if (geometry == null) return path.Data != null;
+                foreach (var figure in geometry.Figures)
+                {
+                    Point from = figure.StartPoint;
+                    foreach (var segment in figure.Segments)
+                    {
+                        foreach (var to in segment.Points) { if (Distance(center, from, to) <= reach) return true; from = to; }
+                    }
+                }
+                return false;
+            }
+            return element is Controls.TextBlock || element.VisualChildrenCount == 0 && !(element is Controls.ContentPresenter);
+        }
+
+        private static double Distance(Point p, Point a, Point b)
+        {
+            double dx = b.X - a.X, dy = b.Y - a.Y, length = dx * dx + dy * dy;
+            double t = length == 0 ? 0 : Math.Max(0, Math.Min(1, ((p.X - a.X) * dx + (p.Y - a.Y) * dy) / length));
+            double x = a.X + t * dx - p.X, y = a.Y + t * dy - p.Y;
+            return Math.Sqrt(x * x + y * y);
         }
     }
 }
