@@ -442,9 +442,9 @@ namespace BRINENOR.Shapes.Common.Interactivity
 											 x.BoundingBox.Top <= sourceBB.Bottom
 								 );
 
-			// Picks the candidate with the greatest Top, not the nearest horizontally. The other
-			// three lookups follow the same pattern with their own ordering.
-			var closestSuccessors = successors.OrderByDescending(x => x.BoundingBox.Top)
+			// Picks the nearest candidate, the one with the greatest Right. The other three lookups
+			// follow the same pattern with their own ordering.
+			var closestSuccessors = successors.OrderByDescending(x => x.BoundingBox.Right)
 											.Select(x => x.Node);
 
 			return closestSuccessors.FirstOrDefault();
@@ -476,7 +476,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 											 x.BoundingBox.Top <= sourceBB.Bottom
 								 );
 
-			var closestSuccessors = successors.OrderBy(x => x.BoundingBox.Top)
+			var closestSuccessors = successors.OrderBy(x => x.BoundingBox.Left)
 											.Select(x => x.Node);
 
 			return closestSuccessors.FirstOrDefault();

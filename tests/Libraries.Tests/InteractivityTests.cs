@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -204,6 +205,46 @@ namespace Libraries.Tests
             Assert.Equal(Visibility.Collapsed, editor.Visibility);
             state.ResetChanges();
             Assert.Equal("A", box.Text);
+        }
+
+        [Fact]
+        public void Auto_connect_button_adds_a_connected_clone_beside_the_node()
+        {
+            var a = new PaintedNode { Position = new Point(100, 100), Width = 60, Height = 40 };
+            Interactions.GetAdorners(a).Add(new AutoConnectAdorner());
+            var diagram = Show(a);
+            a.IsSelected = true;
+            Pump(diagram);
+
+            Drag(new Point(176, 120), new Point(176, 120));   // the right button, 24 beyond the right edge
+            Pump(diagram);
+            var clone = (PaintedNode)diagram.Nodes.Last();
+            var line = (Connection)diagram.Connections.Single();
+            Assert.Equal(new Point(220, 100), clone.Position);   // one node width of space to the right
+            Assert.Same(a, line.Source.ConnectedNode);
+            Assert.Same(clone, line.Sink.ConnectedNode);
+            Assert.Equal("160,120 220,120", string.Join(" ", line.Path.Points));   // right connector to the clone's left one
+        }
+
+        /// <summary>A slip chose the neighbour by its Top instead of the nearest one on the left and right.</summary>
+        [Fact]
+        public void Auto_connect_buttons_link_the_nearest_node_on_that_side()
+        {
+            var a = new PaintedNode { Position = new Point(300, 100), Width = 60, Height = 40 };
+            var nearRight = new PaintedNode { Position = new Point(450, 110), Width = 60, Height = 40 };
+            var farRight = new PaintedNode { Position = new Point(600, 90), Width = 60, Height = 40 };
+            var nearLeft = new PaintedNode { Position = new Point(150, 90), Width = 60, Height = 40 };
+            var farLeft = new PaintedNode { Position = new Point(0, 120), Width = 60, Height = 40 };
+            Interactions.GetAdorners(a).Add(new AutoConnectAdorner());
+            var diagram = Show(a, nearRight, farRight, nearLeft, farLeft);
+            a.IsSelected = true;
+            Pump(diagram);
+
+            Drag(new Point(376, 120), new Point(376, 120));   // right button
+            Drag(new Point(284, 120), new Point(284, 120));   // left button
+            Pump(diagram);
+            Assert.Equal(5, diagram.Nodes.Count);
+            Assert.Equal(new INode[] { nearRight, nearLeft }, diagram.Connections.Select(x => x.Sink.ConnectedNode));
         }
     }
 }
