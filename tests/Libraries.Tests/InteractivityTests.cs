@@ -246,5 +246,28 @@ namespace Libraries.Tests
             Assert.Equal(5, diagram.Nodes.Count);
             Assert.Equal(new INode[] { nearRight, nearLeft }, diagram.Connections.Select(x => x.Sink.ConnectedNode));
         }
+
+        [Fact]
+        public void Drag_from_a_connector_to_another_node_creates_a_line()
+        {
+            var a = new PaintedNode { Position = new Point(100, 100), Width = 60, Height = 40 };
+            var b = new PaintedNode { Position = new Point(300, 200), Width = 60, Height = 40 };
+            Interaction.GetBehaviors(a).Add(new NodeBaseConnectorLinkBehavior<Connection>());
+            var diagram = Show(a, b);
+            int commits = 0;
+            diagram.StateTracker.ChangesCommitted += (s, e) => commits++;
+
+            InputManager.MouseLeftButtonDown(new Point(160, 120));   // a's right connector
+            InputManager.MouseMove(new Point(230, 160));
+            InputManager.MouseMove(new Point(300, 220));   // b's left connector
+            InputManager.MouseLeftButtonUp(new Point(300, 220));
+            Pump(diagram);
+            var line = diagram.Connections.Single();
+            Assert.Same(a, line.Source.ConnectedNode);
+            Assert.Same(b, line.Sink.ConnectedNode);
+            Assert.Equal(0, line.Sink.ConnectorIndex);
+            Assert.Equal("160,120 300,220", string.Join(" ", line.Path.Points));
+            Assert.Equal(1, commits);
+        }
     }
 }
