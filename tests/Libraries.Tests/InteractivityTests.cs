@@ -38,7 +38,13 @@ namespace Libraries.Tests
         /// <summary>Shows a diagram of 800 by 600 at the host's origin.</summary>
         private Diagram Show(params IShape[] shapes)
         {
-            var diagram = new Diagram { Width = 800, Height = 600 };
+            return Show(new Diagram(), shapes);
+        }
+
+        private Diagram Show(Diagram diagram, params IShape[] shapes)
+        {
+            diagram.Width = 800;
+            diagram.Height = 600;
             foreach (var shape in shapes) diagram.AddShape(shape);
             Page.Children.Add(diagram);
             Pump(diagram);
@@ -267,6 +273,48 @@ namespace Libraries.Tests
             Assert.Same(b, line.Sink.ConnectedNode);
             Assert.Equal(0, line.Sink.ConnectorIndex);
             Assert.Equal("160,120 300,220", string.Join(" ", line.Path.Points));
+            Assert.Equal(1, commits);
+        }
+
+        [Fact]
+        public void Rubber_band_selects_the_nodes_inside_it()
+        {
+            var inside = NewBox(100, 100);
+            var across = NewBox(200, 100);
+            var diagram = new Diagram { Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White) };
+            Interactions.GetAdorners(diagram).Add(new DiagramSelectionAdorner());
+            Show(diagram, inside, across);
+
+            InputManager.MouseLeftButtonDown(new Point(50, 50));
+            InputManager.MouseMove(new Point(100, 100));
+            InputManager.MouseMove(new Point(220, 200));
+            InputManager.MouseLeftButtonUp(new Point(220, 200));
+            Assert.True(inside.IsSelected);
+            Assert.False(across.IsSelected);   // reaches out of the band
+            Assert.Equal(1, diagram.SelectedShapes.Count);
+
+            InputManager.MouseRightButtonDown(new Point(50, 50));   // a right click unselects all
+            Assert.Empty(diagram.SelectedShapes);
+        }
+
+        [Fact]
+        public void Painting_a_stroke_adds_a_painted_node_around_it()
+        {
+            var diagram = new Diagram();
+            Interactions.GetAdorners(diagram).Add(new DiagramPaintingAdorner());
+            Show(diagram);
+            int commits = 0;
+            diagram.StateTracker.ChangesCommitted += (s, e) => commits++;
+
+            InputManager.MouseLeftButtonDown(new Point(100, 100));
+            InputManager.MouseMove(new Point(150, 120));
+            InputManager.MouseMove(new Point(200, 180));
+            InputManager.MouseLeftButtonUp(new Point(200, 180));
+            Pump(diagram);
+            var node = (PaintedNode)diagram.Nodes.Single();
+            Assert.Equal(new Point(99, 99), node.Position);   // the stroke's box, one unit of ink around it
+            Assert.Equal(new Size(102, 82), new Size(node.Width, node.Height));
+            Assert.Equal("0,0 50,20 100,80", string.Join(" ", node.Points));
             Assert.Equal(1, commits);
         }
     }
