@@ -317,5 +317,30 @@ namespace Libraries.Tests
             Assert.Equal("0,0 50,20 100,80", string.Join(" ", node.Points));
             Assert.Equal(1, commits);
         }
+
+        [Fact]
+        public void Shape_dragged_from_the_palette_drops_into_the_diagram()
+        {
+            var diagram = new Diagram { Width = 800, Height = 600, Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White) };
+            var palette = new ShapeDragSource { Content = NewBox(0, 0), HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
+            var target = new DiagramDropTarget { Content = diagram, Margin = new Thickness(100, 0, 0, 0), HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
+            var layout = new Grid();   // the drag source puts its overlay into the root's first panel
+            layout.Children.Add(palette);
+            layout.Children.Add(target);
+            Page.Children.Add(layout);
+            Pump(diagram);
+            int commits = 0;
+            diagram.StateTracker.ChangesCommitted += (s, e) => commits++;
+
+            InputManager.MouseLeftButtonDown(new Point(30, 20));
+            InputManager.MouseMove(new Point(200, 150));
+            InputManager.MouseMove(new Point(300, 200));
+            InputManager.MouseLeftButtonUp(new Point(300, 200));   // the drop is found where the mouse is when capture ends
+            Pump(diagram);
+            var dropped = (Box)diagram.Nodes.Single();
+            Assert.NotSame(palette.Content, dropped);   // a clone
+            Assert.Equal(new Point(170, 180), dropped.Position);   // where its ghost was: grabbed at (30,20), host (300,200), diagram at x 100
+            Assert.Equal(1, commits);
+        }
     }
 }

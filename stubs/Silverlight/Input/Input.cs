@@ -93,6 +93,7 @@ namespace System.Windows.Input
     public static class InputManager
     {
         private static UIElement _captured, _lastOver;
+        private static Point _lastPosition;
 
         public static ModifierKeys Modifiers { get; set; }
 
@@ -107,7 +108,7 @@ namespace System.Windows.Input
         {
             if (_captured != element) return;
             _captured = null;
-            element.RaiseEvent(UIElementEvents.LostMouseCapture, new MouseEventArgs(new Point()) { OriginalSource = element });
+            element.RaiseEvent(UIElementEvents.LostMouseCapture, new MouseEventArgs(_lastPosition) { OriginalSource = element });
         }
 
         /// <summary>The topmost element at a host point in the shown trees.</summary>
@@ -126,6 +127,7 @@ namespace System.Windows.Input
 
         public static void MouseMove(Point hostPoint)
         {
+            _lastPosition = hostPoint;
             UIElement over = ElementAt(hostPoint);
             if (over != _lastOver)
             {
@@ -149,6 +151,7 @@ namespace System.Windows.Input
 
         private static void RaiseButton(RoutedEvent routedEvent, Point hostPoint)
         {
+            _lastPosition = hostPoint;
             UIElement target = _captured ?? ElementAt(hostPoint);
             if (target != null) target.RaiseEvent(routedEvent, new MouseButtonEventArgs(hostPoint, 1));
             LayoutManager.Instance.UpdateLayout();
