@@ -254,7 +254,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
                       // in x: deltaV sin(theta) + 1/2 deltaV (1 - cos(theta))
                       // in y: deltaV cos(theta) - 1/2 deltaV sin(theta)
                       left += deltaVertical*Math.Cos(theta) + 0.5*deltaVertical*(1 - Math.Cos(theta));
-                      top -= deltaVertical*Math.Sin(theta) + 0.5*deltaVertical*(0 + Math.Sin(theta));
+                      top -= deltaVertical*Math.Sin(theta) - 0.5*deltaVertical*(0 + Math.Sin(theta));
                       break;
                     // A thumb that is Center or Stretch in this direction changes no size.
                     default:

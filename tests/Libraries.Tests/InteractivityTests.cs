@@ -342,5 +342,22 @@ namespace Libraries.Tests
             Assert.Equal(new Point(170, 180), dropped.Position);   // where its ghost was: grabbed at (30,20), host (300,200), diagram at x 100
             Assert.Equal(1, commits);
         }
+
+        /// <summary>A slip moved a rotated node sideways by the size change when it was resized from the top.</summary>
+        [Fact]
+        public void Rotated_node_resized_from_its_top_keeps_its_bottom_edge()
+        {
+            var box = NewBox(100, 100);
+            Interactions.GetAdorners(box).Add(new NodeBaseScalingAdorner());
+            var diagram = Show(box);
+            box.Rotation = 90;   // the top edge now faces right, at x 140; the bottom edge at x 110
+            box.IsSelected = true;
+            Pump(diagram);
+
+            Drag(new Point(140, 115), new Point(160, 115));
+            Pump(diagram);
+            Assert.Equal(50, box.Height);
+            Assert.Equal(new Point(110, 90), box.Position);   // centre (135,115): the bottom edge stays at x 110
+        }
     }
 }
