@@ -21,8 +21,6 @@ namespace ERDDiagram
             BRINENOR.Utils.Windows.Interactivity.Interactions.GetBehaviors(this).Add(new BRINENOR.Shapes.Common.Interactivity.ShapeSelectionBehavior());
             BRINENOR.Utils.Windows.Interactivity.Interactions.GetBehaviors(this).Add(new BRINENOR.Shapes.Common.Interactivity.ShapeBaseMovementBehavior());
 
-            BRINENOR.Utils.Windows.Interactivity.Interactions.GetBehaviors(this).Add(new BRINENOR.Shapes.Common.Interactivity.ShapeSelectionBehavior());
-
             BRINENOR.Utils.Windows.Interactivity.Interactions.GetAdorners(this).Add(new BRINENOR.Shapes.Common.Interactivity.NodeBaseScalingAdorner());
         }
 
@@ -56,7 +54,7 @@ namespace ERDDiagram
         /// <summary>
         /// Both lists start empty and stay non-null unless a caller assigns null.
         /// </summary>
-        private IList<ERDDiagram.ViewModel.AttributeClass> _Items = new List<ERDDiagram.ViewModel.AttributeClass>();
+        private IList<ERDDiagram.ViewModel.AttributeClass> _Items = new System.Collections.ObjectModel.ObservableCollection<ERDDiagram.ViewModel.AttributeClass>();
         public IList<ERDDiagram.ViewModel.AttributeClass> Items
         {
             get

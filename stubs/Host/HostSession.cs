@@ -29,7 +29,7 @@ namespace Host
     public sealed class HostSession
     {
         public const string Commands =
-            "click NAME | dblclick NAME | select NAME TEXT | down|move|up NAME X Y | ctrl on|off | key KEY | " +
+            "click NAME | dblclick NAME [X Y] | select NAME TEXT | down|move|up NAME X Y | ctrl on|off | key KEY | " +
             "script SaveDiagram true|false | script IsDirty | script RefreshNode NAME | size W H | dump | wait MS | quit";
 
         private static readonly TimeSpan QuietTime = TimeSpan.FromMilliseconds(300);
@@ -166,8 +166,9 @@ namespace Host
                 case "dblclick":
                     Need(words, 2);
                     FrameworkElement target = Find(words[1]);
-                    Click(target);
-                    Click(target);
+                    Point at = words.Length >= 4 ? new Point(Number(words[2]), Number(words[3])) : new Point(target.ActualWidth / 2, target.ActualHeight / 2);
+                    Click(target, at);
+                    Click(target, at);
                     break;
                 case "select":
                     string[] parts = line.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -233,7 +234,12 @@ namespace Host
 
         private void Click(FrameworkElement element)
         {
-            Point p = HostPoint(element, element.ActualWidth / 2, element.ActualHeight / 2);
+            Click(element, new Point(element.ActualWidth / 2, element.ActualHeight / 2));
+        }
+
+        private void Click(FrameworkElement element, Point at)
+        {
+            Point p = HostPoint(element, at.X, at.Y);
             _out.WriteLine("click " + Describe(element) + " at " + Format(p) + " on " + Describe(InputManager.ElementAt(p)));
             InputManager.MouseLeftButtonDown(p);
             InputManager.MouseLeftButtonUp(p);

@@ -17,6 +17,7 @@ namespace ERDDiagram.Tests
     /// DataService's jobs against the CRM stand-in: each test gets a fresh store, and the page's
     /// Xrm.Page.context.getServerUrl() gives the stand-in's address.
     /// </summary>
+    [Collection("Page")]
     public class DataServiceTests : IDisposable
     {
         const string DiagramId = "{C933E430-88AC-E111-A9F1-00155DFE7909}";
@@ -39,10 +40,13 @@ namespace ERDDiagram.Tests
             page.SetProperty("context", context);
             var xrm = new ScriptObject();
             xrm.SetProperty("Page", page);
+            _pageXrm = HtmlPage.Window.GetProperty("Xrm");
             HtmlPage.Window.SetProperty("Xrm", xrm);
         }
 
-        public void Dispose() { _crm.Dispose(); }
+        readonly object _pageXrm;
+
+        public void Dispose() { _crm.Dispose(); HtmlPage.Window.SetProperty("Xrm", _pageXrm); }
 
         /// <summary>Starts a job and waits for its callback.</summary>
         static T Run<T>(Func<Action, T> start)

@@ -114,6 +114,9 @@ namespace ERDDiagram.CrmSdk
         public bool? IsPrimaryId { get; set; }
 
         [DataMember]
+        public string LogicalName { get; set; }
+
+        [DataMember]
         public string SchemaName { get; set; }
     }
 

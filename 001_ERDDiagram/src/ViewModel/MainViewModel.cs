@@ -770,9 +770,13 @@ namespace ERDDiagram.ViewModel
                     double height = node.Height;
 
 
+                    // The node's lines go with it, or the rebuilt node could not get them back.
+                    foreach (var line in MyEntityList.OfType<MyConnection>().Where(c => c.Source.ConnectedNode == node || c.Sink.ConnectedNode == node).ToList())
+                        MyEntityList.Remove(line);
                     MyEntityList.Remove(node);
                     // AddEntity reads _entity, which is the Entity that was set at the start of
-                    // this callback.
+                    // this callback, and skips self-links by _selectedEntity.
+                    _selectedEntity = item;
                     AddEntity(x, y, height, width, null);
                 }
                 else
@@ -858,7 +862,7 @@ namespace ERDDiagram.ViewModel
 
                             string entityName = SelectedNode.Name;
                             IsBusy = true;
-                            _dataService.DeleteField(SelectedAttribute.EntityLogicalName, SelectedAttribute.SchemaName,
+                            _dataService.DeleteField(SelectedAttribute.EntityLogicalName, SelectedAttribute.Metadata.LogicalName,
                                 (item, error) =>
                                 {
                                     // SelectedAttribute is read when the reply comes back, not
@@ -1927,8 +1931,9 @@ namespace ERDDiagram.ViewModel
                             {
 
                                 MyNode node = (MyNode)MyNodes.First();
-                                node.Items.Remove(SelectedAttribute);
+                                // Moved to RemovedItems first: leaving the shown list unselects it.
                                 node.RemovedItems.Add(SelectedAttribute);
+                                node.Items.Remove(SelectedAttribute);
                                 SelectedAttribute = null;
 
 

@@ -368,7 +368,7 @@ namespace System.Windows.Controls
         protected virtual void ClearContainerForItemOverride(DependencyObject element, object item) { }
 
         /// <summary>With a DisplayMemberPath, an item shows as the text of that member.</summary>
-        private DataTemplate MemberTemplate()
+        internal DataTemplate MemberTemplate()
         {
             string path = DisplayMemberPath;
             if (string.IsNullOrEmpty(path)) return null;

@@ -20,10 +20,27 @@ namespace System.Windows.Controls
 
     public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
 
-    /// <summary>Shows the selected item; choosing one is setting SelectedItem.</summary>
+    /// <summary>Closed, it shows the selected item; choosing one is setting SelectedItem.</summary>
     public class ComboBox : Selector
     {
         public ComboBox() { DefaultStyleKey = typeof(ComboBox); }
+
+        internal override bool ApplyTemplateCore()
+        {
+            if (Template == null)
+            {
+                Template = new ControlTemplate
+                {
+                    Build = p =>
+                    {
+                        var presenter = new ContentPresenter { TemplatedParent = p, ContentTemplate = ItemTemplate ?? MemberTemplate() };
+                        presenter.SetBinding(ContentPresenter.ContentProperty, new Binding("SelectedItem") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent) });
+                        return presenter;
+                    }
+                };
+            }
+            return base.ApplyTemplateCore();
+        }
     }
 
     public class ListBox : Selector
@@ -33,13 +50,14 @@ namespace System.Windows.Controls
         protected override bool IsItemItsOwnContainerOverride(object item) { return item is ListBoxItem; }
     }
 
-    /// <summary>A list entry: a press on it selects its item in the list that holds it.</summary>
+    /// <summary>A list entry: a press on it selects its item in the list that holds it, and is handled there.</summary>
     public class ListBoxItem : ContentPresenter
     {
         public ListBoxItem() { AddHandler(UIElementEvents.MouseLeftButtonDown, new MouseButtonEventHandler(OnPressed), true); }
 
         private void OnPressed(object sender, MouseButtonEventArgs e)
         {
+            e.Handled = true;
             var list = Parent as Selector;
             if (list != null) list.SelectedItem = Content;
         }
