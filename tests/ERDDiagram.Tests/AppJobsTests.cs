@@ -100,6 +100,14 @@ namespace ERDDiagram.Tests
             Run("wait 50");
         }
 
+        /// <summary>Exports, answering the save dialog's question on the console with a path.</summary>
+        void Export(string path)
+        {
+            var console = Console.In;
+            Console.SetIn(new StringReader(path));
+            try { Run("click ExportButton"); } finally { Console.SetIn(console); }
+        }
+
         static IEnumerable<DependencyObject> Descendants(DependencyObject parent)
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
@@ -325,9 +333,7 @@ namespace ERDDiagram.Tests
             Assert.Contains("printed 'CRM 2011 ERD Designer': Grid LayoutRoot2", Run("click PrintButton"));
 
             string file = Path.Combine(Path.GetTempPath(), "erd-" + Guid.NewGuid().ToString("N") + ".png");
-            var console = Console.In;
-            Console.SetIn(new StringReader(file));
-            try { Run("click ExportButton"); } finally { Console.SetIn(console); }
+            Export(file);
             byte[] png = File.ReadAllBytes(file);
             File.Delete(file);
             Assert.Equal(0x89, png[0]);
@@ -338,9 +344,7 @@ namespace ERDDiagram.Tests
         public void An_unhandled_error_shows_the_error_window_until_OK()
         {
             _app.Fresh();
-            var console = Console.In;
-            Console.SetIn(new StringReader(Path.Combine(Path.GetTempPath(), "no-extension")));
-            try { Run("click ExportButton"); } finally { Console.SetIn(console); }
+            Export(Path.Combine(Path.GetTempPath(), "no-extension"));
             string dump = Run("dump");
             Assert.Contains("ErrorWindow", dump);
             Assert.Contains("Server Address - " + _app.Crm.Url, dump);

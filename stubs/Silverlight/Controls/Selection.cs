@@ -155,7 +155,7 @@ namespace System.Windows.Controls
             return base.ApplyTemplateCore();
         }
 
-        private sealed class VisibleWhenTrue : IValueConverter
+        internal sealed class VisibleWhenTrue : IValueConverter
         {
             public object Convert(object value, Type targetType, object parameter, Globalization.CultureInfo culture) { return true.Equals(value) ? Visibility.Visible : Visibility.Collapsed; }
             public object ConvertBack(object value, Type targetType, object parameter, Globalization.CultureInfo culture) { throw new NotSupportedException(); }
@@ -179,7 +179,7 @@ namespace System.Windows.Controls
                         var grid = new Grid { TemplatedParent = p };
                         grid.Children.Add(new ContentPresenter { TemplatedParent = p });
                         var text = new TextBlock { Text = "Please wait...", TemplatedParent = p, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
-                        text.SetBinding(VisibilityProperty, new Binding("IsBusy") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent), Converter = new BoolToVisibility() });
+                        text.SetBinding(VisibilityProperty, new Binding("IsBusy") { RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent), Converter = new Expander.VisibleWhenTrue() });
                         grid.Children.Add(text);
                         return grid;
                     }
@@ -188,11 +188,6 @@ namespace System.Windows.Controls
             return base.ApplyTemplateCore();
         }
 
-        private sealed class BoolToVisibility : IValueConverter
-        {
-            public object Convert(object value, Type targetType, object parameter, Globalization.CultureInfo culture) { return true.Equals(value) ? Visibility.Visible : Visibility.Collapsed; }
-            public object ConvertBack(object value, Type targetType, object parameter, Globalization.CultureInfo culture) { throw new NotSupportedException(); }
-        }
     }
 }
 
