@@ -193,8 +193,7 @@ namespace ERDDiagram.Tests
             Assert.All(Node("account").Items, a => Assert.True(a.Metadata.IsCustomAttribute == true || a.Metadata.IsPrimaryId == true));
 
             MyConnection line = Lines.First();
-            Point a = line.Path.Points[0], b = line.Path.Points[1];
-            string onLine = string.Format(System.Globalization.CultureInfo.InvariantCulture, "Diagram {0} {1}", (a.X + b.X) / 2, (a.Y + b.Y) / 2);
+            string onLine = OnLine(line);
             Run("down " + onLine);
             Run("up " + onLine);
             Assert.Same(line, Vm.SelectedDiagramItem);
@@ -265,7 +264,7 @@ namespace ERDDiagram.Tests
         public void CRM_editors_open_through_the_page()
         {
             _app.Fresh();
-            Add("Project");
+            AddAccountAnd("Project");
             string tools = "OpenCRMwindow " + _app.Crm.Url + "/tools/";
             Assert.Contains(tools + "systemcustomization/entities/manageentity.aspx?appSolutionId={", Run("click NewEntityButton"));
             Assert.Contains(tools + "solution/edit.aspx", Run("select SolutionList (New...)"));
@@ -279,6 +278,20 @@ namespace ERDDiagram.Tests
             Point row = ((UIElement)list.ItemContainerGenerator.ContainerFromIndex(0)).TransformToVisual(list).Transform(new Point(5, 5));
             string press = string.Format(System.Globalization.CultureInfo.InvariantCulture, "Fields {0} {1}", row.X, row.Y);
             Assert.Contains("&attributeId={", Run("dblclick " + press));
+
+            // A relationship's editor opens from the toolbar for the selected line, and on a double click.
+            string onLine = OnLine(Lines.Single(l => l.TooltipText == "new_account_new_project"));
+            Run("down " + onLine);
+            Run("up " + onLine);
+            Assert.Contains(tools + "systemcustomization/relationships/manageRelationship.aspx?appSolutionId={", Run("click EditRelationshipButton"));
+            Assert.Contains("open " + _app.Crm.Url + "/tools/systemcustomization/relationships/manageRelationship.aspx", Run("dblclick " + onLine));
+        }
+
+        /// <summary>The middle of a line's first segment, as "Diagram X Y".</summary>
+        static string OnLine(MyConnection line)
+        {
+            Point a = line.Path.Points[0], b = line.Path.Points[1];
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "Diagram {0} {1}", (a.X + b.X) / 2, (a.Y + b.Y) / 2);
         }
 
         [Fact]
