@@ -41,7 +41,14 @@ namespace ERDDiagram.Tests
             Host = new HostSession(new AnswerReader(Answers), TextWriter.Null, Crm.Url);
             Host.Start(() => new App(), new Dictionary<string, string> { { "id", DiagramId } });
             StartDump = Host.Run("dump");
+            var vm = (MainViewModel)((FrameworkElement)Host.App.RootVisual).DataContext;
+            StartDrawing = string.Join("; ", vm.MyEntityList.Select(s => s is MyNode
+                ? ((MyNode)s).Name + " at " + ((MyNode)s).Position + " " + ((MyNode)s).Width + "x" + ((MyNode)s).Height + " hides " + string.Join(",", ((MyNode)s).RemovedItems.Select(a => a.SchemaName))
+                : ((MyConnection)s).Source.ConnectedNode.Name + "[" + ((MyConnection)s).Source.ConnectorIndex + "]-" + ((MyConnection)s).Sink.ConnectedNode.Name + "[" + ((MyConnection)s).Sink.ConnectorIndex + "]"));
         }
+
+        /// <summary>The shapes drawn at the start: nodes with place, size and hidden fields; lines with their connectors.</summary>
+        public readonly string StartDrawing;
 
         /// <summary>A new CRM store from the data file, and a cleared diagram.</summary>
         public void Fresh()
@@ -121,8 +128,8 @@ namespace ERDDiagram.Tests
         [Fact]
         public void Start_draws_the_saved_diagram_and_fills_the_pick_lists()
         {
+            Assert.Equal("account at 40,40 220x300 hides CreatedOn; contact at 420,60 220x260 hides ; account[2]-contact[5]", _app.StartDrawing);
             Assert.Contains("MyNode account", _app.StartDump);
-            Assert.Contains("MyNode contact", _app.StartDump);
             Assert.Contains("MyConnection", _app.StartDump);
             Assert.Contains("\"CRM 2011 ERD Designer\"", _app.StartDump);
             Assert.DoesNotContain("ErrorWindow", _app.StartDump);
