@@ -164,7 +164,7 @@ namespace System.Windows.Controls
         internal override bool ApplyTemplateCore()
         {
             // Without a template, the content is shown by a presenter, as the default template does.
-            if (Template == null && !(DefaultStyleKey is Type && Markup.XamlReader.FindThemeStyle((Type)DefaultStyleKey) != null))
+            if (Template == null && Markup.XamlReader.FindThemeStyle(DefaultStyleKey as Type) == null)
             {
                 Template = new ControlTemplate { Build = p => new ContentPresenter { TemplatedParent = p } };
             }

@@ -83,12 +83,6 @@ namespace System.Windows.Controls
         public void ScrollToHorizontalOffset(double offset) { HorizontalOffset = offset; }
         public void ScrollToVerticalOffset(double offset) { VerticalOffset = offset; }
 
-        internal override bool ApplyTemplateCore()
-        {
-            if (Template == null) Template = new ControlTemplate { Build = p => new ContentPresenter { TemplatedParent = p } };
-            return base.ApplyTemplateCore();
-        }
-
         /// <summary>The content is measured without limit where it may scroll, and shown moved by the offsets.</summary>
         protected override Size MeasureOverride(Size availableSize)
         {

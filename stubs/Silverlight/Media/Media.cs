@@ -145,8 +145,7 @@ namespace System.Windows.Media
                 // stroke (and half the press's size) of a segment.
                 Point center = toRoot.Inverse().Transform(new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2));
                 double reach = Math.Max(shape.StrokeThickness / 2, 1) + Math.Max(rect.Width, rect.Height) / 2;
-                var points = line != null ? new[] { new Point(line.X1, line.Y1), new Point(line.X2, line.Y2) } : null;
-                if (points != null) return Distance(center, points[0], points[1]) <= reach;
+                if (line != null) return Distance(center, new Point(line.X1, line.Y1), new Point(line.X2, line.Y2)) <= reach;
                 var geometry = path.Data as PathGeometry;
                 if (geometry == null) return path.Data != null;
                 foreach (var figure in geometry.Figures)
