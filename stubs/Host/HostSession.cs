@@ -53,6 +53,9 @@ namespace Host
         public Application App { get; private set; }
         public bool HasQuit { get; private set; }
 
+        /// <summary>The caller's own commands by name: each gets the line's words and returns the line it prints.</summary>
+        public IDictionary<string, Func<string[], string>> MoreCommands { get; } = new Dictionary<string, Func<string[], string>>();
+
         /// <summary>Starts the application as the plug-in does, then runs the UI thread until it is quiet.</summary>
         public string Start(Func<Application> createApp, IDictionary<string, string> initParams)
         {
@@ -73,7 +76,7 @@ namespace Host
                     Unhandled(ex);
                 }
                 Pump(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(20));
-                _out.WriteLine("ready; commands: " + Commands);
+                _out.WriteLine("ready; commands: " + Commands + string.Concat(MoreCommands.Keys.Select(k => " | " + k)));
             });
         }
 
@@ -201,7 +204,10 @@ namespace Host
                     Script(words[1], words.Skip(2).ToArray());
                     break;
                 case "size":
-                    throw new CommandError("the stand-in has no way to resize the host; the page keeps its size");
+                    Need(words, 3);
+                    App.Resize(new Size(Number(words[1]), Number(words[2])));
+                    _out.WriteLine("the page is now " + words[1] + "x" + words[2]);
+                    break;
                 case "dump":
                     Dump();
                     break;
@@ -216,7 +222,10 @@ namespace Host
                     _out.WriteLine("bye");
                     break;
                 default:
-                    throw new CommandError("unknown command '" + words[0] + "'; commands: " + Commands);
+                    Func<string[], string> more;
+                    if (!MoreCommands.TryGetValue(words[0], out more)) throw new CommandError("unknown command '" + words[0] + "'; commands: " + Commands);
+                    _out.WriteLine(more(words));
+                    break;
             }
         }
 

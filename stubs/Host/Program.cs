@@ -8,10 +8,11 @@ namespace Host
 {
     public static class Program
     {
-        /// <summary>Settings: --id GUID (else ERD_ID; none: no "id" init parameter), --server URL (else CRM_URL, else http://127.0.0.1:5555).</summary>
+        /// <summary>Settings: --id GUID (else ERD_ID; none: no "id" init parameter; an empty --id passes an empty id, as an unsaved record's form does), --server URL (else CRM_URL, else http://127.0.0.1:5555).</summary>
         public static int Main(string[] args)
         {
             string id = Environment.GetEnvironmentVariable("ERD_ID");
+            if (id == "") id = null;
             string server = Environment.GetEnvironmentVariable("CRM_URL");
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
@@ -20,7 +21,7 @@ namespace Host
                 else { Console.Error.WriteLine("usage: Host [--id GUID] [--server URL]"); return 2; }
             }
             var initParams = new Dictionary<string, string>();
-            if (!string.IsNullOrEmpty(id)) initParams["id"] = id;
+            if (id != null) initParams["id"] = id;
             var session = new HostSession(Console.In, Console.Out, string.IsNullOrEmpty(server) ? "http://127.0.0.1:5555" : server);
             session.Start(() => new ERDDiagram.App(), initParams);
             string line;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -330,8 +331,15 @@ namespace ERDDiagram.Tests
         public void Zoom_follows_with_scroll_bars_and_the_toolbar_opens_and_closes()
         {
             _app.Fresh();
+            Add("Account");
+            var area = (UIElement)((FrameworkElement)_app.Host.App.RootVisual).FindName("LayoutRoot2");
+            Func<Point> place = () => { Run("dump"); Point o = area.TransformToVisual(null).Transform(new Point()), p = Node("account").TransformToVisual(null).Transform(new Point()); return new Point(p.X - o.X, p.Y - o.Y); };
+            Point before = place();
             Run("click ZoomInButton");
             Assert.Equal(1.2, Vm.ZoomScaleX, 6);
+            Point after = place();
+            Assert.Equal(before.X * 1.2, after.X, 6);
+            Assert.Equal(before.Y * 1.2, after.Y, 6);
             Assert.Equal(ScrollBarVisibility.Visible, Vm.HorizontalScrollBarVisibility);
             Run("click ZoomOutButton");
             Run("click ZoomOutButton");
@@ -343,6 +351,33 @@ namespace ERDDiagram.Tests
             Assert.DoesNotContain("AddEntityButton", Run("dump"));
             Run("click ExpanderButton");
             Assert.Contains("AddEntityButton", Run("dump"));
+        }
+
+        [Fact]
+        public void The_layout_root_follows_the_page_when_the_host_resizes_it()
+        {
+            var layoutRoot = (FrameworkElement)((FrameworkElement)_app.Host.App.RootVisual).FindName("LayoutRoot");
+            try
+            {
+                Run("size 800 600");
+                Assert.Equal(new Size(800, 600), new Size(layoutRoot.ActualWidth, layoutRoot.ActualHeight));
+            }
+            finally { Run("size 1024 768"); }
+        }
+
+        [Fact]
+        public void A_form_whose_record_is_not_saved_gets_the_warning_instead_of_the_diagram()
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--id", "", "--server", _app.Crm.Url }) start.ArgumentList.Add(arg);
+            using (var host = Process.Start(start))
+            {
+                host.StandardInput.Write("dump\nquit\n");
+                string screen = host.StandardOutput.ReadToEnd();
+                host.WaitForExit();
+                Assert.Contains("TextBlock WarningText", screen);
+                Assert.DoesNotContain("DiagramScrollViewer", screen);
+            }
         }
 
         [Fact]

@@ -66,6 +66,13 @@ namespace System.Windows
             return e.Handled;
         }
 
+        /// <summary>What the plug-in does when the host page resizes it: the root visual is laid out at the new size.</summary>
+        public void Resize(Size size)
+        {
+            LayoutManager.Instance.HostSize = size;
+            if (_rootVisual != null) _rootVisual.InvalidateMeasure();
+        }
+
         public void Shutdown() { var handler = Exit; if (handler != null) handler(this, EventArgs.Empty); }
 
         /// <summary>Loads the XAML page stored in an assembly's resources into an existing object.</summary>

@@ -215,6 +215,15 @@ namespace System.Windows
             return _bindings.TryGetValue(dp, out expression) ? expression : null;
         }
 
+        /// <summary>The element whose property holds this object (a transform, a brush); its bindings read that element's DataContext.</summary>
+        internal FrameworkElement HoldingElement { get; private set; }
+
+        internal void HoldBy(FrameworkElement element)
+        {
+            HoldingElement = element;
+            foreach (var binding in BindingExpressions) { var expression = binding as BindingExpression; if (expression != null) expression.Rebind(); }
+        }
+
         internal IEnumerable<BindingExpressionBase> BindingExpressions { get { return new List<BindingExpressionBase>(_bindings.Values); } }
 
         private void ClearBinding(DependencyProperty dp)

@@ -78,6 +78,7 @@ namespace System.Windows
             {
                 foreach (var child in VisualChildren) child.OnInheritedValueChanged(e);
             }
+            else if (e.NewValue is DependencyObject && !(e.NewValue is UIElement)) ((DependencyObject)e.NewValue).HoldBy(this);
         }
 
         internal override void OnVisualParentChanged()

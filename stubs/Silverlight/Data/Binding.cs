@@ -88,13 +88,13 @@ namespace System.Windows.Data
 
         private void OnTargetLoaded(object sender, RoutedEventArgs e) { Refresh(); }
 
-        /// <summary>The element whose DataContext and names the binding uses: the target, or the element a trigger action is attached to.</summary>
+        /// <summary>The element whose DataContext and names the binding uses: the target, the element a trigger action is attached to, or the element whose property holds the target.</summary>
         private FrameworkElement HostElement
         {
             get
             {
                 var attached = _target as Interactivity.IAttachedObject;
-                return (_target as FrameworkElement) ?? (attached == null ? null : attached.AssociatedObject as FrameworkElement);
+                return (_target as FrameworkElement) ?? (attached == null ? null : attached.AssociatedObject as FrameworkElement) ?? _target.HoldingElement;
             }
         }
 
