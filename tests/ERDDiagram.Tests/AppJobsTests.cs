@@ -51,13 +51,15 @@ namespace ERDDiagram.Tests
         /// <summary>The shapes drawn at the start: nodes with place, size and hidden fields; lines with their connectors.</summary>
         public readonly string StartDrawing;
 
-        /// <summary>A new CRM store from the data file, and a cleared diagram.</summary>
+        /// <summary>A new CRM store from the data file, and a cleared diagram whose pick lists are loaded again.</summary>
         public void Fresh()
         {
             Crm.Dispose();
             Crm = new OrganizationService(_port, Data);
             foreach (var popup in Popup.OpenPopups.ToList()) (popup.Child as ChildWindow)?.Close();
             Host.Run("click ClearButton");
+            var vm = (MainViewModel)((FrameworkElement)Host.App.RootVisual).DataContext;
+            for (int i = 0; i < 50 && vm.EntityList.Count == 0; i++) Host.Run("wait 100");
         }
 
         public void Dispose() { Crm.Dispose(); }
