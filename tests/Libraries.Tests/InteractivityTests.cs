@@ -188,6 +188,23 @@ namespace Libraries.Tests
             Assert.Equal(1, commits);
         }
 
+        /// <summary>A slip put auto-connect's top button over the round handle: a node with both could not be rotated.</summary>
+        [Fact]
+        public void Round_handle_rotates_a_node_that_also_has_the_auto_connect_buttons()
+        {
+            var node = new PaintedNode { Position = new Point(100, 100), Width = 60, Height = 40 };   // connectors: the buttons show
+            Interactions.GetAdorners(node).Add(new NodeBaseRotationAdorner());
+            Interactions.GetAdorners(node).Add(new AutoConnectAdorner());
+            var diagram = Show(node);
+            node.IsSelected = true;
+            Pump(diagram);
+
+            Drag(new Point(130, 81), new Point(169, 120));   // a quarter turn about the centre (130,120)
+            Pump(diagram);
+            Assert.Equal(90, node.Rotation, 6);
+            Assert.Single(diagram.Shapes);
+        }
+
         [Fact]
         public void Double_click_opens_the_text_editor_and_Enter_commits_the_typed_text()
         {
