@@ -42,11 +42,12 @@ namespace ERDDiagram.Tests
             Host = new HostSession(new AnswerReader(Answers), TextWriter.Null, Crm.Url);
             Host.Start(() => new App(), new Dictionary<string, string> { { "id", DiagramId } });
             StartDump = Host.Run("dump");
-            var vm = (MainViewModel)((FrameworkElement)Host.App.RootVisual).DataContext;
-            StartDrawing = string.Join("; ", vm.MyEntityList.Select(s => s is MyNode
+            StartDrawing = string.Join("; ", Vm.MyEntityList.Select(s => s is MyNode
                 ? ((MyNode)s).Name + " at " + ((MyNode)s).Position + " " + ((MyNode)s).Width + "x" + ((MyNode)s).Height + " hides " + string.Join(",", ((MyNode)s).RemovedItems.Select(a => a.SchemaName))
                 : ((MyConnection)s).Source.ConnectedNode.Name + "[" + ((MyConnection)s).Source.ConnectorIndex + "]-" + ((MyConnection)s).Sink.ConnectedNode.Name + "[" + ((MyConnection)s).Sink.ConnectorIndex + "]"));
         }
+
+        public MainViewModel Vm { get { return (MainViewModel)((FrameworkElement)Host.App.RootVisual).DataContext; } }
 
         /// <summary>The shapes drawn at the start: nodes with place, size and hidden fields; lines with their connectors.</summary>
         public readonly string StartDrawing;
@@ -58,8 +59,7 @@ namespace ERDDiagram.Tests
             Crm = new OrganizationService(_port, Data);
             foreach (var popup in Popup.OpenPopups.ToList()) (popup.Child as ChildWindow)?.Close();
             Host.Run("click ClearButton");
-            var vm = (MainViewModel)((FrameworkElement)Host.App.RootVisual).DataContext;
-            for (int i = 0; i < 50 && vm.EntityList.Count == 0; i++) Host.Run("wait 100");
+            for (int i = 0; i < 50 && Vm.EntityList.Count == 0; i++) Host.Run("wait 100");
         }
 
         public void Dispose() { Crm.Dispose(); }
@@ -80,7 +80,7 @@ namespace ERDDiagram.Tests
         public AppJobsTests(AppFixture app) { _app = app; }
 
         string Run(string line) { return _app.Host.Run(line); }
-        MainViewModel Vm { get { return (MainViewModel)((FrameworkElement)_app.Host.App.RootVisual).DataContext; } }
+        MainViewModel Vm { get { return _app.Vm; } }
         MyNode Node(string name) { return Vm.MyEntityList.OfType<MyNode>().FirstOrDefault(n => n.Name == name); }
         IEnumerable<MyConnection> Lines { get { return Vm.MyEntityList.OfType<MyConnection>(); } }
 

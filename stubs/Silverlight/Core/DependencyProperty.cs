@@ -221,6 +221,12 @@ namespace System.Windows
         internal void HoldBy(FrameworkElement element)
         {
             HoldingElement = element;
+            RebindAll();
+        }
+
+        /// <summary>Starts each binding again, for an object that has just been joined to an element.</summary>
+        internal void RebindAll()
+        {
             foreach (var binding in BindingExpressions) { var expression = binding as BindingExpression; if (expression != null) expression.Rebind(); }
         }
 

@@ -123,7 +123,7 @@ namespace System.Windows.Interactivity
         {
             AssociatedObject = dependencyObject;
             // Bindings on the action read the DataContext of the element it is attached to.
-            foreach (var binding in BindingExpressions) { var expression = binding as BindingExpression; if (expression != null) expression.Rebind(); }
+            RebindAll();
         }
 
         public void Detach() { AssociatedObject = null; }
