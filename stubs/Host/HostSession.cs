@@ -29,7 +29,7 @@ namespace Host
     public sealed class HostSession
     {
         public const string Commands =
-            "click NAME | dblclick NAME [X Y] | select NAME TEXT | down|move|up NAME X Y | ctrl on|off | key KEY | " +
+            "click NAME | dblclick|rclick NAME [X Y] | select NAME TEXT | type NAME TEXT | down|move|up NAME X Y | ctrl on|off | key KEY | " +
             "script SaveDiagram true|false | script IsDirty | script RefreshNode NAME | size W H | dump | wait MS | quit";
 
         private static readonly TimeSpan QuietTime = TimeSpan.FromMilliseconds(300);
@@ -167,16 +167,25 @@ namespace Host
                     Click(Find(words[1]));
                     break;
                 case "dblclick":
+                case "rclick":
                     Need(words, 2);
                     FrameworkElement target = Find(words[1]);
                     Point at = words.Length >= 4 ? new Point(Number(words[2]), Number(words[3])) : new Point(target.ActualWidth / 2, target.ActualHeight / 2);
-                    Click(target, at);
-                    Click(target, at);
+                    Click(target, at, words[0] == "rclick");
+                    if (words[0] == "dblclick") Click(target, at);
                     break;
                 case "select":
                     string[] parts = line.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
                     Need(parts, 3);
                     Select(parts[1], parts[2].Trim());
+                    break;
+                case "type":
+                    parts = line.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+                    Need(parts, 3);
+                    var textBox = Find(parts[1]) as TextBox;
+                    if (textBox == null) throw new CommandError("'" + parts[1] + "' is not a text box");
+                    textBox.Text = parts[2].Trim();
+                    _out.WriteLine("typed '" + textBox.Text + "' in " + parts[1]);
                     break;
                 case "down":
                 case "move":
@@ -246,10 +255,16 @@ namespace Host
             Click(element, new Point(element.ActualWidth / 2, element.ActualHeight / 2));
         }
 
-        private void Click(FrameworkElement element, Point at)
+        private void Click(FrameworkElement element, Point at, bool right = false)
         {
             Point p = HostPoint(element, at.X, at.Y);
-            _out.WriteLine("click " + Describe(element) + " at " + Format(p) + " on " + Describe(InputManager.ElementAt(p)));
+            _out.WriteLine((right ? "rclick " : "click ") + Describe(element) + " at " + Format(p) + " on " + Describe(InputManager.ElementAt(p)));
+            if (right)
+            {
+                InputManager.MouseRightButtonDown(p);
+                InputManager.MouseRightButtonUp(p);
+                return;
+            }
             InputManager.MouseLeftButtonDown(p);
             InputManager.MouseLeftButtonUp(p);
         }

@@ -124,6 +124,7 @@ namespace System.Windows.Input
         public static void MouseLeftButtonDown(Point hostPoint) { RaiseButton(UIElementEvents.MouseLeftButtonDown, hostPoint); }
         public static void MouseLeftButtonUp(Point hostPoint) { RaiseButton(UIElementEvents.MouseLeftButtonUp, hostPoint); }
         public static void MouseRightButtonDown(Point hostPoint) { RaiseButton(UIElementEvents.MouseRightButtonDown, hostPoint); }
+        public static void MouseRightButtonUp(Point hostPoint) { RaiseButton(UIElementEvents.MouseRightButtonUp, hostPoint); }
 
         public static void MouseMove(Point hostPoint)
         {
