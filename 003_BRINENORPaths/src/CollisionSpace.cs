@@ -192,8 +192,8 @@ namespace BRINENOR.Paths
 				if (_collisionSpace.Timeout != null)
 				{
 					// Checked on every node handling, so an overrun search throws TimeoutException
-					// out of FindBestPath, skipping FinishPathFinding and leaving the source and
-					// sink edges connected.
+					// out of FindBestPath, whose FinishPathFinding still detaches the source and
+					// sink edges.
 					if (_collisionSpace.Timeout.Value < DateTime.Now - _startTime)
 					{
 						throw new TimeoutException();

@@ -91,9 +91,9 @@ namespace BRINENOR.Paths
 			Contract.Requires<ArgumentNullException>(node1 != null, "First node cannot be null.");
 			Contract.Requires<ArgumentNullException>(node2 != null, "Second node cannot be null.");
 
+			// Connecting again first detaches the edge from its old ends.
+			Reset();
 			Node1 = node1;
-			// Connecting again without Reset registers the edge a second time on the nodes and
-			// leaves the old ends still listing it.
 			Node1.NotifyEdgeAssigned(this);
 
 			Node2 = node2;

@@ -205,8 +205,8 @@ namespace BRINENOR.Paths
         private void Traverse(List<NodeItem> openList, NodeItem currentNode)
         {
             var srcNode = currentNode.Node;
-            // Called before and again after neighbours are scored, so overrides see this node as
-            // the last handled node while edge costs are computed.
+            // Called before neighbours are scored, so overrides see this node as the last handled
+            // node while edge costs are computed; OnNodeHandled follows once it is visited.
             OnNodeHandling(srcNode, currentNode.Predecessor != null ? currentNode.Predecessor.Node : null);
 
             foreach (var edge in srcNode.Edges)
@@ -245,7 +245,7 @@ namespace BRINENOR.Paths
             }
 
             currentNode.IsVisited = true;
-            OnNodeHandling(currentNode.Node, currentNode.Predecessor != null ? currentNode.Predecessor.Node : null);
+            OnNodeHandled(currentNode.Node, currentNode.Predecessor != null ? currentNode.Predecessor.Node : null);
         }
 
         /// <summary>

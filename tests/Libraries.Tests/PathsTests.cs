@@ -51,5 +51,27 @@ namespace Libraries.Tests
 
             AssertOrthogonalAround(path, new Point(170, 10), new Point(60, 180), boxes);
         }
+
+        private sealed class RecordingPathfinder : GraphPathfinder
+        {
+            public readonly List<GraphNode> Handling = new List<GraphNode>(), Handled = new List<GraphNode>();
+            protected override void OnNodeHandling(GraphNode node, GraphNode predecessor) { Handling.Add(node); }
+            protected override void OnNodeHandled(GraphNode node, GraphNode predecessor) { Handled.Add(node); }
+        }
+
+        [Fact]
+        public void Pathfinder_reports_each_node_once_before_and_once_after_handling_it()
+        {
+            var graph = new Graph();
+            var a = new GraphNode(); var b = new GraphNode(); var c = new GraphNode();
+            foreach (var node in new[] { a, b, c }) graph.Nodes.Add(node);
+            new GraphEdge(a, b) { Costs = 1 };
+            new GraphEdge(b, c) { Costs = 1 };
+
+            var pathfinder = new RecordingPathfinder();
+            Assert.Equal(new[] { a, b, c }, pathfinder.FindShortestPath(graph, a, c));
+            Assert.Equal(new[] { a, b }, pathfinder.Handling);
+            Assert.Equal(pathfinder.Handling, pathfinder.Handled);
+        }
     }
 }

@@ -170,8 +170,8 @@ namespace BRINENOR.Layout
         {
             _edgesCollection.Add(edge);
             // These are two separate checks, not else-if, so a self-loop edge lands in both the
-            // outgoing and the incoming list.
-            if (edge.Source == this)
+            // outgoing and the incoming list. Its second notify, with Sink set, files it as incoming only.
+            if (edge.Source == this && edge.Sink != this)
             {
                 _outgoingEdgesCollection.Add(edge);
             }
