@@ -10,14 +10,14 @@ namespace BRINENOR.Shapes.Common
     internal static class CompositeTransformer
     {
         /// <summary>
-        /// Rotation runs before translation because it pivots around the composite's current
-        /// centre; child positions at that point still match the previous position.
+        /// Translation runs before rotation because rotation pivots around the composite's current
+        /// centre; only after the translation do child positions match the current position.
         /// </summary>
         public static void TransformShapes(CompositeNode composite, Transformation previousTransformation)
         {
             Contract.Requires<ArgumentNullException>(composite != null, "Composite Node node cannot be null.");
-            UpdateRotations(composite, previousTransformation.Rotation);
             UpdatePositions(composite, previousTransformation.Position);
+            UpdateRotations(composite, previousTransformation.Rotation);
         }
 
         public static void UpdateRotations(CompositeNode composite, double previousRotation)

@@ -46,7 +46,7 @@ namespace BRINENOR.Shapes.Common
 
         /// <summary>
         /// Connection affordances are turned off while printing, and the current selection is saved
-        /// for restoring afterwards.
+        /// for restoring afterwards and cleared, so no selection markers are printed.
         /// </summary>
         private void printDocument_BeginPrint(object sender, BeginPrintEventArgs e)
         {
@@ -64,12 +64,13 @@ namespace BRINENOR.Shapes.Common
                 {
                     _oldSelectedShapes.Add(item);
                 }
+                _diagram.UnselectAll();
             }
         }
 
         /// <summary>
-        /// Makes nodes connectable again and re-adds saved selections that are now missing. Items
-        /// selected during printing are kept.
+        /// Makes nodes connectable again and selects again the saved selections that are now
+        /// missing, all together. Items selected during printing are kept.
         /// </summary>
         private void printDocument_EndPrint(object sender, EndPrintEventArgs e)
         {
@@ -83,11 +84,13 @@ namespace BRINENOR.Shapes.Common
             var diagramSelectedItems = _diagram.SelectedItems;
             if (diagramSelectedItems != null)
             {
+                _diagram.IsMultiSelecting = true;
                 foreach (var item in _oldSelectedShapes)
                 {
                     if (!diagramSelectedItems.Contains(item))
-                        diagramSelectedItems.Add(item);
+                        item.IsSelected = true;
                 }
+                _diagram.IsMultiSelecting = false;
             }
         }
 

@@ -393,11 +393,6 @@ namespace BRINENOR.Shapes.Common
                     };
                 RegisterAction(new DelegateAction(undoDelegate, redoAction));
             }
-            else {
-                // Outside a transaction both stacks are emptied, because a grouping not tracked
-                // here would make the recorded stack order no longer match the diagram.
-                ClearGrouping();
-            }
         }
 
         protected virtual void OnDiagramUngrouped(ShapesGroupingEventArgs e) {
@@ -424,8 +419,8 @@ namespace BRINENOR.Shapes.Common
                 RegisterAction(new DelegateAction(undoDelegate, redoAction));
             }
             else {
-                // For the same reason as for grouping, an untracked ungroup empties both stacks so
-                // later undo and redo pops stay in step.
+                // An untracked ungroup empties both stacks, because the ungrouped composite may be
+                // one that a later undo or redo would pop.
                 ClearGrouping();
             }
         }
@@ -619,6 +614,10 @@ namespace BRINENOR.Shapes.Common
 
                     if (info.Text.HasValue == true) {
                         RegisterPropertyChangedAction(info.Target, "Text", info.Text.Value);
+                    }
+
+                    if (info.IsCollapsed.HasValue == true) {
+                        RegisterPropertyChangedAction(info.Target, "IsCollapsed", info.IsCollapsed.Value);
                     }
                 }
 

@@ -73,6 +73,7 @@ namespace Libraries.Tests
             Assert.Equal(new Point(10, 20), ((Box)read.Shapes[0]).Position);
             Assert.Equal(new Point(100, 40), ((Box)read.Shapes[1]).Position);
             Assert.Equal(30, ((Box)read.Shapes[1]).Height);
+            Assert.Equal("B", ((Box)read.Shapes[1]).Text);
         }
     
 
@@ -154,12 +155,18 @@ namespace Libraries.Tests
         public void Printer_prints_the_diagram_as_one_page()
         {
             var box = NewBox("A", 10, 20);
-            var diagram = NewDiagram(box);
+            var other = NewBox("B", 100, 40);
+            var diagram = NewDiagram(box, other);
+            diagram.SelectAll();
+            bool unselected = false;
+            box.Unselected += (s, e) => unselected = true;
 
             DiagramPrinter.PrintDocument(diagram);
 
             Assert.Contains(PrintDocument.Printed, p => p.Key == "BRINENOR Print Diagram" && p.Value == diagram);
             Assert.True(box.IsConnectable);
+            Assert.True(unselected, "printed with the selection shown");
+            Assert.True(box.IsSelected && other.IsSelected);
         }
 
         [Fact]
@@ -289,6 +296,68 @@ namespace Libraries.Tests
                 Assert.Equal(png, ((MemoryStream)pasted.OriginalStream).ToArray());
             }
             finally { popup.IsOpen = false; }
+        }
+
+        [Fact]
+        public void Shapes_document_with_an_empty_description_or_an_unknown_nested_property_reads()
+        {
+            var item = "<Item><ItemType>" + typeof(Box).AssemblyQualifiedName + "</ItemType><Box><Extra><A>1</A><B>2</B></Extra><Width>30</Width></Box></Item>";
+            var read = new ShapesDocument();
+            read.ReadDiagram(new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<Document><Description></Description><Children>" + item + "</Children></Document>")));
+            Assert.Equal(30, ((Box)Assert.Single(read.Shapes)).Width);
+        }
+
+        [Fact]
+        public void Short_orthogonal_path_whose_ends_move_apart_is_not_adjusted()
+        {
+            var path = new PathData(PathDataType.Orthogonal, new[] { new Point(0, 0), new Point(10, 0) });
+            Assert.False(path.AdjustPath(new Point(0, 0), new Point(20, 5)));
+        }
+
+        [Fact]
+        public void Committed_grouping_is_undone_after_a_grouping_outside_a_transaction()
+        {
+            var a = NewBox("A", 10, 20);
+            var b = NewBox("B", 100, 40);
+            var c = NewBox("C", 10, 200);
+            var d = NewBox("D", 100, 200);
+            var diagram = NewDiagram(a, b, c, d);
+            State state = null;
+            diagram.StateTracker.ChangesCommitted += (s, e) => state = e.State;
+            diagram.StateTracker.StartTransaction("Group");
+            var group = diagram.GroupShapes<CompositeNode>(new IShape[] { a, b });
+            diagram.StateTracker.CommitTransaction();
+            diagram.GroupShapes<CompositeNode>(new IShape[] { c, d });
+
+            state.ResetChanges();
+            Assert.DoesNotContain(group, diagram.Nodes);
+        }
+
+        public sealed class Folder : CompositeNode { public bool IsCollapsed { get; set; } }
+
+        private sealed class FolderDiagram : Diagram
+        {
+            public void Collapse(Folder folder)
+            {
+                folder.IsCollapsed = true;
+                OnCompositeNodeIsCollapsedChanged(new ValueChangedEventArgs<ICompositeNode, bool>(folder, false));
+            }
+        }
+
+        [Fact]
+        public void Collapsing_a_composite_is_undone()
+        {
+            var diagram = new FolderDiagram();
+            var box = NewBox("A", 10, 20);
+            diagram.AddShape(box);
+            var folder = (Folder)diagram.GroupShapes<Folder>(new IShape[] { box });
+            State state = null;
+            diagram.StateTracker.ChangesCommitted += (s, e) => state = e.State;
+            diagram.StateTracker.StartTransaction("Collapse");
+            diagram.Collapse(folder);
+            diagram.StateTracker.CommitTransaction();
+            state.ResetChanges();
+            Assert.False(folder.IsCollapsed);
         }
     }
 }

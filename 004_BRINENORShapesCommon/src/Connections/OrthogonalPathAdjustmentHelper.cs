@@ -124,7 +124,7 @@ namespace BRINENOR.Shapes.Common.Connections
             {
                 throw new ArgumentException("Path is not orthogonal.", "path");
             }
-            var success = true;
+            var success = false;
             var sourcePosition = path.Points.First();
             var sinkPosition = path.Points.Last();
             // If source and sink keep their relative offset, the path can be translated as a whole
@@ -136,6 +136,7 @@ namespace BRINENOR.Shapes.Common.Connections
                 // Only an movement is neccessary.
                 var localOffset = newSourcePosition.Subtract(sourcePosition);
                 AdjustPathForMovement(path, localOffset);
+                success = true;
             }
             else if (path.Points.Count >= 4)
             {

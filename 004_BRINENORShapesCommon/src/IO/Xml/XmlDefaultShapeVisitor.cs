@@ -119,7 +119,7 @@ namespace BRINENOR.Shapes.Common.IO.Xml
             Contract.Requires<ArgumentNullException>(writer != null, "Xml writer cannot be null.");
             Contract.Requires<ArgumentNullException>(context != null, "Context object cannot be null.");
 
-            // Nodes write geometry but no text properties, while other shapes write text but no
+            // Nodes write geometry and text properties, while other shapes write text but no
             // geometry; the reader accepts any of these tags for either kind.
             var isNode = Helper.InvokeWhenCastable<INode>(shape, x => WriteNode(writer, x));
 
@@ -169,6 +169,7 @@ namespace BRINENOR.Shapes.Common.IO.Xml
             XmlSerializingHelper.WriteShape(writer, node);
             XmlSerializingHelper.WriteNodeProperties(writer, node);
             XmlSerializingHelper.WriteShapeVisualProperties(writer, node);
+            XmlSerializingHelper.WriteTextProperties(writer, node);
         }
 
         private static void WriteShapeBase(XmlWriter writer, IShape shape)

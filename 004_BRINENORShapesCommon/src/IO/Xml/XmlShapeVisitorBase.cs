@@ -58,7 +58,12 @@ namespace BRINENOR.Shapes.Common.IO.Xml
             }
             else
             {
-              reader.Skip();
+              // Every child of the property is skipped, then its end tag is read.
+              while (reader.NodeType != XmlNodeType.EndElement)
+              {
+                reader.Skip();
+              }
+              reader.ReadEndElement();
             }
           }
           else

@@ -145,9 +145,10 @@ namespace BRINENOR.Shapes.Common.IO.Xml
             if (_xmlReader.LocalName == "Description")
             {
                 _xmlReader.ReadStartElement("Description");
-                // An empty Description element has no value; then its end tag is not consumed here
-                // and Description stays unchanged.
-                if (_xmlReader.HasValue)
+                // A self-closing Description element has no end tag, so the reader is already on
+                // the next element and Description stays unchanged; <Description></Description>
+                // reads as an empty string.
+                if (_xmlReader.NodeType != XmlNodeType.Element)
                 {
                     document.Description = _xmlReader.ReadContentAsString();
                     _xmlReader.ReadEndElement();
