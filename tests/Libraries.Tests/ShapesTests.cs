@@ -359,6 +359,13 @@ namespace Libraries.Tests
             state.ResetChanges();
             Assert.False(folder.IsCollapsed);
         }
+
+        [Fact]
+        public void Snapshots_of_an_unchanged_connection_are_equal()
+        {
+            var line = new Connection();
+            Assert.True(new ConnectionState(line).Equals(new ConnectionState(line)));
+        }
     }
 }
 

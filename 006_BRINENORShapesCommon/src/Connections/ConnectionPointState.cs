@@ -69,21 +69,20 @@ namespace BRINENOR.Shapes.Common.Connections
         }
 
         /// <summary>
-        /// The hash mixes in every field, including ones Equals ignores for the current mode, so
-        /// two equal states can hash differently.
+        /// The hash mixes in only the fields Equals compares for the current mode, so equal states
+        /// hash alike.
         /// </summary>
         public override int GetHashCode()
         {
             var hashCode = 123;
 
-            if (ConnectedNode != null)
+            if (IsConnected && ConnectedNode != null)
             {
                 hashCode ^= ConnectedNode.GetHashCode();
             }
 
-            hashCode ^= ConnectorIndex.GetHashCode();
+            hashCode ^= IsConnected ? ConnectorIndex.GetHashCode() : Position.GetHashCode();
             hashCode ^= IsConnected.GetHashCode();
-            hashCode ^= Position.GetHashCode();
 
             return hashCode;
         }

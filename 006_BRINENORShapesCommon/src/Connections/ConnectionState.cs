@@ -60,8 +60,8 @@ namespace BRINENOR.Shapes.Common.Connections
         }
 
         /// <summary>
-        /// The path is compared with ==, which is reference equality for the PathData class unless
-        /// an operator is defined for it.
+        /// The path is compared by value with PathData's Equals, so two clones with the same points
+        /// compare equal.
         /// </summary>
         public bool Equals(ConnectionState other)
         {
@@ -69,9 +69,8 @@ namespace BRINENOR.Shapes.Common.Connections
 
             if (result)
             {
-                // PathData overrides Equals but declares no == operator, so two clones with the
-                // same points compare unequal here.
-                result = Path == other.Path;
+                // PathData declares no == operator, so its Equals is called; null equals null.
+                result = Equals(Path, other.Path);
             }
 
             if (result)
@@ -123,7 +122,7 @@ namespace BRINENOR.Shapes.Common.Connections
 
             if (DashArray != null)
             {
-                hashCode ^= DashArray.GetHashCode();
+                hashCode ^= DashArray.CreateHashCode();
             }
 
             if (Path != null)
