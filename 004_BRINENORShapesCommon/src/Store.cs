@@ -97,7 +97,8 @@ namespace BRINENOR.Shapes.Common
         /// </returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Built from Value alone, as Equals is, so equal stores hash alike.
+            return this.Value == null ? 0 : this.Value.GetHashCode();
         }
     }
 }

@@ -45,7 +45,7 @@ namespace BRINENOR.Shapes.Common.Clipboard
 
             // Clones are created in OrderIndex order and returned in that order. Null entries are
             // skipped.
-            foreach (IShape shape in shapes.OrderBy(z => z.OrderIndex))
+            foreach (IShape shape in shapes.OrderBy(z => z != null ? z.OrderIndex : 0))
             {
                 if (shape != null)
                 {

@@ -24,7 +24,7 @@ namespace BRINENOR.Shapes.Common.Clipboard
             Contract.Requires<ArgumentNullException>(shapes != null, "Shapes cannot be null.");
             Contract.Requires<ArgumentException>(shapes.Count > 0, "Shapes collection cannot be empty.");
 
-            IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+            using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
             if (isoFile != null)
             {
                 // FileMode.Create overwrites any earlier clipboard, so only the latest copy is
@@ -55,7 +55,7 @@ namespace BRINENOR.Shapes.Common.Clipboard
             {
                 ShapesDocument document = null;
 
-                IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
                 if (isoFile != null)
                 {
                     using (Stream stream = isoFile.OpenFile(ClipboardFile, FileMode.Open))

@@ -872,7 +872,9 @@ namespace BRINENOR.Shapes.Common.Connections
                 _sinkDecorator.Opacity = 0;
             }
 
-            // Labels found in the visual tree are moved along with the path in RenderPath.
+            // Labels found in the visual tree are moved along with the path in RenderPath. The list
+            // is refilled, as the template can be applied more than once.
+            _labels.Clear();
             _labels.AddRange(this.GetChildObjects<ConnectionLabel>());
         }
 

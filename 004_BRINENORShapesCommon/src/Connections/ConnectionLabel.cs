@@ -151,8 +151,8 @@ namespace BRINENOR.Shapes.Common.Connections
 
             var translateTransform = new TranslateTransform();
 
-            // The angle ranges are open at 45, 135, 225 and 315. Exactly 225 and 315 fall through
-            // to the top case.
+            // The right range is open at 45 and 135; bottom and left include their first angle,
+            // 135 and 225. Exactly 45 and 315 fall through to the top case.
             if (angle > 45 && angle < 135)
             {
                 // right
@@ -165,7 +165,7 @@ namespace BRINENOR.Shapes.Common.Connections
                 translateTransform.X = connectionPoint.RenderPosition.X + Offset.X + ActualWidth * translateFactorX + lineThickness * translateFactorY;
                 translateTransform.Y = connectionPoint.RenderPosition.Y + Offset.Y + decoratorSize;
             }
-            else if (angle > 225 && angle < 315)
+            else if (angle >= 225 && angle < 315)
             {
                 // left
                 translateTransform.X = connectionPoint.RenderPosition.X - Offset.X - ActualWidth - decoratorSize;

@@ -413,7 +413,7 @@ namespace BRINENOR.Shapes.Common.Connections
             {
               var connectedNode = connector.Node;
               if ((connectedNode == null) || (connectedNode.Connectors == null))
-                break;
+                continue;
 
               this.ConnectedNode = connectedNode;
               this.ConnectorIndex = connectedNode.Connectors.IndexOf(connector);
