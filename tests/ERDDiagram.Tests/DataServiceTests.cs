@@ -92,6 +92,14 @@ namespace ERDDiagram.Tests
         }
 
         [Fact]
+        public void EntityWithoutRelationshipsComesWithItsFields()
+        {
+            EntityClass contact = Run(done => _data.GetEntity("contact", false, "", (e, x) => done()));
+            Assert.Equal(6, contact.Attributes.Count);
+            Assert.Empty(contact.Relationships_OneToMany);
+        }
+
+        [Fact]
         public void EntityByMetadataId()
         {
             Entity("systemuser");
@@ -144,6 +152,34 @@ namespace ERDDiagram.Tests
         {
             Run(done => { _data.DeleteField("account", "new_rating", (e, x) => done()); return 0; });
             Assert.DoesNotContain(Entity("account").Attributes, a => a.SchemaName == "new_Rating");
+        }
+
+        /// <summary>Starts a job and returns the exception its callback got.</summary>
+        static Exception ErrorOf(Action<Action<EntityClass, Exception>> start)
+        {
+            Exception error = null;
+            Run(done => { start((e, x) => { error = x; done(); }); return 0; });
+            return error;
+        }
+
+        [Fact]
+        public void FailedRequestsGiveTheirErrorToTheCallback()
+        {
+            Assert.NotNull(ErrorOf(callback => _data.GetEntity("new_nosuchentity", true, "", callback)));
+            Assert.NotNull(ErrorOf(callback => _data.DeleteEntity("new_nosuchentity", callback)));
+            Assert.NotNull(ErrorOf(callback => _data.DeleteField("account", "new_nosuchfield", callback)));
+            Assert.NotNull(ErrorOf(callback => _data.SaveDiagramData(Guid.NewGuid().ToString(), "<ERDDiagramFile />", callback)));
+        }
+
+        [Fact]
+        public void ListsFromAStoppedServerGiveTheErrorToTheCallback()
+        {
+            _crm.Dispose();
+            Assert.NotNull(ErrorOf(callback => _data.GetEntities(callback)));
+            Assert.NotNull(ErrorOf(callback => _data.GetEntitiesBySolution(Guid.Empty, callback)));
+            Exception error = null;
+            Run(done => _data.GetSolutions((s, x) => { error = x; done(); }));
+            Assert.NotNull(error);
         }
 
         [Fact]

@@ -115,6 +115,15 @@ namespace ERDDiagram.Model
         {
             try
             {
+                // A failed request has no Result; its error goes to the callback.
+                if (response.Error != null)
+                {
+                    if (_callbackEntities != null)
+                    {
+                        _callbackEntities(_entity, response.Error);
+                    }
+                    return;
+                }
                 ObservableCollection<EntityMetadata> entities = (ObservableCollection<EntityMetadata>)response.Result.Results[0].Value;
                 // The "(New...)" placeholder goes in first and stays ahead of the sorted entities.
                 _entities.Add(new EntityClass("(New...)", "new", true, Guid.Empty));
@@ -187,7 +196,7 @@ namespace ERDDiagram.Model
                 // updates the instance the caller already holds rather than producing a new one.
                 EntityClass ResultEntity = _entity;
                 // When the request fails, the callback below still runs and receives the entity as
-                // it was before the call, with no exception passed.
+                // it was before the call, with the response's error.
                 if (response.Error == null)
                 {
                     EntityMetadata entity = (EntityMetadata)response.Result.Results[0].Value;
@@ -221,13 +230,13 @@ namespace ERDDiagram.Model
                         }
                     }
 
-                    // Deferred like the attribute query, so it is enumerated only when
-                    // OneToManyRelationships is not null. Only relationships valid for Advanced
+                    // Built only when OneToManyRelationships is not null (they are left out when
+                    // relationships are not asked for). Only relationships valid for Advanced
                     // Find are kept, sorted by schema name. A null IsValidForAdvancedFind or
                     // MetadataId throws.
-                    var p = from a in entity.OneToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencingEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
                     if (entity.OneToManyRelationships != null)
                     {
+                        var p = from a in entity.OneToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencingEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
                         foreach (var a in p)
                         {
                             ResultEntity.Relationships_OneToMany.Add(new RelationshipClass(a.SchemaName, a.EntityLogicalName, a.EntityRelationshipId, a.PrimaryEntity));
@@ -237,9 +246,9 @@ namespace ERDDiagram.Model
 
                     // For many-to-one, the related entity is the referenced side, whereas
                     // one-to-many above takes the referencing side.
-                    var p2 = from a in entity.ManyToOneRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencedEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
                     if (entity.ManyToOneRelationships != null)
                     {
+                        var p2 = from a in entity.ManyToOneRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencedEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
                         foreach (var a in p2)
                         {
                             ResultEntity.Relationships_ManyToOne.Add(new RelationshipClass(a.SchemaName, a.EntityLogicalName, a.EntityRelationshipId, a.PrimaryEntity));
@@ -249,9 +258,9 @@ namespace ERDDiagram.Model
 
                     // For many-to-many, Entity2 becomes the related entity and Entity1 is stored
                     // in the PrimaryEntity slot.
-                    var p3 = from a in entity.ManyToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.Entity2LogicalName, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.Entity1LogicalName };
                     if (entity.ManyToManyRelationships != null)
                     {
+                        var p3 = from a in entity.ManyToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.Entity2LogicalName, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.Entity1LogicalName };
                         foreach (var a in p3)
                         {
                             ResultEntity.Relationships_ManyToMany.Add(new RelationshipClass(a.SchemaName, a.EntityLogicalName, a.EntityRelationshipId, a.PrimaryEntity));
@@ -265,7 +274,7 @@ namespace ERDDiagram.Model
 
                 if (_callback != null)
                 {
-                    _callback(_entity, null);
+                    _callback(_entity, response.Error);
                 }
             }
             catch (FaultException<OrganizationServiceFault> ex)
@@ -301,11 +310,11 @@ namespace ERDDiagram.Model
             {
 
                 _diagramdata = "";
-                // The value is taken only when the result has more than one attribute; otherwise
-                // the callback receives an empty string. The text comes from the first attribute.
-                if ((e.Result != null) && (e.Result.Attributes.Count > 1) && (e.Result.Attributes[0] != null) && (e.Result.Attributes[0].Value != null))
+                // The text comes from the ixbetia_data attribute; when the result has none, the
+                // callback receives an empty string.
+                if ((e.Result != null) && e.Result.Attributes.Any(a => a.Key == "ixbetia_data" && a.Value != null))
                 {
-                    _diagramdata = e.Result.Attributes[0].Value.ToString();
+                    _diagramdata = e.Result.Attributes.First(a => a.Key == "ixbetia_data").Value.ToString();
                 }
                 DataItem item = new DataItem(_diagramdata);
                 _callback2(item, null);
@@ -333,13 +342,13 @@ namespace ERDDiagram.Model
         }
         /// <summary>
         /// The callback runs whether or not the update succeeded, and it receives the current
-        /// _entity.
+        /// _entity and the response's error.
         /// </summary>
         private void client_UpdateCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs response)
         {
             if (_callback != null)
             {
-                _callback(_entity, null);
+                _callback(_entity, response.Error);
             }
         }
 
@@ -360,7 +369,7 @@ namespace ERDDiagram.Model
             request.Parameters = new ParameterCollection();
             request.Parameters.Add(new KeyValuePair<string, Object>("LogicalName", EntityID));
 
-            // Shares its completion handler with DeleteField; the response's error is not passed
+            // Shares its completion handler with DeleteField; the handler passes the response's error
             // on.
             client.ExecuteCompleted += new EventHandler<CrmSdk.ExecuteCompletedEventArgs>(client_ExecuteCompleted);
             client.ExecuteAsync(request);
@@ -369,7 +378,7 @@ namespace ERDDiagram.Model
         {
             if (_callback != null)
             {
-                _callback(_entity, null);
+                _callback(_entity, response.Error);
             }
         }
         public void DeleteField(string entityName, string attribute, Action<EntityClass, Exception> callback)
@@ -432,6 +441,14 @@ namespace ERDDiagram.Model
         {
             try
             {
+                if (response.Error != null)
+                {
+                    if (_callbacksolution != null)
+                    {
+                        _callbacksolution(null, response.Error);
+                    }
+                    return;
+                }
                 // The "(New...)" entry with an empty id is always first, ahead of the server
                 // order.
                 _solutions.Add(new SolutionClass(Guid.Empty, "(New...)"));
@@ -529,6 +546,14 @@ namespace ERDDiagram.Model
         {
             try
             {
+                if (response.Error != null)
+                {
+                    if (_callbackEntitiesBySolution != null)
+                    {
+                        _callbackEntitiesBySolution(null, response.Error);
+                    }
+                    return;
+                }
                 foreach (var sol in response.Result.Entities)
                 {
                     var ne = new EntityClass();
