@@ -233,6 +233,7 @@ namespace ERDDiagram.Tests
             _app.Answers.Enqueue("y");
             Run("click DeleteEntityButton");
             Assert.Null(Node("new_project"));
+            Assert.DoesNotContain(Vm.EntityList, e => e.LogicalName == "new_project");
             var entities = new DataService().GetEntities((e, x) => { });
             Run("wait 500");
             Assert.DoesNotContain(entities, e => e.LogicalName == "new_project");
@@ -255,6 +256,21 @@ namespace ERDDiagram.Tests
         }
 
         [Fact]
+        public void A_failed_save_leaves_the_diagram_dirty_and_the_form_open()
+        {
+            _app.Fresh();
+            Add("Account");
+            _app.Crm.Dispose();
+            try
+            {
+                Assert.DoesNotContain("saveandclose", Run("script SaveDiagram true"));
+                Assert.Contains("returned true", Run("script IsDirty"));
+                Assert.Contains("ErrorWindow", Run("dump"));
+            }
+            finally { _app.Fresh(); }
+        }
+
+        [Fact]
         public void RefreshNode_rebuilds_a_drawn_node_in_place_or_returns_the_entity_to_the_pick_list()
         {
             _app.Fresh();
@@ -268,6 +284,14 @@ namespace ERDDiagram.Tests
 
             Run("script RefreshNode systemuser");
             Assert.Equal(2, Vm.EntityList.Count(e => e.LogicalName == "systemuser"));
+
+            // After a load, which clears the picked entity, a node with a line is rebuilt too.
+            var reloaded = new MainViewModel(new DataService());
+            Run("wait 1000");
+            reloaded.RefreshNode("contact");
+            Run("wait 500");
+            Assert.Contains(reloaded.MyEntityList.OfType<MyNode>(), n => n.Name == "contact");
+            Assert.False(reloaded.IsBusy);
         }
 
         [Fact]
@@ -294,6 +318,8 @@ namespace ERDDiagram.Tests
             Run("down " + onLine);
             Run("up " + onLine);
             Assert.Contains(tools + "systemcustomization/relationships/manageRelationship.aspx?appSolutionId={", Run("click EditRelationshipButton"));
+            // With a line selected, a new field goes to the selected field's entity.
+            Assert.Contains(tools + "systemcustomization/attributes/manageAttribute.aspx?appSolutionId={", Run("click NewFieldButton"));
             Assert.Contains("open " + _app.Crm.Url + "/tools/systemcustomization/relationships/manageRelationship.aspx", Run("dblclick " + onLine));
         }
 

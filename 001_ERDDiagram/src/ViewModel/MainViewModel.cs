@@ -703,7 +703,7 @@ namespace ERDDiagram.ViewModel
                         // Without a selected solution, the default solution id is used. The editor
                         // is opened for the selected node, or failing that for the selected
                         // attribute.
-                        MyNode SelectedNode = (MyNode)SelectedDiagramItem; string solutionid = "FD140AAF-4DF4-11DD-BD17-0019B9312238";
+                        MyNode SelectedNode = SelectedDiagramItem as MyNode; string solutionid = "FD140AAF-4DF4-11DD-BD17-0019B9312238";
                         if (SelectedSolution != null){
                             if (SelectedSolution.SolutionId != Guid.Empty)
                             {
@@ -815,12 +815,17 @@ namespace ERDDiagram.ViewModel
                             string entityName = SelectedNode.Name;
                             IsBusy = true;
 
-                            // The node is removed only after the server reply. RemoveEntity uses
-                            // whatever SelectedDiagramItem is at that moment, so changing the
-                            // selection in between removes a different node.
+                            // The node is removed only after the server reply, and only when the
+                            // delete succeeded. RemoveEntity removes SelectedDiagramItem, so the
+                            // deleted node is selected again first.
                             _dataService.DeleteEntity(entityName, (item, error) =>
                             {
-
+                                if (error != null)
+                                {
+                                    IsBusy = false;
+                                    throw error;
+                                }
+                                SelectedDiagramItem = SelectedNode;
                                 RemoveEntity.Execute(null);
                                 IsBusy = false;
                             });
@@ -858,16 +863,15 @@ namespace ERDDiagram.ViewModel
                         if (HtmlPage.Window.Confirm("Are you sure you want to delete this field?"))
                         {
 
-                            MyNode SelectedNode = (MyNode)SelectedDiagramItem;
+                            MyNode SelectedNode = SelectedDiagramItem as MyNode;
 
-                            string entityName = SelectedNode.Name;
+                            string entityName = SelectedAttribute.EntityLogicalName;
                             IsBusy = true;
                             _dataService.DeleteField(SelectedAttribute.EntityLogicalName, SelectedAttribute.Metadata.LogicalName,
                                 (item, error) =>
                                 {
-                                    // SelectedAttribute is read when the reply comes back, not
-                                    // when the click happens.
-                                    RefreshNode(SelectedAttribute.EntityLogicalName);
+                                    // The field's entity was read when the click happened.
+                                    RefreshNode(entityName);
                                     IsBusy = false;
                                 });
 
@@ -1900,6 +1904,11 @@ namespace ERDDiagram.ViewModel
                             _dataService.SaveDiagramData(DiagramID, serializestring, (item, error) =>
                             {
                                 IsBusy = false;
+                                // A failed save keeps IsDirty and the form open, and shows the error.
+                                if (error != null)
+                                {
+                                    throw error;
+                                }
                                 // The record is saved and closed only if a close was requested and
                                 // there were changes. IsDirty is cleared first, so the host's save
                                 // does not trigger this again.
@@ -2052,7 +2061,11 @@ namespace ERDDiagram.ViewModel
                                 // set to null and then restored, because setting the same value
                                 // again returns without rebuilding EntityList.
                                 bentity = item;
-                                _entitiesOrig.Add(bentity);
+                                // An entity the server no longer has (deleted in CRM) stays out.
+                                if (error == null)
+                                {
+                                    _entitiesOrig.Add(bentity);
+                                }
                                 var tt = SelectedEntityType;
                                 SelectedEntityType = null;
                                 EntitiesOrig = new ObservableCollection<EntityClass>(_entitiesOrig.OrderBy(ee => ee.SchemaNameSet));
