@@ -145,7 +145,8 @@ namespace BRINENOR.Shapes.Common.Interactivity
 
 		private void AssociatedObject_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (IsArrowKey(e))
+			// As with the mouse, only an editable shape is moved.
+			if (this.AssociatedObject.IsEditable && IsArrowKey(e))
 			{
 				e.Handled = true;
 				switch (e.Key)
@@ -261,6 +262,9 @@ namespace BRINENOR.Shapes.Common.Interactivity
 		{
 			if (this.AssociatedObject.IsEditable)
 			{
+				// A key movement still open is committed first, so the drag does not hold its
+				// shapes twice inside the key movement's transaction.
+				this.movementStopTimer_Tick(this, EventArgs.Empty);
 				this.StartMovement();
 			}
 		}

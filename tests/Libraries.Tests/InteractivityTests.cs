@@ -98,6 +98,30 @@ namespace Libraries.Tests
             Pump(diagram);
             Assert.Equal(2, commits);
         }
+
+        /// <summary>Slips: arrow keys moved a node that the mouse may not move, and a drag within a second of a key
+        /// move joined the key move's transaction.</summary>
+        [Fact]
+        public void Keys_move_only_an_editable_node_and_a_drag_after_a_key_move_is_a_step_of_its_own()
+        {
+            var box = NewBox(100, 100);
+            Interaction.GetBehaviors(box).Add(new ShapeSelectionBehavior());
+            Interaction.GetBehaviors(box).Add(new ShapeBaseMovementBehavior());
+            var diagram = Show(box);
+            Drag(new Point(110, 110), new Point(110, 110));   // selects the node and gives it the keys
+            int commits = 0;
+            diagram.StateTracker.ChangesCommitted += (s, e) => commits++;
+
+            box.IsEditable = false;
+            InputManager.KeyDown(Key.Right); InputManager.KeyUp(Key.Right);
+            Assert.Equal(new Point(100, 100), box.Position);
+
+            box.IsEditable = true;
+            InputManager.KeyDown(Key.Right); InputManager.KeyUp(Key.Right);
+            Drag(new Point(120, 115), new Point(140, 125));
+            Assert.Equal(new Point(121, 110), box.Position);
+            Assert.Equal(2, commits);   // the key move, then the drag
+        }
             [Fact]
         public void Selected_node_is_resized_by_its_corner_thumb()
         {
