@@ -104,6 +104,16 @@ namespace BRINENOR.Shapes.Common.Interactivity
             _collection = collection;
         }
 
+        /// <summary>
+        /// Called while the segment is still in its collection, before the point list changes, so
+        /// its coordinates are kept locally once it is removed.
+        /// </summary>
+        internal void NotifyRemoving()
+        {
+            _start = Start;
+            _end = End;
+        }
+
         internal void NotifyRemoved()
         {
             _collection = null;

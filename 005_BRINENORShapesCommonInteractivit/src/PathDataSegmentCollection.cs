@@ -69,7 +69,11 @@ namespace BRINENOR.Shapes.Common.Interactivity
             if (_isInitialized)
             {
                 // A new segment adds only its end point; its start is the end of the segment
-                // before it.
+                // before it. In an empty list it brings its start point too.
+                if (_points.Count == 0)
+                {
+                    _points.Add(item.Start);
+                }
                 _points.Insert(index + 1, item.End);
             }
 
@@ -87,6 +91,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
             }
 
             var segment = this[index];
+            segment.NotifyRemoving();
 
             if (_isInitialized)
             {
@@ -111,6 +116,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
         protected override void SetItem(int index, PathDataSegment item)
         {
             PathDataSegment segmentToRemove = this[index];
+            segmentToRemove.NotifyRemoving();
 
             base.SetItem(index, item);
             // Unlike insert and remove, this leaves the point list as it is, so the new segment
@@ -121,6 +127,11 @@ namespace BRINENOR.Shapes.Common.Interactivity
 
         protected override void ClearItems()
         {
+            foreach (var segment in this)
+            {
+                segment.NotifyRemoving();
+            }
+
             if (_isInitialized)
             {
                 _points.Clear();

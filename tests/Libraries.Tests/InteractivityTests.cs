@@ -194,6 +194,22 @@ namespace Libraries.Tests
             Assert.Equal("160,120 317,120 317,220 300,220", string.Join(" ", line.Path.Points));
         }
 
+        /// <summary>Slips: a segment added to an empty list threw, and a removed segment forgot its points.</summary>
+        [Fact]
+        public void Path_segments_are_added_to_an_empty_list_and_keep_their_points_once_removed()
+        {
+            var empty = new System.Windows.Media.PointCollection();
+            new PathDataSegmentCollection(empty).Add(new PathDataSegment { Start = new Point(0, 0), End = new Point(10, 0) });
+            Assert.Equal("0,0 10,0", string.Join(" ", empty));
+
+            var segments = new PathDataSegmentCollection(new System.Windows.Media.PointCollection { new Point(0, 0), new Point(10, 0), new Point(10, 10) });
+            var first = segments[0];
+            segments.RemoveAt(0);
+            var joined = segments[0];
+            segments.Clear();
+            Assert.Equal(new[] { new Point(0, 0), new Point(10, 0), new Point(0, 0), new Point(10, 10) }, new[] { first.Start, first.End, joined.Start, joined.End });
+        }
+
         [Fact]
         public void Selected_node_is_rotated_by_its_round_handle()
         {
