@@ -74,6 +74,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
       }
 
       var root = VisualTree.GetRoot(this);
+      _isValidCenter = false;
       try {
         var transform = AssociatedObject.TransformToVisual(root);
         if (transform != null) {
@@ -93,8 +94,8 @@ namespace BRINENOR.Shapes.Common.Interactivity {
     /// Handles the DragDelta event of the rotateThumb control.
     /// </summary>
     private void rotateThumb_DragDelta(object sender, MouseThumbEventArgs e) {
-      // If the centre could not be found the drag does nothing, and DragCompleted then neither
-      // commits the transaction nor clears the containers.
+      // If the centre could not be found the drag does nothing; DragCompleted still commits the
+      // transaction and clears the containers.
       if (_isValidCenter) {
         var angle = GetAngleBetweenMousePositions(_startPosition, e.GetPosition(VisualTree.GetRoot(this)));
         foreach (var container in _containers) {
@@ -111,12 +112,10 @@ namespace BRINENOR.Shapes.Common.Interactivity {
     /// Handles the DragCompleted event of the rotateThumb control.
     /// </summary>
     private void rotateThumb_DragCompleted(object sender, MouseThumbEventArgs e) {
-      if (_isValidCenter) {
-        _containers.Select(x => x.Node).SetAvoidCollisionsForAllRelatedConnections(true);
-        _containers.Clear();
-        StateTracker.CommitTransaction();
-        Diagram.InvalidateConnectionsThatCollideWith(AssociatedObject.Bounds);
-      }
+      _containers.Select(x => x.Node).SetAvoidCollisionsForAllRelatedConnections(true);
+      _containers.Clear();
+      StateTracker.CommitTransaction();
+      Diagram.InvalidateConnectionsThatCollideWith(AssociatedObject.Bounds);
     }
     #endregion
 

@@ -228,6 +228,29 @@ namespace Libraries.Tests
             Assert.Equal(1, commits);
         }
 
+        /// <summary>A slip left the rotation's transaction open when its centre could not be found, as for a diagram in a
+        /// popup (off the root visual's tree): no later change of that diagram was committed.</summary>
+        [Fact]
+        public void Rotation_drag_without_a_centre_closes_its_transaction()
+        {
+            var box = NewBox(100, 100);
+            Interactions.GetAdorners(box).Add(new NodeBaseRotationAdorner());
+            var diagram = new Diagram { Width = 800, Height = 600 };
+            diagram.AddShape(box);
+            Pump(Page);   // the root visual is up; the popup is shown over it
+            var popup = new System.Windows.Controls.Primitives.Popup { Child = diagram, IsOpen = true };
+            try
+            {
+                Pump(diagram);
+                box.IsSelected = true;
+                Pump(diagram);
+                Drag(new Point(125, 81), new Point(159, 115));
+                Assert.Equal(0, box.Rotation);
+                Assert.Equal(0, diagram.StateTracker.TransactionLevel);
+            }
+            finally { popup.IsOpen = false; }
+        }
+
         /// <summary>A slip put auto-connect's top button over the round handle: a node with both could not be rotated.</summary>
         [Fact]
         public void Round_handle_rotates_a_node_that_also_has_the_auto_connect_buttons()
