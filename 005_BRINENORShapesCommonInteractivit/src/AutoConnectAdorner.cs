@@ -138,6 +138,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 		/// </summary>
 		protected override void OnAttached()
 		{
+			AssociatedObject.ConnectorsLoaded += AssociatedObject_ConnectorsLoaded;
 			base.OnAttached();
 		}
 
@@ -146,8 +147,6 @@ namespace BRINENOR.Shapes.Common.Interactivity
 		/// </summary>
 		protected override void OnDetaching()
 		{
-			// No handler is added in the code shown, and removing a handler that was never added
-			// is harmless.
 			AssociatedObject.ConnectorsLoaded -= AssociatedObject_ConnectorsLoaded;
 			base.OnDetaching();
 		}
