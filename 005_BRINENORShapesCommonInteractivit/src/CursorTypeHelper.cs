@@ -49,10 +49,10 @@ namespace BRINENOR.Shapes.Common.Interactivity {
     private static void OnCursorTypeChanged(FrameworkElement frameworkElement) {
       var cursorType = GetCursorType(frameworkElement);
       // Only the four adapted cursor types hook MouseEnter, and every other type unhooks it, so
-      // changing away from an adapted type stops the rotation-aware cursor. Adding the same
-      // handler twice is harmless here because each assignment first decides subscribe or
-      // unsubscribe by type.
+      // changing away from an adapted type stops the rotation-aware cursor. The handler is
+      // unhooked before it is hooked, so one adapted type after another adds it only once.
       if (cursorType == CursorType.AdaptedSizeNESW || cursorType == CursorType.AdaptedSizeNS || cursorType == CursorType.AdaptedSizeNWSE || cursorType == CursorType.AdaptedSizeWE) {
+        frameworkElement.MouseEnter -= frameworkElement_MouseEnter;
         frameworkElement.MouseEnter += frameworkElement_MouseEnter;
       } else {
         frameworkElement.MouseEnter -= frameworkElement_MouseEnter;
