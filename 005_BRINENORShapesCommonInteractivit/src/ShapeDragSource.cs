@@ -70,7 +70,8 @@ namespace BRINENOR.Shapes.Common.Interactivity
 					catch
 					{
 						// Any failure, including a missing root panel, is reported as this
-						// exception.
+						// exception, and the next drag tries again.
+						this._overlay = null;
 						throw new InvalidOperationException("Could not create an overlay for the drag source.");
 					}
 				}
