@@ -29,6 +29,14 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 			this.AssociatedObject.Transformed += this.AssociatedObject_Transformed;
 			base.OnAttached();
 		}
+
+		/// <summary>
+		/// Called when the adorner is being detached from its AssociatedObject.
+		/// </summary>
+		protected override void OnDetaching() {
+			this.AssociatedObject.Transformed -= this.AssociatedObject_Transformed;
+			base.OnDetaching();
+		}
 		#endregion
 
 
