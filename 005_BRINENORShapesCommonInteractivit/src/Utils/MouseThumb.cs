@@ -69,7 +69,7 @@ namespace BRINENOR.Shapes.Common.Interactivity.Utils
                     _bindingObject.LostMouseCapture += bindingObject_LostMouseCapture;
                     e.Handled = true;
 
-                    HandleMouseInteraction(DragStarted, e, sender, true, true);
+                    HandleMouseInteraction(DragStarted, e, sender, false, true);
                 }
                 finally
                 {
@@ -131,7 +131,7 @@ namespace BRINENOR.Shapes.Common.Interactivity.Utils
                 if (calculateOffset)
                 {
                     // Offset since the last event, e.g. previous (10, 20) and current (14, 18)
-                    // give (4, -2); on start it measures from the last drag's final point.
+                    // give (4, -2); a drag's start carries no offset.
                     mouseOffset = new Point(currentMousePosition.X - _previousMousePosition.X, currentMousePosition.Y - _previousMousePosition.Y);
                 }
 
