@@ -50,6 +50,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 		/// Called when the behavior is being detached from its AssociatedObject, but before it has actually occurred.
 		/// </summary>
 		protected override void OnDetaching() {
+			this.AssociatedObject.ConnectorsLoaded -= this.AssociatedObject_ConnectorsLoaded;
 			this._mouseThumbs.ClearAndUnbind();
 			// Both calls are kept so the collection is emptied after unbinding.
 			this._mouseThumbs.Clear();
