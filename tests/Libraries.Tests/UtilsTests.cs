@@ -1,10 +1,24 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Xml;
+using BRINENOR.Utils;
 using BRINENOR.Utils.Mathematics;
+using BRINENOR.Utils.Windows;
+using BRINENOR.Utils.Windows.Interactivity;
 using Xunit;
 
 namespace Libraries.Tests
 {
+    /// <summary>The helpers, maths, selection and adorner framework of 007 (with the other UI tests: some set the application).</summary>
+    [Collection("UI")]
     public class UtilsTests
     {
         [Fact]
@@ -28,11 +42,13 @@ namespace Libraries.Tests
         }
 
         [Fact]
-        public void RoundToMultipleOf_rounds_down_on_both_sides_of_zero()
+        public void RoundToMultipleOf_rounds_down_on_both_sides_of_zero_and_keeps_multiples()
         {
             Assert.Equal(20, DoubleUtil.RoundToMultipleOf(27, 10));
             Assert.Equal(-30, DoubleUtil.RoundToMultipleOf(-27, 10));
             Assert.Equal(-20, DoubleUtil.RoundToMultipleOf(-20, 10));
+            Assert.Equal(0.3, DoubleUtil.RoundToMultipleOf(0.3, 0.1), 12);
+            Assert.Equal(-0.3, DoubleUtil.RoundToMultipleOf(-0.3, 0.1), 12);
             Assert.Throws<ArgumentException>(() => DoubleUtil.RoundToMultipleOf(5, 0));
         }
     }

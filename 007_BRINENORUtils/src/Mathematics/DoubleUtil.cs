@@ -240,8 +240,9 @@ namespace BRINENOR.Utils.Mathematics
             Contract.Requires<ArgumentException>(factor > default(double), "Factor must greater be than zero.");
 
             // Negative values that are not exact multiples are shifted down by one step,
-            // so that the truncation below rounds them down as well.
-            if (value < default(double) && value % factor != default(double))
+            // so that the truncation below rounds them down as well. A quotient within rounding
+            // error of a whole number counts as an exact multiple (0.3 / 0.1 is 2.9999999999999996).
+            if (value < default(double) && !AreClose(value / factor, Math.Round(value / factor)))
             {
                 // Shifting by one step moves truncation toward zero into rounding down. For -1.12
                 // and 0.2 the value becomes -1.32, the quotient -6.6 truncates to -6, and the
@@ -252,8 +253,9 @@ namespace BRINENOR.Utils.Mathematics
 
             // The cast truncates toward zero, which rounds down only for non-negative quotients;
             // the shift above covers negative ones. The quotient must fit in an int. For 1.12 and
-            // 0.2 the quotient is 5.6, giving index 5 and result 1.0.
-            int roundIndex = (int)(value / factor);
+            // 0.2 the quotient is 5.6, giving index 5 and result 1.0. A quotient close to a whole
+            // number is taken as that number.
+            int roundIndex = (int)(AreClose(value / factor, Math.Round(value / factor)) ? Math.Round(value / factor) : value / factor);
             // The result is index times factor, so it can carry floating-point error; for a factor
             // of 0.1 it need not be the shortest decimal value.
             double roundingTo = roundIndex * factor;
