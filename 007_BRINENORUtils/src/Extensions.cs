@@ -252,9 +252,8 @@ namespace BRINENOR.Utils
         {
             Contract.Requires<ArgumentNullException>(list != null, "List cannot be null");
 
-            // Starts from the list instance's own hash code, so the result depends on that as well
-            // as on the items.
-            int result = list.GetHashCode();
+            // Starts from zero, so the result depends on the items only and equal lists hash alike.
+            int result = 0;
 
             // Build a derived hash code
 
@@ -278,7 +277,7 @@ namespace BRINENOR.Utils
 
             // Values and keys are all XORed into one result, so their order and pairing do not
             // affect the hash.
-            int result = dictionary.GetHashCode();
+            int result = 0;
 
             // Build a derived hash code
             foreach (var value in dictionary.Values)

@@ -51,5 +51,12 @@ namespace Libraries.Tests
             Assert.Equal(-0.3, DoubleUtil.RoundToMultipleOf(-0.3, 0.1), 12);
             Assert.Throws<ArgumentException>(() => DoubleUtil.RoundToMultipleOf(5, 0));
         }
+
+        [Fact]
+        public void Equal_lists_and_dictionaries_hash_alike()
+        {
+            Assert.Equal(new List<int> { 1, 2 }.CreateHashCode(), new List<int> { 1, 2 }.CreateHashCode());
+            Assert.Equal(new Dictionary<string, int> { { "a", 1 } }.CreateHashCode(), new Dictionary<string, int> { { "a", 1 } }.CreateHashCode());
+        }
     }
 }
