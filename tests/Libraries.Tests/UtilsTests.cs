@@ -58,5 +58,15 @@ namespace Libraries.Tests
             Assert.Equal(new List<int> { 1, 2 }.CreateHashCode(), new List<int> { 1, 2 }.CreateHashCode());
             Assert.Equal(new Dictionary<string, int> { { "a", 1 } }.CreateHashCode(), new Dictionary<string, int> { { "a", 1 } }.CreateHashCode());
         }
+
+        [Fact]
+        public void Rectangles_unite_into_bounds_that_overlap_no_other()
+        {
+            var united = new List<Rect> { new Rect(0, 0, 10, 30), new Rect(30, 5, 10, 10), new Rect(0, 25, 60, 5) }.Union();
+            Assert.Equal(new[] { new Rect(0, 0, 60, 30) }, united);
+
+            Assert.True(new List<Rect> { Rect.Empty, Rect.Empty }.UnionAllToSingle().IsEmpty);
+            Assert.Equal(new Rect(6.25, 6.25, 4.25, 4.25), new DoubleRectangle(10.5, 10.5, -4.25, -4.25).ToPositiveRect());
+        }
     }
 }

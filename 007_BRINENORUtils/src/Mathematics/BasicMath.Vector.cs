@@ -137,12 +137,11 @@ namespace BRINENOR.Utils.Mathematics
 
             var resultRect = Rect.Empty;
 
-            // The seeds are int limits, not double limits, so coordinates beyond the int range are
-            // not bounded correctly.
-            double leftmostPositon = int.MaxValue;
-            double rightmostPositon = int.MinValue;
-            double topmostPosition = int.MaxValue;
-            double bottommostPosition = int.MinValue;
+            // The seeds are infinities, so only the edges of non-empty rectangles move them.
+            double leftmostPositon = double.PositiveInfinity;
+            double rightmostPositon = double.NegativeInfinity;
+            double topmostPosition = double.PositiveInfinity;
+            double bottommostPosition = double.NegativeInfinity;
 
             foreach (var rectangle in rectangles)
             {
@@ -180,6 +179,7 @@ namespace BRINENOR.Utils.Mathematics
             for (var i = 0; i < rects.Count; i++)
             {
                 var rect1 = rects[i];
+                var count = rects.Count;
 
                 var j = i + 1;
 
@@ -203,6 +203,9 @@ namespace BRINENOR.Utils.Mathematics
 
                 // Rect is a struct, so the grown copy has to be written back to the list.
                 rects[i] = rect1;
+
+                // A grown rect1 may now meet rectangles it missed before, so the scan starts over.
+                if (rects.Count < count) i = -1;
             }
 
             return rects;

@@ -33,6 +33,7 @@ namespace BRINENOR.Utils.Mathematics
             for (int i = 0; i < newLines.Count; i++)
             {
                 Line l1 = newLines[i];
+                int count = newLines.Count;
 
                 int j = i + 1;
                 // j is not advanced after a merge. The grown l1 is then tested against the line
@@ -56,6 +57,9 @@ namespace BRINENOR.Utils.Mathematics
                 // Each kept line absorbs every later line it can merge with. The result therefore
                 // depends on the input order.
                 newLines[i] = l1;
+
+                // A grown l1 may now meet lines it missed before, so the scan starts over.
+                if (newLines.Count < count) i = -1;
             }
 
             return newLines;
@@ -78,10 +82,11 @@ namespace BRINENOR.Utils.Mathematics
             Vector2 otherDirection = Vector2.Normalize(line2.Point1 - line1.Center);
             Vector2 endDirection = Vector2.Normalize(line2.Point2 - line1.Center);
 
-            if (!(DoubleUtil.AreClose(direction, otherDirection, failure) || DoubleUtil.AreClose(direction, -otherDirection, failure)))
+            // An endpoint at line1's center has no direction and lies on line1.
+            if (!(otherDirection == Vector2.Zero || DoubleUtil.AreClose(direction, otherDirection, failure) || DoubleUtil.AreClose(direction, -otherDirection, failure)))
                 return null;
 
-            if (!(DoubleUtil.AreClose(direction, endDirection, failure) || DoubleUtil.AreClose(direction, -endDirection, failure)))
+            if (!(endDirection == Vector2.Zero || DoubleUtil.AreClose(direction, endDirection, failure) || DoubleUtil.AreClose(direction, -endDirection, failure)))
                 return null;
 
             double centerDistance = (line2.Center - line1.Center).Length();

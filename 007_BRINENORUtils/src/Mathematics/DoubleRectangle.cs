@@ -190,14 +190,14 @@ namespace BRINENOR.Utils.Mathematics
                 // A negative extent is flipped by moving the origin to the other edge. For
                 // example, Y=10 and Height=-4 become Y=6 and Height=4.
                 other.Y += other.Height;
-                other.Height = (int)positiveHeight;
+                other.Height = positiveHeight;
             }
 
             if (other.Width < 0)
             {
                 double positiveWidth = Math.Abs(other.Width);
                 other.X += other.Width;
-                other.Width = (int)positiveWidth;
+                other.Width = positiveWidth;
             }
 
             if (other.Width < 0)
