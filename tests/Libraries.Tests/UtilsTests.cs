@@ -21,6 +21,21 @@ namespace Libraries.Tests
     [Collection("UI")]
     public class UtilsTests
     {
+        private sealed class Item : ISelectable
+        {
+            private bool _isSelected;
+            public bool IsSelected
+            {
+                get { return _isSelected; }
+                set { if (_isSelected == value) return; _isSelected = value; var handler = value ? Selected : Unselected; if (handler != null) handler(this, EventArgs.Empty); }
+            }
+            public bool IsSelectable { get; set; } = true;
+            public event EventHandler Selected;
+            public event EventHandler Unselected;
+        }
+
+        private sealed class Picker : Selector<Item> { }
+
         [Fact]
         public void Intersects_gives_the_crossing_point_and_null_for_parallel_or_apart_lines()
         {
@@ -67,6 +82,28 @@ namespace Libraries.Tests
 
             Assert.True(new List<Rect> { Rect.Empty, Rect.Empty }.UnionAllToSingle().IsEmpty);
             Assert.Equal(new Rect(6.25, 6.25, 4.25, 4.25), new DoubleRectangle(10.5, 10.5, -4.25, -4.25).ToPositiveRect());
+        }
+
+        [Fact]
+        public void Selections_keep_their_items_selected_and_apart()
+        {
+            var manager = new SelectionManager<Item>();
+            var single = new Item { IsSelected = true };
+            manager.AddItem(single);
+            manager.AddItem(single);
+            Assert.True(single.IsSelected);
+            Assert.Equal(new[] { single }, manager.SelectedItems);
+
+            var items = new ObservableCollection<Item> { new Item(), new Item() };
+            var picker = new Picker { ItemsSource = items, IsMultiSelecting = true };
+            var other = new Picker();
+            picker.SelectAll();
+            Assert.True(picker.IsMultiSelecting);
+            Assert.Empty(other.SelectedItems);
+
+            items.Move(0, 1);
+            Assert.True(items.All(x => x.IsSelected));
+            Assert.Equal(2, picker.SelectedItems.Count);
         }
     }
 }

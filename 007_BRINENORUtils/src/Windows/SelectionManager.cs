@@ -87,11 +87,12 @@ namespace BRINENOR.Utils.Windows
             if (!isMultiselecting)
             {
                 // Copied first because RemoveItem changes the collection being enumerated.
-                // IsSelected is cleared before RemoveItem, which rejects selected items.
+                // IsSelected is cleared before RemoveItem, which rejects selected items. The item
+                // being added stays selected.
                 List<T> selectedItems = new List<T>(SelectedItems);
                 foreach (var selectedItem in selectedItems)
                 {
-                    if (selectedItem != null)
+                    if (selectedItem != null && selectedItem != item)
                     {
                         selectedItem.IsSelected = false;
                         RemoveItem(selectedItem);

@@ -20,6 +20,8 @@ namespace BRINENOR.Utils.Windows
         /// </summary>
         protected Selector()
         {
+            // Each selector gets its own list, so the default list is never shared between them.
+            SelectedItems = new List<T>();
         }
 
         /// <summary>
@@ -51,7 +53,7 @@ namespace BRINENOR.Utils.Windows
 
         /// <summary>
         /// When the assigned list raises CollectionChanged, adding to it selects items and removing
-        /// from it unselects them.
+        /// from it unselects them. The constructor assigns each selector a list of its own.
         /// </summary>
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(
             "SelectedItems",
@@ -435,6 +437,12 @@ namespace BRINENOR.Utils.Windows
                 return;
             }
 
+            // A moved item stays in Items, so nothing changes for it.
+            if (e.Action == NotifyCollectionChangedAction.Move)
+            {
+                return;
+            }
+
             // A new entry that is null or not a T throws InvalidOperationException. New items are
             // handled before old ones.
             if (e.NewItems != null)
@@ -613,10 +621,11 @@ namespace BRINENOR.Utils.Windows
 
         /// <summary>
         /// IsMultiSelecting is held true while items are selected, so AddSelectedItem skips the
-        /// single-selection branch. Afterwards it is set to false, not back to its earlier value.
+        /// single-selection branch. Afterwards it is set back to its earlier value.
         /// </summary>
         public void SelectAll()
         {
+            var isMultiSelecting = IsMultiSelecting;
             IsMultiSelecting = true;
 
             foreach (T item in ItemsCollection)
@@ -627,7 +636,7 @@ namespace BRINENOR.Utils.Windows
                 }
             }
 
-            IsMultiSelecting = false;
+            IsMultiSelecting = isMultiSelecting;
         }
 
         public void UnselectAll()
