@@ -105,5 +105,18 @@ namespace Libraries.Tests
             Assert.True(items.All(x => x.IsSelected));
             Assert.Equal(2, picker.SelectedItems.Count);
         }
+
+        [Fact]
+        public void Child_search_skips_every_ignored_type_at_every_depth()
+        {
+            var root = new Grid();
+            var inner = new Grid();
+            inner.Children.Add(new Border { Child = new TextBlock { Name = "Text" } });
+            root.Children.Add(inner);
+
+            Assert.Empty(root.GetChildObjects<TextBlock>(typeof(Border), typeof(Button)));
+            Assert.Null(root.GetChildObject<TextBlock>(typeof(Border)));
+            Assert.Null(root.GetChildObjectByName<TextBlock>("Text", typeof(Border)));
+        }
     }
 }

@@ -100,7 +100,7 @@ namespace BRINENOR.Utils.Windows
 
                 if (child != null)
                 {
-                    if (typesToIgnore == null || typesToIgnore.Length == 0 || !typesToIgnore.All(x => x.IsAssignableFrom(child.GetType())))
+                    if (typesToIgnore == null || typesToIgnore.Length == 0 || !typesToIgnore.Any(x => x.IsAssignableFrom(child.GetType())))
                     {
                         if (child is T && child is FrameworkElement && ((FrameworkElement)child).Name == name)
                         {
@@ -108,7 +108,7 @@ namespace BRINENOR.Utils.Windows
                         }
                         else
                         {
-                            T childReturn = child.GetChildObjectByName<T>(name);
+                            T childReturn = child.GetChildObjectByName<T>(name, typesToIgnore);
 
                             if (childReturn != null)
                             {
@@ -142,7 +142,7 @@ namespace BRINENOR.Utils.Windows
 
                 if (child != null)
                 {
-                    if (typesToIgnore == null || typesToIgnore.Length == 0 || !typesToIgnore.All(x => x.IsAssignableFrom(child.GetType())))
+                    if (typesToIgnore == null || typesToIgnore.Length == 0 || !typesToIgnore.Any(x => x.IsAssignableFrom(child.GetType())))
                     {
                         T childAsT = child as T;
 
@@ -152,7 +152,7 @@ namespace BRINENOR.Utils.Windows
                         }
                         else
                         {
-                            T childReturn = child.GetChildObject<T>();
+                            T childReturn = child.GetChildObject<T>(typesToIgnore);
 
                             if (childReturn != null)
                             {
@@ -188,7 +188,7 @@ namespace BRINENOR.Utils.Windows
 
                 if (child != null)
                 {
-                    if (typesToIgnore == null || typesToIgnore.Length == 0 || !typesToIgnore.All(x => x.IsAssignableFrom(child.GetType())))
+                    if (typesToIgnore == null || typesToIgnore.Length == 0 || !typesToIgnore.Any(x => x.IsAssignableFrom(child.GetType())))
                     {
                         T childAsT = child as T;
                         if (childAsT != null)
