@@ -118,5 +118,23 @@ namespace Libraries.Tests
             Assert.Null(root.GetChildObject<TextBlock>(typeof(Border)));
             Assert.Null(root.GetChildObjectByName<TextBlock>("Text", typeof(Border)));
         }
+
+        [Fact]
+        public void TimeSpan_is_read_back_as_written()
+        {
+            var text = new StringBuilder();
+            using (var writer = XmlWriter.Create(text))
+            {
+                writer.WriteStartElement("Value");
+                writer.WriteExtendedValue(TimeSpan.FromMinutes(90), typeof(TimeSpan));
+                writer.WriteEndElement();
+            }
+
+            using (var reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                reader.ReadStartElement("Value");
+                Assert.Equal(TimeSpan.FromMinutes(90), reader.ReadContentWithType(typeof(TimeSpan)));
+            }
+        }
     }
 }

@@ -280,7 +280,7 @@ namespace BRINENOR.Utils.Windows
                     }
                     else
                     {
-                        returnValue = Convert.ChangeType(text, targetType, CultureInfo.CurrentCulture);
+                        returnValue = Convert.ChangeType(text, targetType, CultureInfo.InvariantCulture);
                     }
                 }
                 else
@@ -291,6 +291,10 @@ namespace BRINENOR.Utils.Windows
             else if (targetType == typeof(DateTime))
             {
                 returnValue = reader.ReadContentAsDateTime();
+            }
+            else if (targetType == typeof(TimeSpan))
+            {
+                returnValue = XmlConvert.ToTimeSpan(reader.ReadContentAsString());
             }
             else if (targetType == typeof(Guid))
             {
@@ -456,7 +460,7 @@ namespace BRINENOR.Utils.Windows
             {
                 if (targetType.IsPrimitive || targetType.IsEnum)
                 {
-                    string text = (string)Convert.ChangeType(value, typeof(string), CultureInfo.CurrentCulture);
+                    string text = (string)Convert.ChangeType(value, typeof(string), CultureInfo.InvariantCulture);
                     writer.WriteValue(text);
                 }
                 else if (targetType == typeof(DateTime))
