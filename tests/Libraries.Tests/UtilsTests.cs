@@ -136,5 +136,15 @@ namespace Libraries.Tests
                 Assert.Equal(TimeSpan.FromMinutes(90), reader.ReadContentWithType(typeof(TimeSpan)));
             }
         }
+
+        [Fact]
+        public void NotWhiteBrushConverter_gives_gray_and_leaves_the_white_brush_white()
+        {
+            var white = new SolidColorBrush(Colors.White);
+            var result = (SolidColorBrush)new NotWhiteBrushConverter().Convert(white, typeof(Brush), null, CultureInfo.InvariantCulture);
+
+            Assert.Equal(Colors.LightGray, result.Color);
+            Assert.Equal(Colors.White, white.Color);
+        }
     }
 }

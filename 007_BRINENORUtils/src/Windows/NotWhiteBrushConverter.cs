@@ -32,11 +32,11 @@ namespace BRINENOR.Utils.Windows
             var source = value as SolidColorBrush;
             if (source != null)
             {
-                // The incoming brush is changed in place and returned, not copied. Every other
-                // user of that brush instance sees LightGray from then on.
+                // A white brush is replaced by a LightGray copy, so the incoming brush, which may
+                // be shared, is left as it is.
                 if (source.Color == Colors.White)
                 {
-                    source.Color = Colors.LightGray;
+                    value = new SolidColorBrush(Colors.LightGray) { Opacity = source.Opacity };
                 }
 
                 result = value;
