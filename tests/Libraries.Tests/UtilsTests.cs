@@ -36,6 +36,21 @@ namespace Libraries.Tests
 
         private sealed class Picker : Selector<Item> { }
 
+        private sealed class Mark : Adorner<Border>
+        {
+            public bool IsAttached { get; private set; }
+            protected override void OnAttached() { IsAttached = true; }
+            protected override void OnDetaching() { IsAttached = false; }
+        }
+
+        /// <summary>Runs a test with a new application, then makes the earlier application's root visual current again.</summary>
+        private static void WithApplication(Action<Application> test)
+        {
+            var previous = Application.Current;
+            try { test(new Application()); }
+            finally { if (previous != null && previous.RootVisual != null) new Application().RootVisual = previous.RootVisual; }
+        }
+
         [Fact]
         public void Intersects_gives_the_crossing_point_and_null_for_parallel_or_apart_lines()
         {
@@ -145,6 +160,29 @@ namespace Libraries.Tests
 
             Assert.Equal(Colors.LightGray, result.Color);
             Assert.Equal(Colors.White, white.Color);
+        }
+
+        [Fact]
+        public void Adorners_attach_to_a_loaded_element_and_leave_it_when_cleared()
+        {
+            WithApplication(app =>
+            {
+                var element = new Border { Width = 20, Height = 20 };
+                var page = new Canvas();
+                page.Children.Add(element);
+                app.RootVisual = page;
+                page.UpdateLayout();
+
+                var adorner = new Mark();
+                var adorners = Interactions.GetAdorners(element);
+                adorners.Add(adorner);
+                page.Dispatcher.ProcessQueue();
+                Assert.True(adorner.IsAttached);
+
+                adorners.Clear();
+                Assert.False(adorner.IsAttached);
+                page.Children.Clear();
+            });
         }
     }
 }

@@ -12,8 +12,9 @@ namespace BRINENOR.Utils.Windows.Interactivity
     public class AdornerCollection : DependencyObjectCollection<Adorner>, IAttachedObject
     {
         /// <summary>
-        /// Stays null until the associated element raises Loaded, and is reset on unload or detach.
-        /// While it is null, adorners are only stored, not attached.
+        /// Stays null until the associated element raises Loaded (or, when attached while in the
+        /// visual tree, until the dispatcher runs the Loaded handler), and is reset on unload or
+        /// detach. While it is null, adorners are only stored, not attached.
         /// </summary>
         private AdornerLayer _adornerLayer;
         private DependencyObject _associatedObject;
@@ -62,6 +63,16 @@ namespace BRINENOR.Utils.Windows.Interactivity
                     }
                 }
             }
+
+            // Clear raises a Reset without old items, so the adorners that the layer still holds
+            // for the element are removed.
+            if (e.Action == NotifyCollectionChangedAction.Reset && _adornerLayer != null)
+            {
+                foreach (Adorner item in _adornerLayer.GetAdorners(AssociatedObject))
+                {
+                    OnItemRemoved(item);
+                }
+            }
         }
 
         private void OnItemAdded(Adorner newItem)
@@ -93,6 +104,14 @@ namespace BRINENOR.Utils.Windows.Interactivity
             {
                 frameworkElement.Loaded += AssociatedObject_Loaded;
                 frameworkElement.Unloaded += AssociatedObject_Unloaded;
+
+                // An element that is already loaded raises no Loaded again, so for an element in
+                // the visual tree the handler also runs from the dispatcher; its null check lets
+                // only the first of the two attach the adorners.
+                if (Application.Current != null && frameworkElement.IsInVisualTree())
+                {
+                    frameworkElement.Dispatcher.BeginInvoke(() => AssociatedObject_Loaded(frameworkElement, null));
+                }
             }
 
             AttachAdorners();
@@ -103,6 +122,13 @@ namespace BRINENOR.Utils.Windows.Interactivity
         /// </summary>
         protected void OnDetaching()
         {
+            var frameworkElement = AssociatedObject as FrameworkElement;
+            if (frameworkElement != null)
+            {
+                frameworkElement.Loaded -= AssociatedObject_Loaded;
+                frameworkElement.Unloaded -= AssociatedObject_Unloaded;
+            }
+
             DetachAdorners();
         }
 

@@ -67,6 +67,24 @@ namespace BRINENOR.Utils.Windows.Interactivity
             }
         }
 
+        /// <summary>
+        /// Gets the adorners in this layer that are attached to the specified element.
+        /// </summary>
+        internal List<Adorner> GetAdorners(DependencyObject element)
+        {
+            var adorners = new List<Adorner>();
+            foreach (ContentControl container in _canvas.Children)
+            {
+                var adorner = (Adorner)container.Content;
+                if (adorner.AssociatedObject == element)
+                {
+                    adorners.Add(adorner);
+                }
+            }
+
+            return adorners;
+        }
+
         private void adorner_Invalidated(object sender, EventArgs e)
         {
             Place((Adorner)sender);
