@@ -157,7 +157,7 @@ namespace BRINENOR.Utils.Windows.Interactivity
                         else
                         {
                             // The root visual is not yet set during startup, so binding waits
-                            // until the element loads. This Loaded handler is never removed.
+                            // until the element loads. UnbindEvents removes this Loaded handler.
                             AssociatedObject.Loaded += AssociatedObject_Loaded;
                         }
                     }
@@ -183,6 +183,7 @@ namespace BRINENOR.Utils.Windows.Interactivity
             if (AssociatedObject != null)
             {
                 AssociatedObject.KeyUp -= Target_KeyUp;
+                AssociatedObject.Loaded -= AssociatedObject_Loaded;
             }
         }
 
@@ -195,6 +196,8 @@ namespace BRINENOR.Utils.Windows.Interactivity
                 {
                     if (app.RootVisual != null)
                     {
+                        // Removed first, so a repeated Loaded does not bind the handler twice.
+                        app.RootVisual.KeyUp -= Target_KeyUp;
                         app.RootVisual.KeyUp += Target_KeyUp;
                     }
                 }
