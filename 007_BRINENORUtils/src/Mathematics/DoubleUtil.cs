@@ -255,7 +255,8 @@ namespace BRINENOR.Utils.Mathematics
             // the shift above covers negative ones. The quotient must fit in an int. For 1.12 and
             // 0.2 the quotient is 5.6, giving index 5 and result 1.0. A quotient close to a whole
             // number is taken as that number.
-            int roundIndex = (int)(AreClose(value / factor, Math.Round(value / factor)) ? Math.Round(value / factor) : value / factor);
+            double quotient = value / factor;
+            int roundIndex = (int)(AreClose(quotient, Math.Round(quotient)) ? Math.Round(quotient) : quotient);
             // The result is index times factor, so it can carry floating-point error; for a factor
             // of 0.1 it need not be the shortest decimal value.
             double roundingTo = roundIndex * factor;
