@@ -84,13 +84,14 @@ namespace BRINENOR.Shapes.Common
             var diagramSelectedItems = _diagram.SelectedItems;
             if (diagramSelectedItems != null)
             {
+                var isMultiSelecting = _diagram.IsMultiSelecting;
                 _diagram.IsMultiSelecting = true;
                 foreach (var item in _oldSelectedShapes)
                 {
                     if (!diagramSelectedItems.Contains(item))
                         item.IsSelected = true;
                 }
-                _diagram.IsMultiSelecting = false;
+                _diagram.IsMultiSelecting = isMultiSelecting;
             }
         }
 
