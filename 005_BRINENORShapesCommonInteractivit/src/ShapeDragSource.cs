@@ -87,11 +87,14 @@ namespace BRINENOR.Shapes.Common.Interactivity
 			{
 				if (this._dragDecorator == null)
 				{
+					// The overlay is taken first, so a failure to create it leaves no unattached
+					// decorator behind for the next drag.
+					Panel overlay = this.Overlay;
 					this._dragDecorator = this.CreateDragDecorator();
 					this._dragDecorator.Style = this.DecoratorStyle;
 					// A disabled decorator does not take input while it follows the cursor.
 					this._dragDecorator.IsEnabled = false;
-					this.Overlay.Children.Add(this._dragDecorator);
+					overlay.Children.Add(this._dragDecorator);
 				}
 
 				return this._dragDecorator;
