@@ -1,6 +1,6 @@
 // Stands in for the Code Contracts binary rewriter (ccrewrite). The parts were built with it: it
 // turned each Contract.Requires<TException>(condition, message) into a call of the rewriter's
-// helper __ContractsRuntime.Requires (002), which throws TException when the condition fails.
+// helper __ContractsRuntime.Requires (BRINENOR.Layout), which throws TException when the condition fails.
 // Without the rewriter .NET ends the process on every such call, so this class, compiled into each
 // part in place of the framework's Contract, makes the same call the rewritten code made.
 using System.Runtime.CompilerServices;

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Libraries.Tests
 {
-    /// <summary>The behaviors and adorners of 005, driven by mouse and key input through the stand-in.</summary>
+    /// <summary>The behaviors and adorners of BRINENOR.Shapes.Common.Interactivity, driven by mouse and key input through the stand-in.</summary>
     [Collection("UI")]
     public class InteractivityTests : IDisposable
     {

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Libraries.Tests
 {
-    /// <summary>The helpers, maths, selection and adorner framework of 007 (with the other UI tests: some set the application).</summary>
+    /// <summary>The helpers, maths, selection and adorner framework of BRINENOR.Utils (with the other UI tests: some set the application).</summary>
     [Collection("UI")]
     public class UtilsTests
     {
