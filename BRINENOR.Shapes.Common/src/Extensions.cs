@@ -20,10 +20,7 @@ namespace BRINENOR.Shapes.Common
         {
             Contract.Requires<ArgumentNullException>(shapes != null, "Shapes cannot be null.");
 
-            IEnumerable<IShape> foundShapes = shapes.Where(s => s != null && s.Id == shapeId);
-            IShape result = foundShapes.FirstOrDefault();
-
-            return result;
+            return shapes.Where(s => s != null && s.Id == shapeId).FirstOrDefault();
         }
 
         #endregion
