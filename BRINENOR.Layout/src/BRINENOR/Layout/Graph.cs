@@ -28,7 +28,7 @@ namespace BRINENOR.Layout
 		/// Lazily built read-only views over the lists above. They stay in sync because they wrap
 		/// the lists rather than copy them.
 		/// </summary>
-		private GraphEdgeCollection _egdes;
+		private GraphEdgeCollection _edges;
 		private GraphNodeCollection _nodes;
 
 		#endregion Fields
@@ -44,11 +44,11 @@ namespace BRINENOR.Layout
 		{
 			get
 			{
-				if (_egdes == null)
+				if (_edges == null)
 				{
-					_egdes = new GraphEdgeCollection(_edgesCollection);
+					_edges = new GraphEdgeCollection(_edgesCollection);
 				}
-				return _egdes;
+				return _edges;
 			}
 		}
 
