@@ -213,32 +213,32 @@ namespace BRINENOR.Paths
             {
                 // get the second node from the connection, except the search node itself
                 if (edge == null) continue;
-                var node2 = edge.Node1 != currentNode.Node ? edge.Node1 : edge.Node2;
+                var nextNode = edge.Node1 != currentNode.Node ? edge.Node1 : edge.Node2;
 
-                if (node2 != null)
+                if (nextNode != null)
                 {
                     // calculate the G-cost as the cost of its predecessor node plus the cost of the current connection
-                    bool isNew = true;
-                    // Here isNew ends up false for a node first seen now, so its costs are always
+                    bool wasSeen = true;
+                    // Here wasSeen is false for a node first seen now, so its costs are always
                     // set; a node already open is updated only if the new cost is not higher.
-                    if (node2.Tag == null)
+                    if (nextNode.Tag == null)
                     {
-                        openList.Add(new NodeItem(node2));
-                        isNew = false;
+                        openList.Add(new NodeItem(nextNode));
+                        wasSeen = false;
                     }
 
-                    var node = NodeItem.GetNodeItem(node2);
-                    if (!node.IsVisited)
+                    var nextItem = NodeItem.GetNodeItem(nextNode);
+                    if (!nextItem.IsVisited)
                     {
-                        // Cost is measured up to node2 through this edge, added to the path cost
+                        // Cost is measured up to nextNode through this edge, added to the path cost
                         // so far.
-                        var gCosts = CalculatePathEdgeCosts(edge, node2) + currentNode.GCosts;
-                        if (!isNew || !(gCosts > node.GCosts))
+                        var gCosts = CalculatePathEdgeCosts(edge, nextNode) + currentNode.GCosts;
+                        if (!wasSeen || !(gCosts > nextItem.GCosts))
                         {
-                            node.HCosts = EstimateCosts(node2);
-                            node.GCosts = gCosts;
-                            node.FCosts = gCosts + node.HCosts;
-                            node.Predecessor = currentNode;
+                            nextItem.HCosts = EstimateCosts(nextNode);
+                            nextItem.GCosts = gCosts;
+                            nextItem.FCosts = gCosts + nextItem.HCosts;
+                            nextItem.Predecessor = currentNode;
                         }
                     }
                 }
