@@ -109,8 +109,7 @@ namespace BRINENOR.Paths
 				// shortest routes.
 				double horizontalCosts = 2 * Math.Abs(collisionNode.Position.X - SinkPosition.X);
 				double verticalCosts = 2 * Math.Abs(collisionNode.Position.Y - SinkPosition.Y);
-				double costs = horizontalCosts + verticalCosts;
-				return costs;
+				return horizontalCosts + verticalCosts;
 			}
 
 			/// <summary>
@@ -543,8 +542,7 @@ namespace BRINENOR.Paths
 			}
 
 			// Sorting before Distinct keeps neighbouring grid columns in ascending spatial order.
-			var values = sortedValues.OrderBy(x => x).Distinct().ToArray();
-			return values;
+			return sortedValues.OrderBy(x => x).Distinct().ToArray();
 		}
 
 		/// <summary>
@@ -563,8 +561,7 @@ namespace BRINENOR.Paths
 				sortedValues.Add(r.Right);
 			}
 
-			var values = sortedValues.OrderBy(x => x).Distinct().ToArray();
-			return values;
+			return sortedValues.OrderBy(x => x).Distinct().ToArray();
 		}
 		#endregion
 

@@ -88,8 +88,7 @@ namespace BRINENOR.Paths
             [ContractVerification(false)]
             public static NodeItem GetNodeItem(GraphNode node)
             {
-                var nodeItem = (NodeItem)node.Tag;
-                return nodeItem;
+                return (NodeItem)node.Tag;
             }
 
             /// <summary>Compares the current instance with another object of the same type and returns an integer that indicates whether the current instance precedes, follows, or occurs in the same position in the sort order as the other object.</summary>
@@ -271,8 +270,7 @@ namespace BRINENOR.Paths
         {
             Contract.Requires<ArgumentNullException>(node != null, "Node cannot be null.");
 
-            double costs = 0;
-            return costs;
+            return 0;
         }
 
         /// <summary>
