@@ -530,19 +530,19 @@ namespace BRINENOR.Paths
 		/// </summary>
 		private static double[] GetSortedYValues(IEnumerable<Rect> objects, Point source, Point sink)
 		{
-			List<double> sortedValues = new List<double>();
+			List<double> values = new List<double>();
 
-			sortedValues.Add(source.Y);
-			sortedValues.Add(sink.Y);
+			values.Add(source.Y);
+			values.Add(sink.Y);
 
 			foreach (var r in objects)
 			{
-				sortedValues.Add(r.Top);
-				sortedValues.Add(r.Bottom);
+				values.Add(r.Top);
+				values.Add(r.Bottom);
 			}
 
 			// Sorting before Distinct keeps neighbouring grid columns in ascending spatial order.
-			return sortedValues.OrderBy(x => x).Distinct().ToArray();
+			return values.OrderBy(x => x).Distinct().ToArray();
 		}
 
 		/// <summary>
@@ -550,18 +550,18 @@ namespace BRINENOR.Paths
 		/// </summary>
 		private static double[] GetSortedXValues(IEnumerable<Rect> objects, Point source, Point sink)
 		{
-			List<double> sortedValues = new List<double>();
+			List<double> values = new List<double>();
 
-			sortedValues.Add(source.X);
-			sortedValues.Add(sink.X);
+			values.Add(source.X);
+			values.Add(sink.X);
 
 			foreach (var r in objects)
 			{
-				sortedValues.Add(r.Left);
-				sortedValues.Add(r.Right);
+				values.Add(r.Left);
+				values.Add(r.Right);
 			}
 
-			return sortedValues.OrderBy(x => x).Distinct().ToArray();
+			return values.OrderBy(x => x).Distinct().ToArray();
 		}
 		#endregion
 
