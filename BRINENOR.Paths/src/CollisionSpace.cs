@@ -348,15 +348,15 @@ namespace BRINENOR.Paths
 		/// </summary>
 		private void CreateGraphNodes(int graphDimension)
 		{
-			for (int nodesX = 0; nodesX < graphDimension; nodesX++)
+			for (int nodesY = 0; nodesY < graphDimension; nodesY++)
 			{
-				for (int nodesY = 0; nodesY < graphDimension; nodesY++)
+				for (int nodesX = 0; nodesX < graphDimension; nodesX++)
 				{
 					// Note: Generate in arrays by X-Y order for nicer code further down the list
 					var node = new CollisionNode();
-					// Stored as [row Y, column X] so neighbouring indices below match neighbours
+					// Stored as [column X, row Y] so neighbouring indices below match neighbours
 					// in the plane.
-					_nodesArray[nodesY, nodesX] = node;
+					_nodesArray[nodesX, nodesY] = node;
 					_nodes.Add(node);
 					_graph.Nodes.Add(node);
 				}
@@ -371,18 +371,18 @@ namespace BRINENOR.Paths
 		{
 			// The last row and column link only along themselves, so every grid neighbour pair is
 			// linked exactly once.
-			for (int nodesX = 0; nodesX < graphDimension; nodesX++)
+			for (int nodesY = 0; nodesY < graphDimension; nodesY++)
 			{
-				for (int nodesY = 0; nodesY < graphDimension; nodesY++)
+				for (int nodesX = 0; nodesX < graphDimension; nodesX++)
 				{
-					var node1 = _nodesArray[nodesY, nodesX];
+					var node1 = _nodesArray[nodesX, nodesY];
 
-					// connect bottom
-					if (nodesY + 1 < graphDimension)
-						GraphEdge.ConnectNodes(node1, _nodesArray[nodesY + 1, nodesX]);
 					// connect right
 					if (nodesX + 1 < graphDimension)
-						GraphEdge.ConnectNodes(node1, _nodesArray[nodesY, nodesX + 1]);
+						GraphEdge.ConnectNodes(node1, _nodesArray[nodesX + 1, nodesY]);
+					// connect bottom
+					if (nodesY + 1 < graphDimension)
+						GraphEdge.ConnectNodes(node1, _nodesArray[nodesX, nodesY + 1]);
 				}
 			}
 		}
