@@ -112,14 +112,14 @@ namespace BRINENOR.Shapes.Common.Clipboard
                         var point = connectionClone.Points[i];
                         if (point != null && point.ConnectedNode != null)
                         {
-                            IShape connectoNodeClone = null;
+                            IShape connectedNodeClone = null;
                             // A connection end that points to a copied node is redirected to that
                             // node's clone.
-                            relations.TryGetValue((IShape)point.ConnectedNode, out connectoNodeClone);
+                            relations.TryGetValue((IShape)point.ConnectedNode, out connectedNodeClone);
 
-                            if (connectoNodeClone != null)
+                            if (connectedNodeClone != null)
                             {
-                                point.ConnectedNode = connectoNodeClone as INode;
+                                point.ConnectedNode = connectedNodeClone as INode;
                             }
                             else
                             {

@@ -227,11 +227,11 @@ namespace BRINENOR.Shapes.Common.IO.Xml
 
             // A point counts as attached only when it has a node and a non-negative connector
             // index; otherwise its plain Position is stored.
-            var isDefaultConnectionPoint = connectionPoint.ConnectedNode != null && connectionPoint.ConnectorIndex >= 0;
+            var isAttached = connectionPoint.ConnectedNode != null && connectionPoint.ConnectorIndex >= 0;
 
             // An id is written only when the node is itself being saved in context.Shapes, so
             // every stored id refers to a shape in the same output.
-            if (isDefaultConnectionPoint && 
+            if (isAttached && 
                 !context.Shapes.Contains(connectionPoint.ConnectedNode))
             {
                 /* 
@@ -240,10 +240,10 @@ namespace BRINENOR.Shapes.Common.IO.Xml
                  * to begin with and only the connection was serialized.
                  */
                 connectionPoint.Position = connectionPoint.RenderPosition;
-                isDefaultConnectionPoint = false;
+                isAttached = false;
             }
 
-            if (isDefaultConnectionPoint)
+            if (isAttached)
             {
                 writer.WriteStartElement("ConnectorShape");
                 writer.WriteString(connectionPoint.ConnectedNode.Id.ToString());
