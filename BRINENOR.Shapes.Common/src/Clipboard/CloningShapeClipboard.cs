@@ -115,7 +115,7 @@ namespace BRINENOR.Shapes.Common.Clipboard
                             IShape connectedNodeClone = null;
                             // A connection end that points to a copied node is redirected to that
                             // node's clone.
-                            relations.TryGetValue((IShape)point.ConnectedNode, out connectedNodeClone);
+                            relations.TryGetValue(point.ConnectedNode, out connectedNodeClone);
 
                             if (connectedNodeClone != null)
                             {

@@ -338,7 +338,7 @@ namespace BRINENOR.Shapes.Common.Connections
             ConnectionState state = new ConnectionState(this);
             // The old decorator type is recorded so an undo can restore it. Setting the style
             // above has already triggered Update.
-            state.SourceDecorator = ((Object)e.OldValue).To<LineEndDecoratorType>();
+            state.SourceDecorator = e.OldValue.To<LineEndDecoratorType>();
             OnStateChanged(new ValueChangedEventArgs<IConnection, ConnectionState>(this, state));
         }
 
@@ -517,7 +517,7 @@ namespace BRINENOR.Shapes.Common.Connections
 
             ConnectionState state = new ConnectionState(this);
             // The old decorator type is recorded so an undo can restore it.
-            state.SinkDecorator = ((Object)e.OldValue).To<LineEndDecoratorType>();
+            state.SinkDecorator = e.OldValue.To<LineEndDecoratorType>();
             OnStateChanged(new ValueChangedEventArgs<IConnection, ConnectionState>(this, state));
         }
 
@@ -565,7 +565,7 @@ namespace BRINENOR.Shapes.Common.Connections
 
             ConnectionState state = new ConnectionState(this);
             // The old thickness is recorded so an undo can restore it.
-            state.Thickness = ((Object)e.OldValue).To<Double>();
+            state.Thickness = e.OldValue.To<Double>();
             OnStateChanged(new ValueChangedEventArgs<IConnection, ConnectionState>(this, state));
         }
 

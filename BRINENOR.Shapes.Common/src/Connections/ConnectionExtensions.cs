@@ -91,7 +91,7 @@ namespace BRINENOR.Shapes.Common.Connections
 					// diagram are skipped.
 					if (connection.Path.PathType == PathDataType.Orthogonal)
 					{
-						if (CollisionHelper.IsIntersecting(((IShape)connection).Bounds, bounds))
+						if (CollisionHelper.IsIntersecting(connection.Bounds, bounds))
 						{
 							connection.InvalidatePath();
 						}
