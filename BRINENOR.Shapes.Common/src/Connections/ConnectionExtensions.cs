@@ -163,8 +163,7 @@ namespace BRINENOR.Shapes.Common.Connections
 
 			// The query is lazy, so the connectors and their connections are read each time the
 			// result is enumerated.
-			var collection = node.Connectors.SelectMany(c => c.Connections).Where(p => p.Sink.ConnectedNode == node);
-			return collection;
+			return node.Connectors.SelectMany(c => c.Connections).Where(p => p.Sink.ConnectedNode == node);
 		}
 
 		public static IEnumerable<IConnection> GetIncomingConnections(this INode node, int connectorIndex)
@@ -189,8 +188,7 @@ namespace BRINENOR.Shapes.Common.Connections
 		{
 			Contract.Requires<ArgumentNullException>(node != null, "Node cannot be null.");
 
-			var collection = node.Connectors.SelectMany(c => c.Connections).Where(p => p.Source.ConnectedNode == node);
-			return collection;
+			return node.Connectors.SelectMany(c => c.Connections).Where(p => p.Source.ConnectedNode == node);
 		}
 
 		public static IEnumerable<IConnection> GetOutgoingConnections(this INode node, int connectorIndex)
@@ -219,9 +217,7 @@ namespace BRINENOR.Shapes.Common.Connections
 			var connectionsFromConnectorCollection = connectorCollection.SelectMany(x => x.Connections);
 			// Union drops duplicates, so a connection reached through both of its connectors, or
 			// listed as a shape as well, appears once.
-			var result = shapeWithChilds.OfType<IConnection>().Union(connectionsFromConnectorCollection);
-
-			return result;
+			return shapeWithChilds.OfType<IConnection>().Union(connectionsFromConnectorCollection);
 		}
 
 		public static IEnumerable<IConnectionPoint> GetRelatedConnectionPoints(this IEnumerable<IShape> shapes, IDiagram diagram)

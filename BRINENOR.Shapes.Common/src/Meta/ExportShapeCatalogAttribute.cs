@@ -86,9 +86,7 @@ namespace BRINENOR.Shapes.Common.Meta
 
                 // Read once when the attribute is constructed, so the category follows the
                 // resource value at that moment, typically the current UI culture.
-                String categoryName = (String)property.GetValue(null, null);
-
-                CategoryName = categoryName;
+                CategoryName = (String)property.GetValue(null, null);
             }
         }
 

@@ -48,8 +48,7 @@ namespace BRINENOR.Shapes.Common.Meta
     {
       Contract.Requires<ArgumentNullException>(shapeDescriptor != null, "shapeDescriptor");
 
-      IShape shape = shapeDescriptor.CreateShape();
-      return shape;
+      return shapeDescriptor.CreateShape();
     }
 
     public IShape CreateSampleShape(Type shapeType)
