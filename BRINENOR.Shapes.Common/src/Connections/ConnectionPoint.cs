@@ -433,7 +433,6 @@ namespace BRINENOR.Shapes.Common.Connections
     public override bool CanHandleShape(IShape shape)
     {
       Contract.Requires<ArgumentNullException>(shape != null, "Shape cannot be null.");
-      Contract.Requires<ArgumentNullException>(shape != null, "Shape cannot be null.");
 
       return shape is Connection;
     }
