@@ -28,12 +28,12 @@ namespace BRINENOR.Shapes.Common.IO.Xml
             // type-specific code and to branch on the shape kind.
             var isOfSpecifiedType = false;
 
-            var nodeShape = shape as T;
-            if (nodeShape != null)
+            var castShape = shape as T;
+            if (castShape != null)
             {
                 // The action runs only for a non-null instance of T; a null shape simply yields
                 // false.
-                actionToInvoke(nodeShape);
+                actionToInvoke(castShape);
                 isOfSpecifiedType = true;
             }
 
