@@ -110,11 +110,11 @@ namespace BRINENOR.Shapes.Common
             System.Windows.Point difference = composite.Position.Subtract(previousPosition);
             if (difference.X != 0 || difference.Y != 0)
             {
-                foreach (IShape shpae in composite.Shapes)
+                foreach (IShape shape in composite.Shapes)
                 {
-                    if (shpae != null)
+                    if (shape != null)
                     {
-                        shpae.MoveBy(difference);
+                        shape.MoveBy(difference);
                     }
                 }
             }

@@ -158,13 +158,13 @@ namespace BRINENOR.Shapes.Common
                 var graphEdge = relation.Value;
                 if (graphEdge != null)
                 {
-                    var iedge = relation.Key;
-                    if (iedge != null)
+                    var connection = relation.Key;
+                    if (connection != null)
                     {
                         // Sink and source connector indices are each moved to the centre connector
                         // on the side the layout picked.
-                        ArrangeConnectionPoint(graphEdge.SinkPortOrientation, iedge.Sink);
-                        ArrangeConnectionPoint(graphEdge.SourcePortOrientation, iedge.Source);
+                        ArrangeConnectionPoint(graphEdge.SinkPortOrientation, connection.Sink);
+                        ArrangeConnectionPoint(graphEdge.SourcePortOrientation, connection.Source);
                     }
                 }
             }

@@ -86,11 +86,11 @@ namespace BRINENOR.Shapes.Common
 				// skipped.
 				if (key != null && key.StartsWith("Item", StringComparison.CurrentCulture))
 				{
-					var shp = context.Shapes.GetShape(properties[key].To<Guid>());
+					var child = context.Shapes.GetShape(properties[key].To<Guid>());
 					// Ids whose shape is not found are dropped silently, so the composite may end
 					// up with fewer children than were saved.
-					if (shp != null)
-						items.Add(shp);
+					if (child != null)
+						items.Add(child);
 				}
 			}
 
@@ -112,14 +112,14 @@ namespace BRINENOR.Shapes.Common
 			{
 				writer.WriteStartElement("Items");
 
-				foreach (var lg in shape.Shapes)
+				foreach (var child in shape.Shapes)
 				{
 					// Null children are skipped and do not get an Item element.
-					if (lg != null)
+					if (child != null)
 					{
 						writer.WriteStartElement("Item");
 
-						writer.WriteExtendedValue(lg.Id);
+						writer.WriteExtendedValue(child.Id);
 
 						writer.WriteEndElement();
 					}
