@@ -479,20 +479,20 @@ namespace BRINENOR.Shapes.Common
 				{
 					// Moving down, e.g. from 5 to 2 in five shapes: shapes at 1 become 1, shapes
 					// at 2,3,4 become 3,4,5, keeping indices 1..Count without gaps.
-					var shapesToShiftDown = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex < shapeToUpdate.OrderIndex);
-					var shapesToLetloose = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex >= shapeToUpdate.OrderIndex);
-					UpdateOrders(shapesToLetloose, shapeToUpdate.OrderIndex + 1);
-					UpdateOrders(shapesToShiftDown, 1);
+					var shapesBelow = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex < shapeToUpdate.OrderIndex);
+					var shapesAbove = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex >= shapeToUpdate.OrderIndex);
+					UpdateOrders(shapesAbove, shapeToUpdate.OrderIndex + 1);
+					UpdateOrders(shapesBelow, 1);
 					if (!_isGrouping) OnShapesReordered(e);
 				}
 				else if (shapeToUpdate.OrderIndex > e.OldValue)
 				{
 					// Moving up, e.g. from 2 to 4 in five shapes: shapes at 1,3,4 become 1,2,3 and
 					// the shape at 5 stays 5, so the moved shape sits alone at 4.
-					var shapesToShiftUp = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex <= shapeToUpdate.OrderIndex);
-					var shapesToLetloose = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex > shapeToUpdate.OrderIndex);
-					UpdateOrders(shapesToShiftUp, 1);
-					UpdateOrders(shapesToLetloose, shapeToUpdate.OrderIndex + 1);
+					var shapesBelow = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex <= shapeToUpdate.OrderIndex);
+					var shapesAbove = base.ItemsCollection.Where(x => x != shapeToUpdate && x.OrderIndex > shapeToUpdate.OrderIndex);
+					UpdateOrders(shapesBelow, 1);
+					UpdateOrders(shapesAbove, shapeToUpdate.OrderIndex + 1);
 					if (!_isGrouping) OnShapesReordered(e);
 				}
 				_isHandlingOrderingEvent = true;
