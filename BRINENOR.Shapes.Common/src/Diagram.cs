@@ -339,7 +339,7 @@ namespace BRINENOR.Shapes.Common
 		{
 			addedShape.AppearanceChanged += this.shape_AppearanceChanged;
 			addedShape.Reordered += this.shape_Reordered;
-			addedShape.TextChanged += this.shape_TextChangingCompleted;
+			addedShape.TextChanged += this.shape_TextChanged;
 			addedShape.VisibilityChanged += this.shape_VisibilityChanged;
 		}
 
@@ -372,7 +372,7 @@ namespace BRINENOR.Shapes.Common
 		{
 			removedShape.AppearanceChanged -= this.shape_AppearanceChanged;
 			removedShape.Reordered -= this.shape_Reordered;
-			removedShape.TextChanged -= this.shape_TextChangingCompleted;
+			removedShape.TextChanged -= this.shape_TextChanged;
 			removedShape.VisibilityChanged -= this.shape_VisibilityChanged;
 		}
 
@@ -454,7 +454,7 @@ namespace BRINENOR.Shapes.Common
 			OnShapeVisibilityChanged(e);
 		}
 
-		private void shape_TextChangingCompleted(object sender, ValueChangedEventArgs<IShape, string> e)
+		private void shape_TextChanged(object sender, ValueChangedEventArgs<IShape, string> e)
 		{
 			OnShapeTextChanged(e);
 		}
