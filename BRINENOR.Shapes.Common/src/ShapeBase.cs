@@ -59,7 +59,7 @@ namespace BRINENOR.Shapes.Common
 			"OrderIndex",
 			typeof(int),
 			typeof(ShapeBase),
-			new PropertyMetadata(OnZIndexChanged));
+			new PropertyMetadata(OnOrderIndexChanged));
 
 		public static readonly DependencyProperty IsSelectableProperty = DependencyProperty.Register(
 			"IsSelectable",
@@ -205,16 +205,16 @@ namespace BRINENOR.Shapes.Common
 			get { return (int)GetValue(OrderIndexProperty); }
 			set { SetValue(OrderIndexProperty, value); }
 		}
-		private static void OnZIndexChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
+		private static void OnOrderIndexChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
 		{
 			var shape = o as ShapeBase;
 
 			if (shape != null)
 			{
-				shape.OnZIndexChanged(e);
+				shape.OnOrderIndexChanged(e);
 			}
 		}
-		private void OnZIndexChanged(DependencyPropertyChangedEventArgs e)
+		private void OnOrderIndexChanged(DependencyPropertyChangedEventArgs e)
 		{
 			// Mirrors OrderIndex into Canvas.ZIndex so the order takes effect when the shape sits
 			// on a Canvas. OrderIndex has no explicit default, so it starts at 0 and this callback
@@ -585,13 +585,13 @@ namespace BRINENOR.Shapes.Common
 		protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
 		{
 			var now = DateTime.Now;
-			TimeSpan doubleClickTime = now - _lastClickTime;
+			TimeSpan timeSinceLastClick = now - _lastClickTime;
 
 			// A click starts a new pair when the previous click is older than DoubleClickTimeSpan
 			// or when no first click is pending. With the default 300 ms, clicks at 0 ms and 250
 			// ms form a double click; clicks at 0 ms and 350 ms do not, and the second one becomes
 			// the new first click.
-			if (doubleClickTime > DoubleClickTimeSpan || !_isFirstClicked)
+			if (timeSinceLastClick > DoubleClickTimeSpan || !_isFirstClicked)
 			{
 				_lastClickPosition = e.GetPosition(this);
 				_lastClickTime = now;
