@@ -21,7 +21,7 @@ namespace BRINENOR.Shapes.Common
         /// <summary>
         /// This constant is not read anywhere in this class.
         /// </summary>
-        private const int DefaultHistoryLimt = 20;
+        private const int DefaultHistoryLimit = 20;
         private State _currentState;
         private readonly Diagram _diagram;
         private readonly ShapeInfoCollection _shapeInfos;
