@@ -8,23 +8,23 @@ namespace BRINENOR.Shapes.Common
     /// to the next redo and each redo to the next undo.
     /// </summary>
     [ContractVerification(true)]
-    public sealed class DelegateAction<TResult, TResetResult> : IStateAction
+    public sealed class DelegateAction<TUndoResult, TRedoResult> : IStateAction
     {
-        private readonly Func<TResult, TResetResult> _redoAction;
-        private TResetResult _redoActionResult;
-        private readonly Func<TResetResult, TResult> _undoAction;
-        private TResult _undoActionResult;
+        private readonly Func<TUndoResult, TRedoResult> _redoAction;
+        private TRedoResult _redoActionResult;
+        private readonly Func<TRedoResult, TUndoResult> _undoAction;
+        private TUndoResult _undoActionResult;
 
-        public DelegateAction(TResetResult operationResult, Func<TResetResult, TResult> undoAction,
-                              Func<TResult, TResetResult> redoAction)
+        public DelegateAction(TRedoResult operationResult, Func<TRedoResult, TUndoResult> undoAction,
+                              Func<TUndoResult, TRedoResult> redoAction)
         {
             Contract.Requires<ArgumentNullException>(undoAction != null, "UndoAction cannot be null.");
             Contract.Requires<ArgumentNullException>(redoAction != null, "RedoAction cannot be null.");
             _undoAction = undoAction;
-            _undoActionResult = default(TResult);
+            _undoActionResult = default(TUndoResult);
             _redoAction = redoAction;
             // The result of the original operation seeds the first undo, so ResetChanges must run
-            // before the first Apply sees anything but default(TResult).
+            // before the first Apply sees anything but default(TUndoResult).
             _redoActionResult = operationResult;
         }
 
