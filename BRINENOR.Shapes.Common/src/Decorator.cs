@@ -27,8 +27,7 @@ namespace BRINENOR.Shapes.Common
             Contract.Requires<ArgumentNullException>(
                 frameworkElement != null, 
                 "Framework element cannot be null.");
-            var value = (bool)frameworkElement.GetValue(IsTextDecoratorProperty);
-            return value;
+            return (bool)frameworkElement.GetValue(IsTextDecoratorProperty);
         }
 
         /// <summary>

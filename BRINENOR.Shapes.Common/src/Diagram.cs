@@ -561,8 +561,7 @@ namespace BRINENOR.Shapes.Common
 		public ICompositeNode GroupShapes<T>(IEnumerable<IShape> shapes) where T : ICompositeNode, new()
 		{
 			Contract.Requires<ArgumentNullException>(shapes != null, "Shape cannot be null.");
-			ICompositeNode compositeNode = GroupShapes(shapes, typeof(T));
-			return compositeNode;
+			return GroupShapes(shapes, typeof(T));
 		}
 
 		/// <summary>
@@ -580,8 +579,7 @@ namespace BRINENOR.Shapes.Common
 				throw new ArgumentException("Composite type does not implement ICompositeNode interface.", "compositeType");
 			}
 
-			ICompositeNode compositeInstance = null;
-			compositeInstance = (ICompositeNode)Activator.CreateInstance(compositeType);
+			ICompositeNode compositeInstance = (ICompositeNode)Activator.CreateInstance(compositeType);
 			compositeInstance.Fill(shapes);
 
 			AddComposite(compositeInstance);
@@ -628,8 +626,7 @@ namespace BRINENOR.Shapes.Common
 		{
 			Contract.Requires<ArgumentNullException>(composition != null, "Composition cannot be null.");
 			var selection = new IShape[] { composition };
-			var shapesWhichChangedTheirDiagram = UngroupShapes(selection);
-			return shapesWhichChangedTheirDiagram;
+			return UngroupShapes(selection);
 		}
 
 		private IEnumerable<IShape> UngroupShapes(IEnumerable<IShape> shapes)
@@ -648,8 +645,7 @@ namespace BRINENOR.Shapes.Common
 
 			// Deferred; the child shapes are read from the composites when the caller enumerates
 			// the result.
-			var shapesWhichChangedTheirDiagram = compositeNodes.SelectMany(x => x.Shapes);
-			return shapesWhichChangedTheirDiagram;
+			return compositeNodes.SelectMany(x => x.Shapes);
 		}
 
 		public void RemoveComposite(ICompositeNode compositeNode)

@@ -140,9 +140,7 @@ namespace BRINENOR.Shapes.Common
             {
                 // Width and Height are NaN until an explicit size is set, so an auto-sized node
                 // reports false here.
-                bool isValid = this.Width.IsNumber() && this.Height.IsNumber();
-
-                return isValid;
+                return this.Width.IsNumber() && this.Height.IsNumber();
             }
         }
 

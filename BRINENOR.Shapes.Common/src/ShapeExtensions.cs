@@ -198,11 +198,9 @@ namespace BRINENOR.Shapes.Common
 
             // Smallest X wins, and ties go to the smaller Y; null connectors are skipped, and a
             // node without connectors gives null.
-            var result = node.Connectors.Where(c => c != null)
+            return node.Connectors.Where(c => c != null)
                 .OrderBy(c => c.Center.X).ThenBy(c => c.Center.Y)
                 .FirstOrDefault();
-
-            return result;
         }
 
         /// <summary>
@@ -215,11 +213,9 @@ namespace BRINENOR.Shapes.Common
             Contract.Requires<ArgumentNullException>(node != null, "Node cannot be null.");
 
             // Largest X wins, and ties go to the smaller Y.
-            var result = node.Connectors.Where(c => c != null)
+            return node.Connectors.Where(c => c != null)
                 .OrderByDescending(c => c.Center.X).ThenBy(c => c.Center.Y)
                 .FirstOrDefault();
-
-            return result;
         }
 
         /// <summary>
@@ -232,11 +228,9 @@ namespace BRINENOR.Shapes.Common
             Contract.Requires<ArgumentNullException>(node != null, "Node cannot be null.");
 
             // Smallest Y wins, and ties go to the smaller X.
-            var result = node.Connectors.Where(c => c != null)
+            return node.Connectors.Where(c => c != null)
                 .OrderBy(c => c.Center.Y).ThenBy(c => c.Center.X)
                 .FirstOrDefault();
-
-            return result;
         }
 
         /// <summary>
@@ -249,11 +243,9 @@ namespace BRINENOR.Shapes.Common
 			Contract.Requires<ArgumentNullException>(node != null, "Node cannot be null.");
 
 			// Largest Y wins, and ties go to the smaller X.
-			var result = node.Connectors.Where(c => c != null)
+			return node.Connectors.Where(c => c != null)
 				.OrderByDescending(c => c.Center.Y).ThenBy(c => c.Center.X)
 				.FirstOrDefault();
-
-			return result;
 		}
 
 		/// <summary>
