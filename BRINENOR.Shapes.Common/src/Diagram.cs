@@ -612,7 +612,7 @@ namespace BRINENOR.Shapes.Common
 		public void AddShape(IShape shape)
 		{
 			Contract.Requires<ArgumentNullException>(shape != null, "Shape cannot be null.");
-			CollectionHelper.Add((ItemsControl)this, shape);
+			CollectionHelper.Add(this, shape);
 		}
 
 		public IEnumerable<IShape> UngroupSelectedShapes()
@@ -675,7 +675,7 @@ namespace BRINENOR.Shapes.Common
 		public void RemoveShape(IShape shape)
 		{
 			Contract.Requires<ArgumentNullException>(shape != null, "Shape cannot be null.");
-			CollectionHelper.Remove((ItemsControl)this, shape);
+			CollectionHelper.Remove(this, shape);
 		}
 
 		void IDiagram.SelectAll()
