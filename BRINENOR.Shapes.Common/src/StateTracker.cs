@@ -320,17 +320,12 @@ namespace BRINENOR.Shapes.Common
         protected virtual void OnDiagramShapeAdded(ShapeEventArgs e) {
             Contract.Requires<ArgumentNullException>(e != null, "Event arguments cannot be null.");
 
-            Action undoAction = null, redoAction = null;
-
             if (TransactionLevel > 0 && IsEnabled == true) {
                 // The delegates are created only while tracking. Undo removes the added shape
                 // again and redo adds it back.
-                if (undoAction == null)
-                    undoAction = () => _diagram.RemoveShape(e.Shape);
-                var undoDelegate = undoAction;
-                if (redoAction == null)
-                    redoAction = () => _diagram.AddShape(e.Shape);
-                RegisterAction(new DelegateAction(undoDelegate, redoAction));
+                Action undoAction = () => _diagram.RemoveShape(e.Shape);
+                Action redoAction = () => _diagram.AddShape(e.Shape);
+                RegisterAction(new DelegateAction(undoAction, redoAction));
                 RegisterConnectionPointActions(e.Shape);
             }
         }
@@ -338,17 +333,12 @@ namespace BRINENOR.Shapes.Common
         protected virtual void OnDiagramShapeRemoved(ShapeEventArgs e) {
             Contract.Requires<ArgumentNullException>(e != null, "Event arguments cannot be null.");
 
-            Action undoAction = null, redoAction = null;
-
             if (TransactionLevel > 0 && IsEnabled == true) {
                 // The inverse of an add: undo puts the removed shape back into the diagram and
                 // redo removes it again.
-                if (undoAction == null)
-                    undoAction = () => _diagram.AddShape(e.Shape);
-                var undoDelegate = undoAction;
-                if (redoAction == null)
-                    redoAction = () => _diagram.RemoveShape(e.Shape);
-                RegisterAction(new DelegateAction(undoDelegate, redoAction));
+                Action undoAction = () => _diagram.AddShape(e.Shape);
+                Action redoAction = () => _diagram.RemoveShape(e.Shape);
+                RegisterAction(new DelegateAction(undoAction, redoAction));
                 RegisterConnectionPointActions(e.Shape);
             }
         }
@@ -369,8 +359,6 @@ namespace BRINENOR.Shapes.Common
         protected virtual void OnDiagramGrouped(ShapesGroupingEventArgs e) {
             Contract.Requires<ArgumentNullException>(e != null, "Event arguments cannot be null.");
 
-            Action undoAction = null, redoAction = null;
-
             if (TransactionLevel > 0 && IsEnabled == true) {
                 // The composite is pushed so that undo can pop it. Undo and redo move composites
                 // between the grouped and ungrouped stacks, so they have to run in strict reverse
@@ -378,45 +366,37 @@ namespace BRINENOR.Shapes.Common
                 // empty stack.
                 _transactionalShapesGrouped.Push(e.CompositeNode);
 
-                if (undoAction == null)
-                    undoAction = () => {
-                        var composite = _transactionalShapesGrouped.Pop();
-                        _diagram.RemoveComposite(composite);
-                        _transactionalShapesUngrouped.Push(composite);
-                    };
-                var undoDelegate = undoAction;
-                if (redoAction == null)
-                    redoAction = () => {
-                        var composite = _transactionalShapesUngrouped.Pop();
-                        _diagram.AddComposite(composite);
-                        _transactionalShapesGrouped.Push(composite);
-                    };
-                RegisterAction(new DelegateAction(undoDelegate, redoAction));
+                Action undoAction = () => {
+                    var composite = _transactionalShapesGrouped.Pop();
+                    _diagram.RemoveComposite(composite);
+                    _transactionalShapesUngrouped.Push(composite);
+                };
+                Action redoAction = () => {
+                    var composite = _transactionalShapesUngrouped.Pop();
+                    _diagram.AddComposite(composite);
+                    _transactionalShapesGrouped.Push(composite);
+                };
+                RegisterAction(new DelegateAction(undoAction, redoAction));
             }
         }
 
         protected virtual void OnDiagramUngrouped(ShapesGroupingEventArgs e) {
             Contract.Requires<ArgumentNullException>(e != null, "Event arguments cannot be null.");
 
-            Action undoAction = null, redoAction = null;
-
             if (TransactionLevel > 0 && IsEnabled == true) {
                 _transactionalShapesUngrouped.Push(e.CompositeNode);
 
-                if (undoAction == null)
-                    undoAction = () => {
-                        var composite = _transactionalShapesUngrouped.Pop();
-                        _diagram.AddComposite(composite);
-                        _transactionalShapesGrouped.Push(composite);
-                    };
-                var undoDelegate = undoAction;
-                if (redoAction == null)
-                    redoAction = () => {
-                        var composite = _transactionalShapesGrouped.Pop();
-                        _diagram.RemoveComposite(composite);
-                        _transactionalShapesUngrouped.Push(composite);
-                    };
-                RegisterAction(new DelegateAction(undoDelegate, redoAction));
+                Action undoAction = () => {
+                    var composite = _transactionalShapesUngrouped.Pop();
+                    _diagram.AddComposite(composite);
+                    _transactionalShapesGrouped.Push(composite);
+                };
+                Action redoAction = () => {
+                    var composite = _transactionalShapesGrouped.Pop();
+                    _diagram.RemoveComposite(composite);
+                    _transactionalShapesUngrouped.Push(composite);
+                };
+                RegisterAction(new DelegateAction(undoAction, redoAction));
             }
             else {
                 // An untracked ungroup empties both stacks, because the ungrouped composite may be
@@ -449,7 +429,6 @@ namespace BRINENOR.Shapes.Common
             Contract.Requires<ArgumentNullException>(target != null, "Target cannot be null.");
             Contract.Requires<ArgumentException>(String.IsNullOrEmpty(targetProperty) == false, "Target property cannot be null or empty.");
 
-            Action redoAction = null, undoAction = null;
             // The property is looked up by name on the runtime type. If the target has no such
             // property, nothing is registered and no error is raised.
             var property = target.GetType().GetProperty(targetProperty);
@@ -460,12 +439,9 @@ namespace BRINENOR.Shapes.Common
                 // Values are compared with AdvancedObjectComparer rather than by reference, so an
                 // equal copy of the old value counts as unchanged.
                 if (AdvancedObjectComparer.AreEquals(newValue, oldValue) == false || force == true) {
-                    if (undoAction == null)
-                        undoAction = () => property.SetValue(target, oldValue, null);
-                    var undoDelegate = undoAction;
-                    if (redoAction == null)
-                        redoAction = () => property.SetValue(target, newValue, null);
-                    RegisterAction(new DelegateAction(undoDelegate, redoAction));
+                    Action undoAction = () => property.SetValue(target, oldValue, null);
+                    Action redoAction = () => property.SetValue(target, newValue, null);
+                    RegisterAction(new DelegateAction(undoAction, redoAction));
                 }
             }
         }
