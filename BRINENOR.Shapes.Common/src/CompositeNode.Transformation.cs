@@ -80,19 +80,19 @@ namespace BRINENOR.Shapes.Common
 
         private static void RotateNode(INode node, RotationInformation rotation)
         {
-            double selectionWidth = node.ActualWidth;
-            double selectionHeight = node.ActualHeight;
+            double nodeWidth = node.ActualWidth;
+            double nodeHeight = node.ActualHeight;
 
             // A node turns around its own centre, so its centre is rotated and the top-left corner
             // is rebuilt from it below.
-            double xVector = node.Position.X + 0.5*selectionWidth - rotation.Center.X;
-            double yVector = node.Position.Y + 0.5*selectionHeight - rotation.Center.Y;
+            double xVector = node.Position.X + 0.5*nodeWidth - rotation.Center.X;
+            double yVector = node.Position.Y + 0.5*nodeHeight - rotation.Center.Y;
 
             double newX = xVector*rotation.RadianCos - yVector*rotation.RadianSin;
             double newY = xVector*rotation.RadianSin + yVector*rotation.RadianCos;
 
-            newX += rotation.Center.X - 0.5*selectionWidth;
-            newY += rotation.Center.Y - 0.5*selectionHeight;
+            newX += rotation.Center.X - 0.5*nodeWidth;
+            newY += rotation.Center.Y - 0.5*nodeHeight;
 
             node.Position = new System.Windows.Point(newX, newY);
             // The node also spins by the same angle so it keeps its orientation relative to the
