@@ -106,20 +106,20 @@ namespace BRINENOR.Utils
 
             // Mirrors MakePlural: "cities" to "city", "days" to "day", "boxes" to "box", "cats" to
             // "cat". Words ending in "us" are left as they are.
-            Regex endsInVowelWithYRegEx = new Regex("(?<keep>[^aeiou])ies$");
-            Regex endsInYRegEx = new Regex("(?<keep>[aeiou]y)s$");
+            Regex endsInYRegEx = new Regex("(?<keep>[^aeiou])ies$");
+            Regex endsInYWithAVowelRegEx = new Regex("(?<keep>[aeiou]y)s$");
             Regex endsInChRegEx = new Regex("(?<keep>[sxzh])es$");
             Regex defaultRegEx = new Regex("(?<keep>[^sxzhyu])s$");
 
             string result = word;
 
-            if (endsInVowelWithYRegEx.IsMatch(word))
+            if (endsInYRegEx.IsMatch(word))
             {
-                result = endsInVowelWithYRegEx.Replace(word, "${keep}y");
+                result = endsInYRegEx.Replace(word, "${keep}y");
             }
-            else if (endsInYRegEx.IsMatch(word))
+            else if (endsInYWithAVowelRegEx.IsMatch(word))
             {
-                result = endsInYRegEx.Replace(word, "${keep}");
+                result = endsInYWithAVowelRegEx.Replace(word, "${keep}");
             }
             else if (endsInChRegEx.IsMatch(word))
             {
@@ -277,13 +277,13 @@ namespace BRINENOR.Utils
         /// </summary>
         /// <param name="value">The value to shortcut.</param>
         /// <param name="maxLength">The maximum length of the string preservered.</param>
-        /// <param name="prefix">The text to append when the value is cut.</param>
+        /// <param name="suffix">The text to append when the value is cut.</param>
         /// <returns>The length adjusted string.</returns>
-        public static string Cut(this string value, int maxLength, string prefix)
+        public static string Cut(this string value, int maxLength, string suffix)
         {
             // Preconditions
             Contract.Requires<ArgumentNullException>(value != null, "Value cannot be null.");
-            Contract.Requires<ArgumentNullException>(prefix != null, "Prefix cannot be null.");
+            Contract.Requires<ArgumentNullException>(suffix != null, "Suffix cannot be null.");
             // The suffix is appended after cutting, so the result can be longer than maxLength;
             // "abcdef".Cut(3, "...") gives "abc...". Values no longer than maxLength are returned
             // untouched.
@@ -294,9 +294,9 @@ namespace BRINENOR.Utils
             if (value.Length > maxLength)
             {
                 result = result.Substring(0, maxLength);
-                if (prefix != null)
+                if (suffix != null)
                 {
-                    result += prefix;
+                    result += suffix;
                 }
             }
 
