@@ -562,8 +562,8 @@ namespace BRINENOR.Utils.Windows
             if (!IsMultiSelecting)
             {
                 var modifiers = Keyboard.Modifiers;
-                bool result = ((modifiers & ModifierKeys.Control) != ModifierKeys.None);
-                if (result)
+                bool isControlPressed = ((modifiers & ModifierKeys.Control) != ModifierKeys.None);
+                if (isControlPressed)
                 {
                     if (SelectedItem == null)
                     {
@@ -645,20 +645,20 @@ namespace BRINENOR.Utils.Windows
         }
 
         /// <summary>
-        /// exception is typed object, so it is compared by reference. That item stays selected.
-        /// SelectedItem is cleared only when clearSelectedShape is true.
+        /// exceptedItem is typed object, so it is compared by reference. That item stays selected.
+        /// SelectedItem is cleared only when clearSelectedItem is true.
         /// </summary>
-        private void UnselectAll(object exception, bool clearSelectedShape)
+        private void UnselectAll(object exceptedItem, bool clearSelectedItem)
         {
             foreach (T item in ItemsCollection)
             {
-                if ((item != exception) && (item != null))
+                if ((item != exceptedItem) && (item != null))
                 {
                     item.IsSelected = false;
                 }
             }
 
-            if (clearSelectedShape)
+            if (clearSelectedItem)
             {
                 SelectedItem = null;
             }
