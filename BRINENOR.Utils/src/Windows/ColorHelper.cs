@@ -43,22 +43,22 @@ namespace BRINENOR.Utils.Windows
 
             // Fun with randoms!
             double hue = _random.NextDouble() * 360.0;
-            // HSV to RGB: hue in [0, 360) picks a 60 degree sector, hueAdd is the position inside
-            // it. Example: hue 150, s 1, v 0.8 gives sector 2, hueAdd 0.5, p 0, t 0.4, so RGB is
+            // HSV to RGB: hue in [0, 360) picks a 60 degree sector, hueFraction is the position inside
+            // it. Example: hue 150, s 1, v 0.8 gives sector 2, hueFraction 0.5, p 0, t 0.4, so RGB is
             // 0, 0.8, 0.4.
             double saturationAdd = saturation;
             double brightnessAdd = brightness;
 
-            int hueCountMax = (int)(hue / 60.0);
-            double hueAdd = (hue / 60.0) - hueCountMax;
+            int hueSector = (int)(hue / 60.0);
+            double hueFraction = (hue / 60.0) - hueSector;
             double p = brightnessAdd * (1 - saturationAdd);
-            double q = brightnessAdd * (1 - saturationAdd * (hueAdd));
-            double t = brightnessAdd * (1 - saturationAdd * (1 - (hueAdd)));
+            double q = brightnessAdd * (1 - saturationAdd * (hueFraction));
+            double t = brightnessAdd * (1 - saturationAdd * (1 - (hueFraction)));
 
             // Colours
             double red = 0, green = 0, blue = 0;
 
-            switch (hueCountMax)
+            switch (hueSector)
             {
                 case 1:
                     red = q;
