@@ -113,10 +113,10 @@ namespace BRINENOR.Utils.Mathematics
 
             // Get farest points in both directions
 
-            Vector2 newHalf1 = points.Where(x => x != center).OrderByDescending(x => (x - center).LengthSquared()).First();
-            Vector2 newHalf2 = points.Where(x => x != newHalf1).OrderByDescending(x => (x - center).LengthSquared()).First();
+            Vector2 newEnd1 = points.Where(x => x != center).OrderByDescending(x => (x - center).LengthSquared()).First();
+            Vector2 newEnd2 = points.Where(x => x != newEnd1).OrderByDescending(x => (x - center).LengthSquared()).First();
 
-            return new Line(newHalf1, newHalf2);
+            return new Line(newEnd1, newEnd2);
         } 
         #endregion
 
@@ -216,7 +216,7 @@ namespace BRINENOR.Utils.Mathematics
         /// <returns>A value indicating whether the k value of the line from a to b was in the interval.</returns>
         private static bool CheckLineCrossing(double pX, double pY, double aX, double aY, double bX, double bY, PointPolygonCheck pointOperation)
         {
-            bool xOverypOdd = false;
+            bool crossesLeftOfPoint = false;
 
             // Half-open test: one endpoint strictly below pY, the other at or above it. A vertex
             // shared by two edges is therefore counted for only one of them.
@@ -234,21 +234,21 @@ namespace BRINENOR.Utils.Mathematics
                 // A=(0,0), B=(4,2) and pY=1 give k=2, so the crossing is at x=2.
                 double k = ((pY - aY) / (bY - aY) * (bX - aX));
 
-                xOverypOdd = aX + k < pX;
+                crossesLeftOfPoint = aX + k < pX;
 
                 switch (pointOperation)
                 {
                     case PointPolygonCheck.IncludeBorder:
                     case PointPolygonCheck.ExcludeBorder:
                         {
-                            if (xOverypOdd == false)
-                                xOverypOdd = DoubleUtil.AreClose(aX + k, pX);
+                            if (crossesLeftOfPoint == false)
+                                crossesLeftOfPoint = DoubleUtil.AreClose(aX + k, pX);
                         }
                         break;
                 }
             }
 
-            return xOverypOdd;
+            return crossesLeftOfPoint;
         }
 
         #endregion
