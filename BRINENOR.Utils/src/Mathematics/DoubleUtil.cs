@@ -127,13 +127,13 @@ namespace BRINENOR.Utils.Mathematics
                 return true;
             }
             // This computes (|first| + |second| + 10) * epsilon
-            const double minEpsilonMathBitLength = 2.220446049250313e-16;
+            const double machineEpsilon = 2.220446049250313e-16;
             // The tolerance grows with the magnitudes: (|first| + |second| + 10) times the gap
             // between 1.0 and the next larger double, which is far larger than double.Epsilon. For
             // first = 1 and second = 1 + 1e-15 it is 12 * 2.22e-16 = 2.66e-15, so the delta of
             // 1e-15 counts as close. The constant 10 keeps a usable tolerance of about 2.2e-15
             // when both values are near zero.
-            double eps = (Math.Abs(first) + Math.Abs(second) + 10.0) * minEpsilonMathBitLength;
+            double eps = (Math.Abs(first) + Math.Abs(second) + 10.0) * machineEpsilon;
             double delta = first - second;
             // NaN on either side makes the delta NaN and this comparison false, so NaN is never
             // close to anything. Opposite infinities give an infinite delta and an infinite eps,
