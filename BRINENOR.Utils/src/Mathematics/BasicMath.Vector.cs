@@ -138,27 +138,27 @@ namespace BRINENOR.Utils.Mathematics
             var resultRect = Rect.Empty;
 
             // The seeds are infinities, so only the edges of non-empty rectangles move them.
-            double leftmostPositon = double.PositiveInfinity;
-            double rightmostPositon = double.NegativeInfinity;
+            double leftmostPosition = double.PositiveInfinity;
+            double rightmostPosition = double.NegativeInfinity;
             double topmostPosition = double.PositiveInfinity;
             double bottommostPosition = double.NegativeInfinity;
 
             foreach (var rectangle in rectangles)
             {
-                leftmostPositon = Math.Min(leftmostPositon, rectangle.Left);
-                rightmostPositon = Math.Max(rightmostPositon, rectangle.Right);
+                leftmostPosition = Math.Min(leftmostPosition, rectangle.Left);
+                rightmostPosition = Math.Max(rightmostPosition, rectangle.Right);
                 topmostPosition = Math.Min(topmostPosition, rectangle.Top);
                 bottommostPosition = Math.Max(bottommostPosition, rectangle.Bottom);
             }
 
             // An empty Rect has infinite edges, so the number check keeps such input from
             // producing a non-finite result.
-            if (rectangles.Count > 0 && Extensions.IsNumber(leftmostPositon) && Extensions.IsNumber(topmostPosition))
+            if (rectangles.Count > 0 && Extensions.IsNumber(leftmostPosition) && Extensions.IsNumber(topmostPosition))
             {
-                var width = Math.Abs(rightmostPositon - leftmostPositon);
+                var width = Math.Abs(rightmostPosition - leftmostPosition);
                 var height = Math.Abs(bottommostPosition - topmostPosition);
 
-                if (width >= 0 && height >= 0) resultRect = new Rect(leftmostPositon, topmostPosition, width, height);
+                if (width >= 0 && height >= 0) resultRect = new Rect(leftmostPosition, topmostPosition, width, height);
             }
 
             return resultRect;

@@ -372,11 +372,11 @@ namespace BRINENOR.Utils.Windows
             }
         }
 
-        public static void WriteExtendedValue(this XmlWriter writer, Thickness thickess)
+        public static void WriteExtendedValue(this XmlWriter writer, Thickness thickness)
         {
             Contract.Requires<ArgumentNullException>(writer != null, "Writer cannot be null.");
 
-            string value = string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", thickess.Left, thickess.Top, thickess.Right, thickess.Bottom);
+            string value = string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", thickness.Left, thickness.Top, thickness.Right, thickness.Bottom);
             writer.WriteString(value);
         }
 
