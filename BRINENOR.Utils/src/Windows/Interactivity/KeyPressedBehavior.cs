@@ -33,7 +33,7 @@ namespace BRINENOR.Utils.Windows.Interactivity
         /// </summary>
         public object CommandParameter
         {
-            get { return (object)GetValue(CommandParameterProperty); }
+            get { return GetValue(CommandParameterProperty); }
             set { SetValue(CommandParameterProperty, value); }
         }
         /// <summary>
