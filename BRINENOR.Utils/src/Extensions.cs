@@ -340,9 +340,7 @@ namespace BRINENOR.Utils
         {
             Contract.Requires<ArgumentNullException>(dictionary != null, "Dictionary cannot be null");
 
-            var result = dictionary.GetOrCreateDefault(key, () => new TValue());
-
-            return result;
+            return dictionary.GetOrCreateDefault(key, () => new TValue());
         }
 
         /// <summary>
@@ -393,9 +391,7 @@ namespace BRINENOR.Utils
         {
             Contract.Requires<ArgumentNullException>(dictionary != null, "Dictionary cannot be null");
 
-            var result = dictionary.GetOrCreateDefault(key, () => new TValue());
-
-            return result;
+            return dictionary.GetOrCreateDefault(key, () => new TValue());
         }
 
         /// <summary>

@@ -76,8 +76,7 @@ namespace BRINENOR.Utils
             // Preconditions
             Contract.Requires<ArgumentNullException>(word != null, "Word cannot be null.");
 
-            string result = word.ToPascalCase().MakePlural();
-            return result;
+            return word.ToPascalCase().MakePlural();
         }
 
         /// <summary>
@@ -90,8 +89,7 @@ namespace BRINENOR.Utils
             // Preconditions
             Contract.Requires<ArgumentNullException>(word != null, "Word cannot be null.");
 
-            string result = word.ToCamelCase().MakePlural();
-            return result;
+            return word.ToCamelCase().MakePlural();
         }
 
         /// <summary>
@@ -143,8 +141,7 @@ namespace BRINENOR.Utils
             // Preconditions
             Contract.Requires<ArgumentNullException>(word != null, "Word cannot be null.");
 
-            string result = word.ToPascalCase().MakeSingular();
-            return result;
+            return word.ToPascalCase().MakeSingular();
         }
 
         /// <summary>
@@ -157,8 +154,7 @@ namespace BRINENOR.Utils
             // Preconditions
             Contract.Requires<ArgumentNullException>(word != null, "Word cannot be null.");
 
-            string result = word.ToCamelCase().MakeSingular();
-            return result;
+            return word.ToCamelCase().MakeSingular();
         }
 
         /// <summary>

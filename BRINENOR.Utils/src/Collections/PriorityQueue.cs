@@ -102,8 +102,7 @@ namespace BRINENOR.Utils.Collections
 
         private int Compare(int i, int j)
         {
-            int result = _comparer.Compare(_innerList[i], _innerList[j]);
-            return result;
+            return _comparer.Compare(_innerList[i], _innerList[j]);
         } 
         #endregion
 

@@ -328,12 +328,11 @@ namespace BRINENOR.Utils.Mathematics
             position.X -= center.X;
             position.Y -= center.Y;
 
-            var rotated = new Point(
+            return new Point(
                                 position.X*Math.Cos(radian) - position.Y*Math.Sin(radian)
                                 + center.X,
                                 position.X*Math.Sin(radian) + position.Y*Math.Cos(radian)
                                 + center.Y);
-            return rotated;
         }
 
         #endregion

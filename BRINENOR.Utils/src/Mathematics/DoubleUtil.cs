@@ -259,8 +259,7 @@ namespace BRINENOR.Utils.Mathematics
             int roundIndex = (int)(AreClose(quotient, Math.Round(quotient)) ? Math.Round(quotient) : quotient);
             // The result is index times factor, so it can carry floating-point error; for a factor
             // of 0.1 it need not be the shortest decimal value.
-            double roundingTo = roundIndex * factor;
-            return roundingTo;
+            return roundIndex * factor;
         }
     }
 }

@@ -46,14 +46,11 @@ namespace BRINENOR.Utils.Windows
             // HSV to RGB: hue in [0, 360) picks a 60 degree sector, hueFraction is the position inside
             // it. Example: hue 150, s 1, v 0.8 gives sector 2, hueFraction 0.5, p 0, t 0.4, so RGB is
             // 0, 0.8, 0.4.
-            double saturationAdd = saturation;
-            double brightnessAdd = brightness;
-
             int hueSector = (int)(hue / 60.0);
             double hueFraction = (hue / 60.0) - hueSector;
-            double p = brightnessAdd * (1 - saturationAdd);
-            double q = brightnessAdd * (1 - saturationAdd * (hueFraction));
-            double t = brightnessAdd * (1 - saturationAdd * (1 - (hueFraction)));
+            double p = brightness * (1 - saturation);
+            double q = brightness * (1 - saturation * (hueFraction));
+            double t = brightness * (1 - saturation * (1 - (hueFraction)));
 
             // Colours
             double red = 0, green = 0, blue = 0;
@@ -62,37 +59,37 @@ namespace BRINENOR.Utils.Windows
             {
                 case 1:
                     red = q;
-                    green = brightnessAdd;
+                    green = brightness;
                     blue = p;
                     break;
 
                 case 2:
                     red = p;
-                    green = brightnessAdd;
+                    green = brightness;
                     blue = t;
                     break;
 
                 case 3:
                     red = p;
                     green = q;
-                    blue = brightnessAdd;
+                    blue = brightness;
                     break;
 
                 case 4:
                     red = t;
                     green = p;
-                    blue = brightnessAdd;
+                    blue = brightness;
                     break;
 
                 case 5:
-                    red = brightnessAdd;
+                    red = brightness;
                     green = p;
                     blue = q;
                     break;
 
                 // Sector 0, hue below 60.
                 default:
-                    red = brightnessAdd;
+                    red = brightness;
                     green = t;
                     blue = p;
                     break;
@@ -105,8 +102,7 @@ namespace BRINENOR.Utils.Windows
             Byte greenByte = (Byte)(green * 255);
             Byte blueByte = (Byte)(blue * 255);
 
-            Color result = Color.FromArgb(opacityByte, redByte, greenByte, blueByte);
-            return result;
+            return Color.FromArgb(opacityByte, redByte, greenByte, blueByte);
         }
 
         #endregion

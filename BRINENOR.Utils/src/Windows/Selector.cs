@@ -193,8 +193,7 @@ namespace BRINENOR.Utils.Windows
             [ContractVerification(false)]
             get
             {
-                var result = (bool)GetValue(IsMultiSelectingProperty);
-                return result;
+                return (bool)GetValue(IsMultiSelectingProperty);
             }
 
             set

@@ -28,8 +28,7 @@ namespace BRINENOR.Utils.Windows
             // textBlock must not be null.
             Contract.Requires<ArgumentNullException>(textBlock != null, "textBlock");
 
-            var result = (string)textBlock.GetValue(TextProperty);
-            return result;
+            return (string)textBlock.GetValue(TextProperty);
         }
 
         /// <summary>

@@ -152,8 +152,7 @@ namespace BRINENOR.Utils.Windows
         {
             Contract.Requires<ArgumentNullException>(reader != null, "Reader cannot be null.");
 
-            FontFamily returnValue = new FontFamily(reader.ReadContentAsString());
-            return returnValue;
+            return new FontFamily(reader.ReadContentAsString());
         }
 
         public static FontStretch ReadContentAsFontStretch(this XmlReader reader)
