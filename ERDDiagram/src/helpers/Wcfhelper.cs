@@ -15,7 +15,7 @@ namespace ERDDiagram.helpers
             BasicHttpBinding binding = new BasicHttpBinding((Uri.UriSchemeHttps == svcUri.Scheme) ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.TransportCredentialOnly);
 
             // Increase the value of the MaxReceivedMessageSize property.
-            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxReceivedMessageSize = Int32.MaxValue;
             // Kept equal to MaxReceivedMessageSize, as buffered transfer requires. Both allow
             // replies up to Int32.MaxValue bytes.
             binding.MaxBufferSize = Int32.MaxValue;
