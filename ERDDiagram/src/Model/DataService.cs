@@ -177,7 +177,7 @@ namespace ERDDiagram.Model
                     request.Parameters.Add(new KeyValuePair<string, Object>("EntityFilters", EntityFilters.Attributes | EntityFilters.Relationships));
                 else
                     request.Parameters.Add(new KeyValuePair<string, Object>("EntityFilters", EntityFilters.Attributes));
-                request.Parameters.Add(new KeyValuePair<string, Object>("MetadataId", new Guid("00000000-0000-0000-0000-000000000000")));
+                request.Parameters.Add(new KeyValuePair<string, Object>("MetadataId", Guid.Empty));
                 request.Parameters.Add(new KeyValuePair<string, Object>("RetrieveAsIfPublished", false));
 
                 service.ExecuteCompleted += new EventHandler<CrmSdk.ExecuteCompletedEventArgs>(ExecuteRetrieveEntity_ExecuteCompleted);
