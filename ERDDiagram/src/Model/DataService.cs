@@ -21,7 +21,7 @@ namespace ERDDiagram.Model
         private Action<EntityClass, Exception> _callbackEntitiesBySolution = null;
         private Action<EntityClass, Exception> _callback;
         private Action<SolutionClass, Exception> _callbacksolution = null;
-        private Action<DataItem, Exception> _callback2; 
+        private Action<DataItem, Exception> _callbackDiagramData; 
 
         /// <summary>
         /// Runs synchronously; the callback fires before this method returns.
@@ -129,8 +129,8 @@ namespace ERDDiagram.Model
                 _entities.Add(new EntityClass("(New...)", "new", true, Guid.Empty));
                 // Entities without any localized display label are dropped. The rest are sorted by
                 // their first label, and that label becomes the SchemaName.
-                var pa = from a in entities where a.DisplayName.LocalizedLabels.Count > 0 orderby a.DisplayName.LocalizedLabels[0].Label select new { SchemaName = a.DisplayName.LocalizedLabels[0].Label, LogicalName = a.LogicalName, IsCustomEntity = a.IsCustomEntity,EntityId = a.MetadataId,IsManaged = a.IsManaged };
-                foreach (var a in pa)
+                var labelledEntities = from a in entities where a.DisplayName.LocalizedLabels.Count > 0 orderby a.DisplayName.LocalizedLabels[0].Label select new { SchemaName = a.DisplayName.LocalizedLabels[0].Label, LogicalName = a.LogicalName, IsCustomEntity = a.IsCustomEntity,EntityId = a.MetadataId,IsManaged = a.IsManaged };
+                foreach (var a in labelledEntities)
                 {
                     // MetadataId is unwrapped with .Value, so an entity without one throws.
                     var net = new EntityClass(a.SchemaName, a.LogicalName, a.IsCustomEntity, a.EntityId.Value);
@@ -210,10 +210,10 @@ namespace ERDDiagram.Model
                     // The query is deferred, so entity.Attributes is only enumerated inside the
                     // null check below. Attributes with AttributeOf set are skipped, which keeps
                     // only top-level fields.
-                    var pa = from a in entity.Attributes where a.AttributeOf == null orderby a.SchemaName select a;
+                    var topLevelAttributes = from a in entity.Attributes where a.AttributeOf == null orderby a.SchemaName select a;
                     if (entity.Attributes != null)
                     {
-                        foreach (var a in pa)
+                        foreach (var a in topLevelAttributes)
                         {
                             AttributeClass NetAttribute = (new AttributeClass(a,entity.MetadataId.Value));
                             // Only the first lookup target is kept as TargetRecordType; a lookup
@@ -236,8 +236,8 @@ namespace ERDDiagram.Model
                     // MetadataId throws.
                     if (entity.OneToManyRelationships != null)
                     {
-                        var p = from a in entity.OneToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencingEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
-                        foreach (var a in p)
+                        var oneToMany = from a in entity.OneToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencingEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
+                        foreach (var a in oneToMany)
                         {
                             ResultEntity.Relationships_OneToMany.Add(new RelationshipClass(a.SchemaName, a.EntityLogicalName, a.EntityRelationshipId, a.PrimaryEntity));
 
@@ -248,8 +248,8 @@ namespace ERDDiagram.Model
                     // one-to-many above takes the referencing side.
                     if (entity.ManyToOneRelationships != null)
                     {
-                        var p2 = from a in entity.ManyToOneRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencedEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
-                        foreach (var a in p2)
+                        var manyToOne = from a in entity.ManyToOneRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.ReferencedEntity, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.ReferencedAttribute };
+                        foreach (var a in manyToOne)
                         {
                             ResultEntity.Relationships_ManyToOne.Add(new RelationshipClass(a.SchemaName, a.EntityLogicalName, a.EntityRelationshipId, a.PrimaryEntity));
 
@@ -260,8 +260,8 @@ namespace ERDDiagram.Model
                     // in the PrimaryEntity slot.
                     if (entity.ManyToManyRelationships != null)
                     {
-                        var p3 = from a in entity.ManyToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.Entity2LogicalName, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.Entity1LogicalName };
-                        foreach (var a in p3)
+                        var manyToMany = from a in entity.ManyToManyRelationships where a.IsValidForAdvancedFind.Value.Equals(true) orderby a.SchemaName select new { SchemaName = a.SchemaName, EntityLogicalName = a.Entity2LogicalName, EntityRelationshipId = a.MetadataId.Value, PrimaryEntity = a.Entity1LogicalName };
+                        foreach (var a in manyToMany)
                         {
                             ResultEntity.Relationships_ManyToMany.Add(new RelationshipClass(a.SchemaName, a.EntityLogicalName, a.EntityRelationshipId, a.PrimaryEntity));
 
@@ -297,7 +297,7 @@ namespace ERDDiagram.Model
             // Only this column is requested, so the result normally holds just this attribute.
             cols.Columns.Add("ixbetia_data");
 
-            _callback2 = callback;
+            _callbackDiagramData = callback;
             client.RetrieveCompleted += new EventHandler<CrmSdk.RetrieveCompletedEventArgs>(client_RetrieveCompleted);
 
             client.RetrieveAsync("ixbetia_erddiagram", new Guid(DiagramID), cols);
@@ -306,7 +306,7 @@ namespace ERDDiagram.Model
         }
         private void client_RetrieveCompleted(object sender, CrmSdk.RetrieveCompletedEventArgs e)
         {
-            if (_callback2 != null)
+            if (_callbackDiagramData != null)
             {
 
                 _diagramdata = "";
@@ -317,7 +317,7 @@ namespace ERDDiagram.Model
                     _diagramdata = e.Result.Attributes.First(a => a.Key == "ixbetia_data").Value.ToString();
                 }
                 DataItem item = new DataItem(_diagramdata);
-                _callback2(item, null);
+                _callbackDiagramData(item, null);
             }
         }
         /// <summary>
