@@ -71,8 +71,7 @@ namespace ERDDiagram
             }
         }
 
-        //Adding code for Removing attributes
-        private IList<ERDDiagram.ViewModel.AttributeClass> _RemovedItemsItems = new List<ERDDiagram.ViewModel.AttributeClass>();
+        private IList<ERDDiagram.ViewModel.AttributeClass> _RemovedItems = new List<ERDDiagram.ViewModel.AttributeClass>();
         /// <summary>
         /// Holds the attributes taken off the node, apart from Items.
         /// </summary>
@@ -80,14 +79,14 @@ namespace ERDDiagram
         {
             get
             {
-                return _RemovedItemsItems;
+                return _RemovedItems;
             }
             set
             {
-                if (_RemovedItemsItems != value)
+                if (_RemovedItems != value)
                 {
-                    var oldValue = _RemovedItemsItems;
-                    _RemovedItemsItems = value;
+                    var oldValue = _RemovedItems;
+                    _RemovedItems = value;
                 }
             }
         }
