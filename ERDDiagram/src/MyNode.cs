@@ -45,7 +45,6 @@ namespace ERDDiagram
             {
                 if (_CustomBackground != value)
                 {
-                    var oldValue = _CustomBackground;
                     _CustomBackground = value;
                 }
             }
@@ -65,7 +64,6 @@ namespace ERDDiagram
             {
                 if (_Items != value)
                 {
-                    var oldValue = _Items;
                     _Items = value;
                 }
             }
@@ -85,7 +83,6 @@ namespace ERDDiagram
             {
                 if (_RemovedItems != value)
                 {
-                    var oldValue = _RemovedItems;
                     _RemovedItems = value;
                 }
             }
