@@ -738,8 +738,7 @@ namespace ERDDiagram.ViewModel
                         {
                             // OpenCRMwindow is a script function that the host page has to define.
                             // Invoke fails if it is not there.
-                            ScriptObject _callback = (ScriptObject)HtmlPage.Window;
-                            _callback.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
+                            HtmlPage.Window.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
                                     tracelabel
                                     }
                             );
@@ -916,8 +915,7 @@ namespace ERDDiagram.ViewModel
                             Uri myUri = new Uri(ClientScript.GetServerUrl() + "/tools/systemcustomization/entities/manageentity.aspx?appSolutionId=%7bFD140AAF-4DF4-11DD-BD17-0019B9312238%7d&id=%7b" + EntityId + "%7d");
 
 
-                            ScriptObject _callback = (ScriptObject)HtmlPage.Window;
-                            _callback.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
+                            HtmlPage.Window.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
                          SelectedNode.Name
                          }
                         );
@@ -943,8 +941,7 @@ namespace ERDDiagram.ViewModel
                     () =>
                     {
                         Uri myUri = new Uri(ClientScript.GetServerUrl() + "/tools/solution/edit.aspx");
-                        ScriptObject _callback = (ScriptObject)HtmlPage.Window;
-                        _callback.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
+                        HtmlPage.Window.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
                              ""
                              }
                             );
@@ -976,8 +973,7 @@ namespace ERDDiagram.ViewModel
                         var myUri = new Uri(ClientScript.GetServerUrl() + "/tools/systemcustomization/entities/manageentity.aspx?appSolutionId=%7b" + solutionid + "%7d");
 
 
-                        ScriptObject _callback = (ScriptObject)HtmlPage.Window;
-                        _callback.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
+                        HtmlPage.Window.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
                              ""
                              }
                             );
@@ -1036,8 +1032,7 @@ namespace ERDDiagram.ViewModel
             string solutionid = "FD140AAF-4DF4-11DD-BD17-0019B9312238";
 
             Uri myUri = new Uri(ClientScript.GetServerUrl() + "/tools/systemcustomization/attributes/manageAttribute.aspx?appSolutionId=%7b" + solutionid + "%7d&attributeId=%7b" + SelectedAttribute.Metadata.MetadataId.Value.ToString("D") + "%7d&entityId=%7b" + SelectedAttribute.EntityId.ToString("D") + "%7d");
-            ScriptObject _callback = (ScriptObject)HtmlPage.Window;
-            _callback.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
+            HtmlPage.Window.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
                                     SelectedAttribute.EntityLogicalName
                                     }
                             );
@@ -1067,8 +1062,7 @@ namespace ERDDiagram.ViewModel
             if (SelectedDiagramItem != null && SelectedDiagramItem is MyConnection)
             {
                 Uri myUri = new Uri(ClientScript.GetServerUrl() + "/tools/systemcustomization/relationships/manageRelationship.aspx?appSolutionId=%7b" + solutionid + "%7d&entityId=%7b" + ((MyConnection)SelectedDiagramItem).EntityId.ToString("D") + "%7d&entityRelationshipId=%7b" + ((MyConnection)SelectedDiagramItem).MetadataId.ToString("D") + "%7d");
-                ScriptObject _callback = (ScriptObject)HtmlPage.Window;
-                _callback.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
+                HtmlPage.Window.Invoke("OpenCRMwindow", new object[]{myUri.ToString(),
                                     ""
                                     }
                             );
@@ -1899,7 +1893,7 @@ namespace ERDDiagram.ViewModel
 
                             // Xrm is looked up before the save starts. The frame's parent page has
                             // to expose it, or the command throws.
-                            ScriptObject parent = (ScriptObject)((ScriptObject)HtmlPage.Window.GetProperty("parent"));
+                            ScriptObject parent = (ScriptObject)HtmlPage.Window.GetProperty("parent");
                             ScriptObject xrm = (ScriptObject)parent.GetProperty("Xrm");
                             _dataService.SaveDiagramData(DiagramID, serializestring, (item, error) =>
                             {
