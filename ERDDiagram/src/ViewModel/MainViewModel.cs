@@ -1724,11 +1724,11 @@ namespace ERDDiagram.ViewModel
         {
             if (diagramFile.Nodes.Count > 0)
             {
-                _entity = _dataService.GetEntity(diagramFile.Nodes[0].EntityName, true, "", (item3, error2) =>
+                _entity = _dataService.GetEntity(diagramFile.Nodes[0].EntityName, true, "", (entity, error) =>
                 {
                     // If the entity comes back with no attributes, the chain stops here and later
                     // saved nodes are not drawn.
-                    if (item3.Attributes.Count > 0)
+                    if (entity.Attributes.Count > 0)
                     {
                         if (diagramFile.Nodes[0].RemovedAttributes.Count > 0)
                         {
@@ -1736,13 +1736,13 @@ namespace ERDDiagram.ViewModel
                             {
                                 // First throws if a saved removed-attribute name no longer exists
                                 // on the entity, so the whole chain stops there.
-                                AttributeClass itematt = item3.Attributes.Where(ee => ee.SchemaName == attributename).First();
-                                item3.Attributes.Remove(itematt); item3.RemovedAttributes.Add(itematt);
+                                AttributeClass itematt = entity.Attributes.Where(ee => ee.SchemaName == attributename).First();
+                                entity.Attributes.Remove(itematt); entity.RemovedAttributes.Add(itematt);
                             }
                         }
 
-                        _selectedEntity = item3;
-                        Entity = item3;
+                        _selectedEntity = entity;
+                        Entity = entity;
                         AddEntity(diagramFile.Nodes[0].Left, diagramFile.Nodes[0].Top, diagramFile.Nodes[0].Height, diagramFile.Nodes[0].Width, diagramFile);
                         // The node is removed only after AddEntity has used this file's
                         // Connections. Removing it earlier would change which entry is Nodes[0].
@@ -1764,19 +1764,19 @@ namespace ERDDiagram.ViewModel
 
 
         /// <summary>
-        /// Lays solution entities out left to right, 300 units apart, starting at staringPoint. For
+        /// Lays solution entities out left to right, 300 units apart, starting at startingPoint. For
         /// example, with a start of 20 the entities land at x = 20, 320 and 620, all at y = 20. The
         /// list is used up as it goes.
         /// </summary>
-        private void DrawNodesFromSolution(ObservableCollection<EntityClass> entities, double staringPoint)
+        private void DrawNodesFromSolution(ObservableCollection<EntityClass> entities, double startingPoint)
         {
             if (entities.Count > 0)
             {
-                _entity = _dataService.GetEntityById(entities[0].EntityId, (item3, error2) =>
+                _entity = _dataService.GetEntityById(entities[0].EntityId, (entity, error) =>
                 {
                     // An entity with no attributes stops the chain, and IsBusy stays true in that
                     // case.
-                    if (item3.Attributes.Count > 0)
+                    if (entity.Attributes.Count > 0)
                     {
                         bool exists = false;
                         foreach (var item in MyEntityList)
@@ -1785,18 +1785,18 @@ namespace ERDDiagram.ViewModel
                             {
                                 // The name match ignores case so an entity already on the canvas
                                 // is not drawn twice.
-                                if (String.Compare(item3.LogicalName, ((MyNode)item).Name, StringComparison.OrdinalIgnoreCase) == 0)
+                                if (String.Compare(entity.LogicalName, ((MyNode)item).Name, StringComparison.OrdinalIgnoreCase) == 0)
                                 {
                                     exists = true;
                                 };
                             }
                         }
 
-                        _selectedEntity = item3;
-                        Entity = item3;
+                        _selectedEntity = entity;
+                        Entity = entity;
                         if (!exists)//Prevents Duplicates
                         {
-                            AddEntity(staringPoint, 20, 200, 200, null);
+                            AddEntity(startingPoint, 20, 200, 200, null);
                             // The canvas is widened by the same 300 step used between nodes, so
                             // the next node is placed inside it.
                             LayoutrootWidth = LayoutrootWidth + 300;
@@ -1815,7 +1815,7 @@ namespace ERDDiagram.ViewModel
                         }
                         else
                         {
-                            DrawNodesFromSolution(entities, staringPoint + 300);
+                            DrawNodesFromSolution(entities, startingPoint + 300);
                         }
                     }
                 });
@@ -2154,10 +2154,10 @@ namespace ERDDiagram.ViewModel
 
                 // Takes a snapshot because AddRelationship adds to _MyEntityList, and changing a
                 // collection while it is being enumerated throws.
-                ObservableCollection<ShapeBase> MyEntityList1 = new ObservableCollection<ShapeBase>();
+                ObservableCollection<ShapeBase> shapesSnapshot = new ObservableCollection<ShapeBase>();
                 foreach (ShapeBase item in _MyEntityList)
                 {
-                    MyEntityList1.Add(item);
+                    shapesSnapshot.Add(item);
                 }
 
 
@@ -2166,7 +2166,7 @@ namespace ERDDiagram.ViewModel
 
                 foreach (RelationshipClass itemRel in _entity.Relationships_OneToMany)
                 {
-                    foreach (var item in MyEntityList1)
+                    foreach (var item in shapesSnapshot)
                     {
                         if (item is MyNode && ((MyNode)item).Name == itemRel.EntityLogicalName)
                         {
@@ -2178,7 +2178,7 @@ namespace ERDDiagram.ViewModel
 
                 foreach (RelationshipClass itemRel in _entity.Relationships_ManyToOne)
                 {
-                    foreach (var item in MyEntityList1)
+                    foreach (var item in shapesSnapshot)
                     {
                         // The check on _selectedEntity skips self-links. Callers set
                         // _selectedEntity to the entity being added before they call this method.
@@ -2193,11 +2193,11 @@ namespace ERDDiagram.ViewModel
                 foreach (RelationshipClass itemRel in _entity.Relationships_ManyToMany)
                 {
 
-                    var ss = from e in MyEntityList1 where e.Name == itemRel.EntityLogicalName select e;
-                    var ss1 = from e in MyEntityList1 where e.Name == itemRel.PrimaryEntity select e;
-                    if (ss.Count() > 0 && ss1.Count() > 0)
+                    var relatedShapes = from e in shapesSnapshot where e.Name == itemRel.EntityLogicalName select e;
+                    var primaryShapes = from e in shapesSnapshot where e.Name == itemRel.PrimaryEntity select e;
+                    if (relatedShapes.Count() > 0 && primaryShapes.Count() > 0)
                     {
-                        AddRelationship(ss.First(), ss1.First(), itemRel.EntityRelationshipId, _entity.EntityId, "0..N", diagramFile, itemRel.SchemaName);
+                        AddRelationship(relatedShapes.First(), primaryShapes.First(), itemRel.EntityRelationshipId, _entity.EntityId, "0..N", diagramFile, itemRel.SchemaName);
                     }
                 }
                 // Lookups also get a connection with an empty metadata id. Since AddRelationship
@@ -2216,7 +2216,7 @@ namespace ERDDiagram.ViewModel
                             relatedEntityName = lk.Targets[0];
 
 
-                        foreach (var item in MyEntityList1)
+                        foreach (var item in shapesSnapshot)
                         {
                             if (item is MyNode && ((MyNode)item).Name == relatedEntityName && 
                                 relatedEntityName!=_selectedEntity.LogicalName)
@@ -2270,7 +2270,7 @@ namespace ERDDiagram.ViewModel
         /// tries the target record type plus "id". If neither matches, the result is the number of
         /// items, not 0.
         /// </summary>
-        private int GetAttributeIndex2(MyNode node, string PrimaryEntity)
+        private int GetAttributeIndex(MyNode node, string PrimaryEntity)
         {
             int rst = 0; Boolean exists = false;
             foreach (AttributeClass attr in node.Items)
@@ -2387,10 +2387,10 @@ namespace ERDDiagram.ViewModel
                             // node is drawn.
                             EntitySolutionList = _dataService.GetEntitiesBySolution(SelectedSolution.SolutionId, (item, error) =>
                             {
-                                double staringPoint = (double)20;
+                                double startingPoint = (double)20;
                                 if (EntitySolutionList.Count > 0)
                                 {
-                                    DrawNodesFromSolution(EntitySolutionList, staringPoint);
+                                    DrawNodesFromSolution(EntitySolutionList, startingPoint);
 
                                 }
                                 else
