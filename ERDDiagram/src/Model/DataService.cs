@@ -292,7 +292,7 @@ namespace ERDDiagram.Model
 
             OrganizationServiceClient client = (OrganizationServiceClient)WCFHelper.GetConnection(ServerUrl);
 
-            ColumnSet cols = new ColumnSet(); ;
+            ColumnSet cols = new ColumnSet();
             cols.Columns = new ObservableCollection<string>();
             // Only this column is requested, so the result normally holds just this attribute.
             cols.Columns.Add("ixbetia_data");
@@ -464,8 +464,7 @@ namespace ERDDiagram.Model
                         // Columns are read by position and assume the order solutionid, then
                         // friendlyname. A record missing either column shifts or breaks the
                         // indexing.
-                        var sol1 = new SolutionClass(new Guid(sol.Attributes[0].Value.ToString()), sol.Attributes[1].Value.ToString());
-                        _solutions.Add(sol1);
+                        _solutions.Add(new SolutionClass(new Guid(sol.Attributes[0].Value.ToString()), sol.Attributes[1].Value.ToString()));
                     }
                 }
                 if (_callbacksolution != null)

@@ -711,7 +711,7 @@ namespace ERDDiagram.ViewModel
                             }}
                         string tracelabel = "";
 
-                        Uri myUri = null; ;
+                        Uri myUri = null;
                         if (SelectedNode != null) //modify entity
                         {
                             string AttributeId = "";
@@ -1623,8 +1623,7 @@ namespace ERDDiagram.ViewModel
                     ?? (_showAbout = new RelayCommand(
                     () =>
                     {
-                        About ss = new About();
-                        ss.Show();
+                        new About().Show();
                     }));
             }
         }
@@ -2387,7 +2386,7 @@ namespace ERDDiagram.ViewModel
                             // node is drawn.
                             EntitySolutionList = _dataService.GetEntitiesBySolution(SelectedSolution.SolutionId, (item, error) =>
                             {
-                                double startingPoint = (double)20;
+                                double startingPoint = 20;
                                 if (EntitySolutionList.Count > 0)
                                 {
                                     DrawNodesFromSolution(EntitySolutionList, startingPoint);
