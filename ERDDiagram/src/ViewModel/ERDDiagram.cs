@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Messaging;
 using ERDDiagram.CrmSdk;
 using ERDDiagram.helpers;
 using System.Windows.Browser;
-using System.Collections.Generic;
 
 namespace ERDDiagram.ViewModel
 {
