@@ -286,14 +286,14 @@ namespace BRINENOR.Shapes.Common.Interactivity
 			else if (rotation >= 135 && rotation < 225)
 				CreateConnectedNodeAtBottomSide();
 			else if (rotation >= 225 && rotation < 315)
-				CreateConnectedCloneAtLeftSide();
+				CreateConnectedNodeAtLeftSide();
 		}
 
 		#endregion
 
 		#region CreateConnectedNode
 
-		private void CreateConnectedCloneAtLeftSide()
+		private void CreateConnectedNodeAtLeftSide()
 		{
 			INode targetNode = GetNodeLeftOf();
 
