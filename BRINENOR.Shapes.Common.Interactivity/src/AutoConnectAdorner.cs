@@ -301,7 +301,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 			var srcConnector = AssociatedObject.GetConnectorCenterLeft();
 
 			if (targetNode != null)
-				targetConnector = targetNode.GetConnectorCenterRight();; // Can be null
+				targetConnector = targetNode.GetConnectorCenterRight(); // Can be null
 
 			// If there is no neighbour, or the neighbour lacks the facing connector, a new node is
 			// made instead. The new node's connector is looked up on this node, which works only
@@ -351,7 +351,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 			var srcConnector = AssociatedObject.GetConnectorCenterRight();
 
 			if (targetNode != null)
-				targetConnector = targetNode.GetConnectorCenterLeft();; // Can be null
+				targetConnector = targetNode.GetConnectorCenterLeft(); // Can be null
 
 			if (targetConnector == null)
 			{
