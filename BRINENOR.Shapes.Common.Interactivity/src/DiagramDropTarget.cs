@@ -149,7 +149,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 
 		#region Drag Drop
 
-		internal void NotifiyShapeDrop(ShapeDragEventArgs args) {
+		internal void NotifyShapeDrop(ShapeDragEventArgs args) {
 			this.OnDrop(args);
 		}
 

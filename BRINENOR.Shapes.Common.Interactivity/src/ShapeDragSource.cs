@@ -229,7 +229,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 			this._mouseEventArgs = e;
 			this._mouseOffsetForDrop = e.GetPosition(this._dragDecorator);
 
-			this.OnShapeDraggingg();
+			this.OnShapeDragging();
 		}
 
 		private void thumb_DragCompleted(object sender, MouseThumbEventArgs e)
@@ -266,7 +266,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 				if (shape != null)
 				{
 					var args = new ShapeDragEventArgs(shape, mouseEventArgs, this._mouseOffsetForDrop);
-					dropTarget.NotifiyShapeDrop(args);
+					dropTarget.NotifyShapeDrop(args);
 				}
 			}
 		}
@@ -297,7 +297,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 		/// <summary>
 		/// Raises when the dragged shape is dragged.
 		/// </summary>
-		protected virtual void OnShapeDraggingg()
+		protected virtual void OnShapeDragging()
 		{
 		}
 
