@@ -335,9 +335,9 @@ namespace BRINENOR.Shapes.Common.Interactivity {
     /// </summary>
     private double GetDeltaHorizontal(TargetNodeContainer target, double deltaHorizontal) {
       if (Diagram.TransformationStep > 0) {
-        target.DeltaHorizonal += deltaHorizontal;
-        deltaHorizontal = DoubleUtil.RoundToMultipleOf(target.DeltaHorizonal, Diagram.TransformationStep);
-        target.DeltaHorizonal -= deltaHorizontal;
+        target.DeltaHorizontal += deltaHorizontal;
+        deltaHorizontal = DoubleUtil.RoundToMultipleOf(target.DeltaHorizontal, Diagram.TransformationStep);
+        target.DeltaHorizontal -= deltaHorizontal;
       }
 
       return deltaHorizontal;
@@ -348,7 +348,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
       public INode Node { get; private set; }
       public double InitialX { get; set; }
       public double InitialY { get; set; }
-      public double DeltaHorizonal { get; set; }
+      public double DeltaHorizontal { get; set; }
       public double DeltaVertical { get; set; }
       public double OffsetX { get; set; }
       public double OffsetY { get; set; }
