@@ -132,14 +132,14 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 
         foreach (var node in selectedNodes) {
           if (node != null && node.CanResize) {
-            var relative = (FrameworkElement) node;
+            var element = (FrameworkElement) node;
             // A NaN size (auto) is replaced by the rendered size, so the -= adjustments below act
             // on a real number instead of leaving NaN.
             if (double.IsNaN(node.Width)) {
-              node.Width = relative.ActualWidth;
+              node.Width = element.ActualWidth;
             }
             if (double.IsNaN(node.Height)) {
-              node.Height = relative.ActualHeight;
+              node.Height = element.ActualHeight;
             }
 
             _containers.Add(new TargetNodeContainer(node) {
@@ -229,10 +229,8 @@ namespace BRINENOR.Shapes.Common.Interactivity {
                   // y = y_0 + y cos(theta) + 1/2 x sin(theta) - 1/2 y (1 - cos(theta))
 
                   var newPosition = node.Position;
-                  // top holds the X coordinate and left holds Y; the new Point is built in that
-                  // same order.
-                  var top = newPosition.X;
-                  var left = newPosition.Y;
+                  var x = newPosition.X;
+                  var y = newPosition.Y;
                   // Limits the shrink so the size never goes below the larger of MinimumSize and
                   // MinHeight. For example, height 50 with MinimumSize 20 allows a shrink of at
                   // most 30.
@@ -246,15 +244,15 @@ namespace BRINENOR.Shapes.Common.Interactivity {
                   switch (verticalAlignment) {
                     case VerticalAlignment.Bottom:
                       // in x: + 1/2 deltaV sin(theta) 
-                      top += 0.5 * deltaVertical * (0 + Math.Sin(theta));
+                      x += 0.5 * deltaVertical * (0 + Math.Sin(theta));
                       // in y: + 1/2 deltaV (1 - cos(theta))
-                      left += 0.5 * deltaVertical * (1 - Math.Cos(theta));
+                      y += 0.5 * deltaVertical * (1 - Math.Cos(theta));
                       break;
                     case VerticalAlignment.Top:
                       // in x: deltaV sin(theta) + 1/2 deltaV (1 - cos(theta))
                       // in y: deltaV cos(theta) - 1/2 deltaV sin(theta)
-                      left += deltaVertical*Math.Cos(theta) + 0.5*deltaVertical*(1 - Math.Cos(theta));
-                      top -= deltaVertical*Math.Sin(theta) - 0.5*deltaVertical*(0 + Math.Sin(theta));
+                      y += deltaVertical*Math.Cos(theta) + 0.5*deltaVertical*(1 - Math.Cos(theta));
+                      x -= deltaVertical*Math.Sin(theta) - 0.5*deltaVertical*(0 + Math.Sin(theta));
                       break;
                     // A thumb that is Center or Stretch in this direction changes no size.
                     default:
@@ -268,12 +266,12 @@ namespace BRINENOR.Shapes.Common.Interactivity {
                   deltaHorizontal = GetDeltaHorizontal(container, deltaHorizontal);
                   switch (horizontalAlignment) {
                     case HorizontalAlignment.Right:
-                      left -= 0.5 * deltaHorizontal * (0 + Math.Sin(theta));
-                      top += 0.5 * deltaHorizontal * (1 - Math.Cos(theta));
+                      y -= 0.5 * deltaHorizontal * (0 + Math.Sin(theta));
+                      x += 0.5 * deltaHorizontal * (1 - Math.Cos(theta));
                       break;
                     case HorizontalAlignment.Left:
-                      left += deltaHorizontal * Math.Sin(theta) - 0.5 * deltaHorizontal * (0 + Math.Sin(theta));
-                      top += deltaHorizontal * Math.Cos(theta) + 0.5 * deltaHorizontal * (1 - Math.Cos(theta));
+                      y += deltaHorizontal * Math.Sin(theta) - 0.5 * deltaHorizontal * (0 + Math.Sin(theta));
+                      x += deltaHorizontal * Math.Cos(theta) + 0.5 * deltaHorizontal * (1 - Math.Cos(theta));
                       break;
                     default:
                       deltaHorizontal = 0;
@@ -282,7 +280,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
                   node.Width -= deltaHorizontal;
 
                   // apply new position
-                  node.Position = new Point(top, left);
+                  node.Position = new Point(x, y);
                 } catch {
                   // ignore exception
                 }
