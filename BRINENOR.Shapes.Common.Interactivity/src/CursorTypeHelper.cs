@@ -37,9 +37,9 @@ namespace BRINENOR.Shapes.Common.Interactivity {
     ///   Called when [cursor type changed].
     /// </summary>
     private static void OnCursorTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-      var x = d as FrameworkElement;
-      if (x != null) {
-        OnCursorTypeChanged(x);
+      var element = d as FrameworkElement;
+      if (element != null) {
+        OnCursorTypeChanged(element);
       }
     }
 
@@ -112,25 +112,25 @@ namespace BRINENOR.Shapes.Common.Interactivity {
             // Each adapted type is paired with a unit direction in local space and the screen
             // angle of that direction when unrotated; the direction is sent through the element's
             // transform to measure how far the shape is turned.
-            var value = new Point();
+            var direction = new Point();
             var cursorType = GetCursorType(sourceElement);
             var angle = 0.0;
 
             switch (cursorType) {
               case CursorType.AdaptedSizeNESW:
-                value = new Point(-1, 1);
+                direction = new Point(-1, 1);
                 angle = 45;
                 break;
               case CursorType.AdaptedSizeNWSE:
-                value = new Point(1, 1);
+                direction = new Point(1, 1);
                 angle = 135;
                 break;
               case CursorType.AdaptedSizeWE:
-                value = new Point(1, 0);
+                direction = new Point(1, 0);
                 angle = 90;
                 break;
               case CursorType.AdaptedSizeNS:
-                value = new Point(0, 1);
+                direction = new Point(0, 1);
                 angle = 0;
                 break;
             }
@@ -138,9 +138,9 @@ namespace BRINENOR.Shapes.Common.Interactivity {
             // Transforming the origin as well lets the difference drop any translation, so only
             // rotation (and flip) changes the direction vector. For example, a 90 degree rotation
             // turns (1, 0) into (0, 1).
-            var original = transform.Transform(new Point(0, 0));
-            var random = transform.Transform(value);
-            var deltaAngle = value.GetAngleBetween(new Point(random.X - original.X, random.Y - original.Y));
+            var origin = transform.Transform(new Point(0, 0));
+            var transformedDirection = transform.Transform(direction);
+            var deltaAngle = direction.GetAngleBetween(new Point(transformedDirection.X - origin.X, transformedDirection.Y - origin.Y));
 
             angle += deltaAngle;
 
