@@ -45,7 +45,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 		/// <summary>
 		/// Raises the <see cref="SegmentTransformedStarting"/> event.
 		/// </summary>
-		private void OnSegmentTransformedStarted(EventArgs e) {
+		private void OnSegmentTransformedStarting(EventArgs e) {
 			EventHandler handler = SegmentTransformedStarting;
 			if (handler != null) {
 				handler(this, e);
@@ -147,7 +147,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 		#region Transformation
 
 		private void mouseThumb_DragStarted(object sender, MouseThumbEventArgs e) {
-			this.OnSegmentTransformedStarted(EventArgs.Empty);
+			this.OnSegmentTransformedStarting(EventArgs.Empty);
 
 			// An end segment cannot move freely because its endpoint is pinned to a connector, so
 			// the drag first inserts extra segments that keep the path attached while this one
