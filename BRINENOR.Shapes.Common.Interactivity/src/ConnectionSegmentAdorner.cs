@@ -42,9 +42,9 @@ namespace BRINENOR.Shapes.Common.Interactivity {
         protected override void OnAttached() {
             // The diagram is kept so OnDetaching can unsubscribe even if the shape has lost its
             // diagram reference by then.
-            _temporaryDiagram = this.AssociatedObject.Diagram;
-            if (_temporaryDiagram != null) {
-                _temporaryDiagram.SelectionChanged += this.Diagram_SelectionChanged;
+            _attachedDiagram = this.AssociatedObject.Diagram;
+            if (_attachedDiagram != null) {
+                _attachedDiagram.SelectionChanged += this.Diagram_SelectionChanged;
                 ChangeVisibility();
             }
 
@@ -52,9 +52,9 @@ namespace BRINENOR.Shapes.Common.Interactivity {
         }
 
         protected override void OnDetaching() {
-            if (_temporaryDiagram != null) {
-                _temporaryDiagram.SelectionChanged -= this.Diagram_SelectionChanged;
-                _temporaryDiagram = null;
+            if (_attachedDiagram != null) {
+                _attachedDiagram.SelectionChanged -= this.Diagram_SelectionChanged;
+                _attachedDiagram = null;
             }
 
             base.OnDetaching();
@@ -249,7 +249,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
         private Panel _transformerGrid;
         private bool _isPathChangedByTransformer;
         private PathDataSegmentCollection _segments;
-        private IDiagram _temporaryDiagram;
+        private IDiagram _attachedDiagram;
         private readonly List<ConnectionSegmentTransformer> _transformers = new List<ConnectionSegmentTransformer>();
     }
 }
