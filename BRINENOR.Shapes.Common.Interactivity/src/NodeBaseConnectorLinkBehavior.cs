@@ -122,7 +122,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 							// the connection to the outer host; otherwise the behavior's own
 							// diagram is used.
 							if (this.Diagram is UIElement) {
-								diagram = ((UIElement)(object)this.Diagram).FindParent<IDiagram>();
+								diagram = ((UIElement)this.Diagram).FindParent<IDiagram>();
 							}
 							if (diagram == null) {
 								diagram = this.Diagram;

@@ -302,7 +302,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 					var connection = shape as IConnection;
 					if (connection != null)
 					{
-						var bounds = ((IShape)connection).Bounds;
+						var bounds = connection.Bounds;
 						container.InitialX = bounds.X;
 						container.InitialY = bounds.Y;
 
