@@ -115,11 +115,8 @@ namespace BRINENOR.Shapes.Common.Interactivity {
 
         private void UpdatePosition() {
             if (_connectionPoint != null) {
-                double offsetX = _connectionPoint.RenderPosition.X;
-                double offsetY = _connectionPoint.RenderPosition.Y;
-
-                _transform.X = offsetX;
-                _transform.Y = offsetY;
+                _transform.X = _connectionPoint.RenderPosition.X;
+                _transform.Y = _connectionPoint.RenderPosition.Y;
             }
         }
 

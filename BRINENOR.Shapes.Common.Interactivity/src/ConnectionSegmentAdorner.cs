@@ -149,8 +149,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
                     PathDataSegmentCollectionOptimizer.Optimize(_segments);
                 }
 
-                var path = new PathData(PathDataType.Orthogonal, _segments.ToPoints());
-                AssociatedObject.Path = path;
+                AssociatedObject.Path = new PathData(PathDataType.Orthogonal, _segments.ToPoints());
                 AssociatedObject.Path.IsModified = true;
             }
         }

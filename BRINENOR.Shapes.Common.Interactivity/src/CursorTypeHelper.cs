@@ -20,8 +20,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
     /// </summary>
     public static CursorType GetCursorType(FrameworkElement frameworkElement) {
       Contract.Requires(frameworkElement != null);
-      var result = (CursorType) frameworkElement.GetValue(CursorTypeProperty);
-      return result;
+      return (CursorType) frameworkElement.GetValue(CursorTypeProperty);
     }
 
     /// <summary>

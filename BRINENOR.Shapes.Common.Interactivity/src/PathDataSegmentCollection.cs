@@ -37,9 +37,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
         {
             for (int i = 1; i < _points.Count; i++)
             {
-                var newSegment = new PathDataSegment();
-
-                base.Add(newSegment);
+                base.Add(new PathDataSegment());
             }
 
             // Before this flag is set, adding a segment leaves the points unchanged, since they
@@ -175,9 +173,8 @@ namespace BRINENOR.Shapes.Common.Interactivity
             Contract.Requires<ArgumentNullException>(segment != null, "Segment cannot be null.");
 
             int index = VerifyIndex(segment);
-            Point startPoint = _points[index];
 
-            return startPoint;
+            return _points[index];
         }
 
         public Point GetSegmentEnd(PathDataSegment segment)
@@ -187,9 +184,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
             int index = VerifyIndex(segment);
             // Index plus 1 is always valid for an attached segment, given the point-segment count
             // rule.
-            Point endPoint = _points[index + 1];
-
-            return endPoint;
+            return _points[index + 1];
         }
 
 

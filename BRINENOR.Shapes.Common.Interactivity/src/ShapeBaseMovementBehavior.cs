@@ -273,8 +273,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 		{
 			if (this.AssociatedObject.IsEditable)
 			{
-				var offset = e.MouseOffset;
-				this.MoveShapes(offset);
+				this.MoveShapes(e.MouseOffset);
 			}
 		}
 

@@ -282,9 +282,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 			var dropTargets = hitTestElements.OfType<DiagramDropTarget>();
 			// When several drop targets are hit, the one that has no other hit target as a child
 			// is chosen, which is the innermost.
-			var dropTarget = dropTargets.FirstOrDefault(x => !dropTargets.Where(y => y != x).Any(y => x.IsChild(y)));
-
-			return dropTarget;
+			return dropTargets.FirstOrDefault(x => !dropTargets.Where(y => y != x).Any(y => x.IsChild(y)));
 		}
 
 		/// <summary>

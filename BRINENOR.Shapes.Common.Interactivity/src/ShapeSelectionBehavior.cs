@@ -29,8 +29,7 @@ namespace BRINENOR.Shapes.Common.Interactivity
 
             if (timeSinceLastClick > ShapeBase.DoubleClickTimeSpan && AssociatedObject.IsSelectable)
             {
-                ModifierKeys modifierKeys = Keyboard.Modifiers;
-                bool isControlKeyDown = (modifierKeys & ModifierKeys.Control) == ModifierKeys.Control;
+                bool isControlKeyDown = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
 
                 if (isControlKeyDown)
                 {
