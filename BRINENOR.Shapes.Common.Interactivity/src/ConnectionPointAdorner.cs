@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using BRINENOR.Shapes.Common.Connections;
 
 namespace BRINENOR.Shapes.Common.Interactivity {
-    [TemplatePart(Name = "TransformerGrid", Type = typeof(Grid))]
+    [TemplatePart(Name = TransformerGridPart, Type = typeof(Grid))]
     public sealed class ConnectionPointAdorner : ShapeBaseAdorner<Connection> {
         public const string TransformerGridPart = "TransformerGrid";
 

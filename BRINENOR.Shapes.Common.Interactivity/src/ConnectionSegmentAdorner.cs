@@ -13,7 +13,7 @@ namespace BRINENOR.Shapes.Common.Interactivity {
     /// Shows segment handles only when this connection is the only selected shape and its path is a
     /// polyline.
     /// </summary>
-    [TemplatePart(Name = "TransformerGrid", Type = typeof(Grid))]
+    [TemplatePart(Name = TransformerGridPart, Type = typeof(Grid))]
     public sealed class ConnectionSegmentAdorner : ShapeBaseAdorner<Connection> {
         public const string TransformerGridPart = "TransformerGrid";
 

@@ -9,8 +9,8 @@ namespace BRINENOR.Shapes.Common.Interactivity
     using BRINENOR.Utils.Mathematics;
     using BRINENOR.Shapes.Common.Interactivity.Utils;
 
-    [TemplatePart(Name = "ContentPresenter", Type = typeof(ContentPresenter))]
-    [TemplatePart(Name = "ZoomAndPan", Type = typeof(ZoomAndPanControl))]
+    [TemplatePart(Name = ContentPresenterPart, Type = typeof(ContentPresenter))]
+    [TemplatePart(Name = ZoomAndPanPart, Type = typeof(ZoomAndPanControl))]
     public class ZoomBox : ContentControl
     {
         public const string SelectionBorderPart = "SelectionBorder";
