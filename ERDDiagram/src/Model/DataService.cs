@@ -33,6 +33,19 @@ namespace ERDDiagram.Model
         }
 
         /// <summary>
+        /// A failed request has no Result; its error goes to the callback. Returns whether the
+        /// request failed.
+        /// </summary>
+        private static bool PassError<T>(Exception error, Action<T, Exception> callback, T item)
+        {
+            if ((error != null) && (callback != null))
+            {
+                callback(item, error);
+            }
+            return error != null;
+        }
+
+        /// <summary>
         /// _entity starts as an empty entity, so the completion handlers that pass _entity never
         /// pass null.
         /// </summary>
@@ -115,13 +128,8 @@ namespace ERDDiagram.Model
         {
             try
             {
-                // A failed request has no Result; its error goes to the callback.
-                if (response.Error != null)
+                if (PassError(response.Error, _callbackEntities, _entity))
                 {
-                    if (_callbackEntities != null)
-                    {
-                        _callbackEntities(_entity, response.Error);
-                    }
                     return;
                 }
                 ObservableCollection<EntityMetadata> entities = (ObservableCollection<EntityMetadata>)response.Result.Results[0].Value;
@@ -312,9 +320,10 @@ namespace ERDDiagram.Model
                 _diagramdata = "";
                 // The text comes from the ixbetia_data attribute; when the result has none, the
                 // callback receives an empty string.
-                if ((e.Result != null) && e.Result.Attributes.Any(a => a.Key == "ixbetia_data" && a.Value != null))
+                var data = e.Result == null ? null : e.Result.Attributes.FirstOrDefault(a => a.Key == "ixbetia_data");
+                if ((data != null) && (data.Value != null))
                 {
-                    _diagramdata = e.Result.Attributes.First(a => a.Key == "ixbetia_data").Value.ToString();
+                    _diagramdata = data.Value.ToString();
                 }
                 DataItem item = new DataItem(_diagramdata);
                 _callbackDiagramData(item, null);
@@ -441,12 +450,8 @@ namespace ERDDiagram.Model
         {
             try
             {
-                if (response.Error != null)
+                if (PassError(response.Error, _callbacksolution, null))
                 {
-                    if (_callbacksolution != null)
-                    {
-                        _callbacksolution(null, response.Error);
-                    }
                     return;
                 }
                 // The "(New...)" entry with an empty id is always first, ahead of the server
@@ -545,12 +550,8 @@ namespace ERDDiagram.Model
         {
             try
             {
-                if (response.Error != null)
+                if (PassError(response.Error, _callbackEntitiesBySolution, null))
                 {
-                    if (_callbackEntitiesBySolution != null)
-                    {
-                        _callbackEntitiesBySolution(null, response.Error);
-                    }
                     return;
                 }
                 foreach (var sol in response.Result.Entities)
