@@ -182,6 +182,8 @@ namespace ERDDiagram.Tests
             _app.Fresh();
             Run("select SolutionList Projects");
             Run("click GenerateButton");
+            // Each entity of the solution is read in turn; a slow reply can outlast the host's quiet time.
+            for (int i = 0; i < 50 && Vm.MyEntityList.OfType<MyNode>().Count() < 2; i++) Run("wait 100");
 
             Assert.Equal(new[] { "account", "new_project" }, Vm.MyEntityList.OfType<MyNode>().Select(n => n.Name).OrderBy(n => n));
             Assert.Equal(600 + 2 * 300, Vm.LayoutrootWidth);
